@@ -1,0 +1,8 @@
+namespace BelroFen.Models
+{
+    public class DTOInterpolate
+    {
+        public string name { get; set; }
+        public int value { get; set; }
+    }
+}

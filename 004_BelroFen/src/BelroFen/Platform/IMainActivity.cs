@@ -1,0 +1,10 @@
+namespace BelroFen.Platform
+{
+    /// <summary>
+    /// Native main-screen actions exposed to shared code.
+    /// </summary>
+    public interface IMainActivity
+    {
+        void HideKeyboard();
+    }
+}

@@ -1,0 +1,9 @@
+namespace BelroFen.ViewModels
+{
+    public class FilterDatesVM : SMFramework.ViewModels.BaseViewModel
+    {
+        public FilterDatesVM()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using BelroFen.Models;
+
+namespace SMFramework.Repositories
+{
+    public interface ITransitionDashboardRepository : IRepository<DTODashboardTransition>
+    {
+    }
+}

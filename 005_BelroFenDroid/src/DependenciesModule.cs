@@ -1,0 +1,39 @@
+using Autofac;
+using BelroFen.Odata;
+using BelroFen.Services;
+using BelroFen.Services.Rest;
+using BelroFen.Services.Rest.CalendarService;
+using BelroFen.Services.Settings;
+using BelroFen.ViewModels;
+using BelroFen.Views;
+using BelroFen.Views.Calendario;
+using BelroFen.Views.SellaNorInfo;
+using SMFramework.Bootstrapping;
+using SMFramework.Controls;
+using SMFramework.FormGenerator.FormGenerator;
+using SMFramework.Repositories;
+using SMFramework.ViewModels;
+using System.Diagnostics.Contracts;
+using Xamarin.Forms;
+
+namespace BelroFen.Droid
+{
+    /// <summary>
+    /// Autofac module for the Android project. Load only calls the base Module, so this module
+    /// registers nothing of its own.
+    /// </summary>
+    public class DependenciesModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+
+            base.Load(builder);
+
+            
+        }
+
+
+
+    }
+
+}
