@@ -1,0 +1,7 @@
+// Stand-in for Android.Content.Context.
+namespace Android.Content
+{
+    public partial class Context
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Android.OS.Bundle.
+namespace Android.OS
+{
+    public sealed partial class Bundle
+    {
+    }
+}
