@@ -22,12 +22,10 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Xamarin.Forms;
 using static Syncfusion.SfChart.XForms.ChartSeries;
-using static Syncfusion.SfChart.XForms.TooltipSettings;
 using SellaNor.WebAPI.Basic;
 using SellaNor.WebAPI.Basic.DTOs.Graphs;
 using SellaNor.WebAPI.Basic.DTOs.Points;
 using SellaNor.Enums;
-using static Syncfusion.SfChart.XForms.StripLineSettings;
 
 namespace BelroFen.ViewModels
 {

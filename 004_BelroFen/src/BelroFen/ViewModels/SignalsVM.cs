@@ -48,7 +48,6 @@ using SMFramework.Services.LanguageTranslatorResolver;
 using System.Diagnostics.Contracts;
 using System.Net.Http;
 using XLabs.Serialization;
-using Syncfusion.SfListView.XForms;
 
 namespace BelroFen.ViewModels
 {

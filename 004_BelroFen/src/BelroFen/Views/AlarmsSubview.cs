@@ -11,6 +11,9 @@ using BelroFen.ViewModels;
 using SMFramework.Styles;
 using Syncfusion.GridCommon.ScrollAxis;
 using Syncfusion.ListView.XForms;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
+using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
 using Xamarin.Forms;
 
 namespace BelroFen.Views

@@ -17,6 +17,7 @@ using SMFramework.Bootstrapping;
 using SMFramework.Navigation;
 using SMFramework.Styles;
 using Syncfusion.SfPicker.XForms;
+using SelectionChangedEventArgs = Syncfusion.SfPicker.XForms.SelectionChangedEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -5,6 +5,10 @@ using SMFramework;
 using SMFramework.Styles;
 using Xamarin.Forms;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+using SelectionMode = Syncfusion.ListView.XForms.SelectionMode;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 using Syncfusion.SfPullToRefresh.XForms;
 
 using SellaNor.Enums;

@@ -7,6 +7,8 @@ using Xamarin.Forms.Xaml;
 using Syncfusion.GridCommon.ScrollAxis;
 using System.Reflection;
 using Syncfusion.ListView.XForms;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 using BelroFen.Controls;
 using BelroFen.Services.Settings;
 using BelroFen.Helpers;

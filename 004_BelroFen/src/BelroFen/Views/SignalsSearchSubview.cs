@@ -8,6 +8,8 @@ using BelroFen.Resources;
 using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using Syncfusion.ListView.XForms;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 using Syncfusion.GridCommon.ScrollAxis;
 using System;
 using System.Linq;
