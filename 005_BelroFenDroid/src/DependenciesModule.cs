@@ -10,7 +10,6 @@ using BelroFen.Views.Calendario;
 using BelroFen.Views.SellaNorInfo;
 using SMFramework.Bootstrapping;
 using SMFramework.Controls;
-using SMFramework.FormGenerator.FormGenerator;
 using SMFramework.Repositories;
 using SMFramework.ViewModels;
 using System.Diagnostics.Contracts;

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using SMFramework.Utils;
 using BelroFen.Services.Settings;
 using BelroFen.Helpers;
 using Acr.UserDialogs;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using SMFramework.Utils;
 using BelroFen.Services.Settings;
 using BelroFen.Helpers;
 using Acr.UserDialogs;

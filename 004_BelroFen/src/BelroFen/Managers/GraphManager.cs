@@ -18,7 +18,6 @@ using SellaNor.WebAPI.Basic.DTOs.Graphs;
 using SellaNor.Enums;
 
 using SMFramework.Bootstrapping;
-using SMFramework.Validation;
 using BelroFen.Platform;
 using SMFramework.Repositories;
 using SMFramework.Database;

@@ -12,7 +12,6 @@ using Refit;
 using BelroFen.Platform;
 using System.Net;
 using BelroFen.Exceptions;
-using SMFramework.Graphs;
 using System.Collections.Generic;
 using Xamarin.Auth;
 using FFImageLoading.Helpers.Exif;
@@ -28,7 +27,6 @@ using System.Linq;
 using RefractoredControls.Pages.PullToRefreshLayout;
 using BelroFen.Providers;
 using BelroFen.Providers.Framework;
-using SMFramework.Providers.Base;
 using SellaNor.Consts.States;
 
 

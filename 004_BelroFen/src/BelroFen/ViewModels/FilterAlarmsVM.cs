@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using SMFramework.ViewModels;
-using SMFramework.Models;
 using BelroFen.Resources;
 using BelroFen.Managers;
 using BelroFen.Helpers;

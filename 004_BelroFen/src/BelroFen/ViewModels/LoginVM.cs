@@ -17,7 +17,6 @@ using SellaNor.WebAPI.Basic.DTOs.InfoRequest;
 using SellaNor.WebAPI.Basic.DTOs.UserData;
 using SellaNor.WebAPI.Basic.DTOs.Hierarchy;
 using SMFramework;
-using SMFramework.BasicBusinessObjects;
 using SMFramework.Interfaces;
 using BelroFen.Helpers;
 using BelroFen.Models;

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using SMFramework.ViewModels;
-using SMFramework.Models;
 using BelroFen.Resources;
 
 namespace BelroFen.ViewModels

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using SMFramework.ViewModels;
-using SMFramework.Models;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;
 using BelroFen.Services;

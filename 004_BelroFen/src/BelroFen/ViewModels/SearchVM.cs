@@ -18,11 +18,9 @@ using BelroFen.Services.Rest;
 using BelroFen.Services.Settings;
 using SellaNor.Enums;
 using Refit;
-using SMFramework.Helpers;
 using SMFramework.Styles;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
-using ErrorConverter = SMFramework.Helpers.Converters.ErrorConverter;
 
 namespace BelroFen.ViewModels
 {

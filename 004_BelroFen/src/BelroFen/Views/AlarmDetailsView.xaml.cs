@@ -4,7 +4,6 @@ using BelroFen.Helpers;
 using BelroFen.Infrastructure;
 using BelroFen.Services.Settings;
 using SMFramework.Controls;
-using SMFramework.Helpers;
 using SMFramework.Interfaces;
 using SMFramework.Styles;
 using SMFramework.Views;
@@ -12,7 +11,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 using XLabs.Ioc;
-using Constants = SMFramework.Styles.Constants;
 
 namespace BelroFen.Views
 {

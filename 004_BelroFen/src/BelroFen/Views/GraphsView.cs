@@ -12,7 +12,6 @@ using BelroFen.Services.Settings;
 using BelroFen.Validations;
 using BelroFen.ViewModels;
 using Plugin.Connectivity;
-using SMFramework.Extensions;
 using Syncfusion.RangeNavigator.XForms;
 using Syncfusion.SfChart.XForms;
 using System;

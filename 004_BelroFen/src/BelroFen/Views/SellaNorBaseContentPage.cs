@@ -2,7 +2,6 @@ using SMFramework.Views;
 using Xamarin.Forms;
 using Autofac;
 using SMFramework;
-using SMFramework.Services;
 using BelroFen.Resources;
 
 using BelroFen.Converters;

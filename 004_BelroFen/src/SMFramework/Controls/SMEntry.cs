@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
-using SMFramework.Converters;
 using SMFramework.Enumerations;
-using SMFramework.Extensions;
 using System.Windows.Input;
 using SMFramework.Styles;
 

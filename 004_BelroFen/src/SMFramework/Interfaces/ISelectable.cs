@@ -1,0 +1,7 @@
+namespace SMFramework.Interfaces
+{
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}

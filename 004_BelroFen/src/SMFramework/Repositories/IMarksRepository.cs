@@ -1,0 +1,9 @@
+using BelroFen.Models;
+
+namespace SMFramework.Repositories
+{
+    public interface IMarksRepository : IRepository<MarkItem>
+    {
+
+	}
+}

@@ -1,0 +1,9 @@
+using BelroFen.Models;
+
+namespace SMFramework.Repositories
+{
+    public interface IRealTimeRepository : IRepository<RealTimeValue>
+    {
+
+	}
+}

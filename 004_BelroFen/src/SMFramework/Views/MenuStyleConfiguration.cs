@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace SMFramework.Views
+{
+    public class MenuStyleConfiguration
+    {
+        public Color TextColor { get; set; }
+    }
+}
