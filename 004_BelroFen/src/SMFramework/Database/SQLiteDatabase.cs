@@ -12,7 +12,7 @@ namespace SMFramework.Database
     {
         public SQLiteConnection GetConnection(string databaseName)
         {
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), databaseName);
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), databaseName);
             return new SQLiteAsyncConnection(path).GetConnection();
         }
     }

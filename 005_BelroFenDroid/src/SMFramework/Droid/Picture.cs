@@ -15,7 +15,7 @@ namespace SMFramework.Droid
 
         private static string PathOf(string fileName)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), fileName);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), fileName);
         }
 
         public byte[] GetPictureFromDisk(long imageId)
