@@ -15,8 +15,8 @@ namespace BelroFen.Helpers
     public class WebPartHelper
     {
         /// <summary>
-        /// True for node types the app can open as a document. Every other type, including folders
-        /// and data files, gives false.
+        /// True for node types the app can open as a document, and for folders, signal groups and
+        /// assets, which the hierarchy keeps. Every other type, such as data files, gives false.
         /// </summary>
         public static bool IsDocumentValid(NodeType type)
         {
@@ -38,6 +38,9 @@ namespace BelroFen.Helpers
                 case NodeType.NodoTipoDocCAlarma:
                 case NodeType.NodoTipoDocAlarmas:
                 case NodeType.NodoTipoDocMomentoClave:
+                case NodeType.NodoTipoDocCarpeta:
+                case NodeType.Signal_Agrupation:
+                case NodeType.Leaf_type_Asset:
                     return true;
             }
             return false;

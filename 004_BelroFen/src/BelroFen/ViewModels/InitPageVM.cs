@@ -1,4 +1,4 @@
-using SellaNor.Enums;
+using Homepage = SellaNor.Enums.Homepage;
 using SellaNor.WebAPI.Basic.DTOs.Hierarchy;
 using BelroFen.Helpers;
 using BelroFen.Managers;
