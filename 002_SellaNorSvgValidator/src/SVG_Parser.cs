@@ -114,10 +114,6 @@ namespace SellaNor.SvgValidator {
                                 //Hemos encontrado una coincidencia, comprobamos si todavía no se ha hecho una sustitución
                                 if (!primeraVez) {
                                     svg = svg.Remove(posComienzo, diferencia);
-                                    // After a removal the index still moves one on. A header that
-                                    // starts at the very next character is therefore not examined
-                                    // at that spot.
-                                    posComienzo++;
                                 } else {
                                     primeraVez = false;
                                     posComienzo++;
@@ -382,11 +378,10 @@ namespace SellaNor.SvgValidator {
                         //Si el atributo font-size presenta emV, es necesario sustituirlo por em px
                         if (key.IndexOf("size") > 0 && value.IndexOf("em") > 0) {
                             double newValue = 0;
-                            // The last two characters are cut off, and "." is swapped for ","
-                            // before parsing, so whether the number parses depends on the current
-                            // culture. For example, "1.5em" parses as 1,5 and becomes "18px". On a
+                            // The last two characters are cut off and the number is read with
+                            // a "." decimal point. For example, "1.5em" becomes "18px". On a
                             // parse failure the original value is kept.
-                            if (Double.TryParse(value.Substring(0, value.Length - 2).Replace(".", ","), out newValue)) {
+                            if (Double.TryParse(value.Substring(0, value.Length - 2), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out newValue)) {
                                 //Llamamos al convertor de em a px
                                 value = EmToPx(newValue) + "px";
                             }
