@@ -1,13 +1,9 @@
 using Autofac;
-using BelroFen.Odata;
 using BelroFen.Services;
 using BelroFen.Services.Rest;
-using BelroFen.Services.Rest.CalendarService;
 using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using BelroFen.Views;
-using BelroFen.Views.Calendario;
-using BelroFen.Views.SellaNorInfo;
 using SMFramework.Bootstrapping;
 using SMFramework.Controls;
 using SMFramework.FormGenerator.FormGenerator;

@@ -33,7 +33,6 @@ using ZXing.Net.Mobile.Forms.Android;
 using BelroFen.Controls;
 using BelroFen.Views;
 using BelroFen.Services;
-using BelroFen.Services.Session;
 using BelroFen.Services.Settings;
 using BelroFen.Platform;
 using BelroFen.ViewModels;
@@ -130,20 +129,20 @@ namespace BelroFen.Droid.Activities
                         // changes nothing.
                         switch (PermalinkHelper.SelectPermalinkPage(dataString, appSettings))
                         {
-                            case PermalinkHelper.PageType.DocPage:
+                            case PermalinkHelper.PageType.DOCUMENT:
                                 appSettings.ChargeDashboardInitPage = false;
                                 appSettings.IsRoot = true;
                                 MenuOptions.SetDefaultVM<DocumentVM>();
                                 break;
-                            case PermalinkHelper.PageType.DashboardPage:
+                            case PermalinkHelper.PageType.REPORT:
                                 appSettings.IsRoot = true;
                                 MenuOptions.SetDefaultVM<ReportsVM>();
                                 break;
-                            case PermalinkHelper.PageType.InPlantPage:
+                            case PermalinkHelper.PageType.DASHBOARD:
                                 appSettings.IsRoot = true;
                                 MenuOptions.SetDefaultVM<DashboardVM>();
                                 break;
-                            case PermalinkHelper.PageType.ErrorPage:
+                            case PermalinkHelper.PageType.ERROR:
                                 MenuOptions.SetDefaultVM<ErrorVM>();
                                 break;
                             default:
@@ -362,24 +361,24 @@ namespace BelroFen.Droid.Activities
                     {
                         switch (PermalinkHelper.SelectPermalinkPage(dataString, appSettings))
                         {
-                            case PermalinkHelper.PageType.DocPage:
+                            case PermalinkHelper.PageType.DOCUMENT:
                                 appSettings.ChargeDashboardInitPage = false;
                                 appSettings.IsRoot = true;
                                 navigateSingleton.NavigateTo(MenuOptions.OPTIONS[typeof(DocumentVM)]);
                                 break;
-                            case PermalinkHelper.PageType.DashboardPage:
+                            case PermalinkHelper.PageType.REPORT:
                                 appSettings.IsRoot = true;
                                 navigateSingleton.NavigateTo(MenuOptions.OPTIONS[typeof(ReportsVM)]);
                                 break;
-                            case PermalinkHelper.PageType.InPlantPage:
+                            case PermalinkHelper.PageType.DASHBOARD:
                                 appSettings.IsRoot = true;
                                 navigateSingleton.NavigateTo(MenuOptions.OPTIONS[typeof(DashboardVM)]);
 
-                                // Cleared after navigating, unlike DocPage, so the dashboard page
+                                // Cleared after navigating, unlike DOCUMENT, so the dashboard page
                                 // sees the old value while it starts.
                                 appSettings.ChargeDashboardInitPage = false;
                                 break;
-                            case PermalinkHelper.PageType.ErrorPage:
+                            case PermalinkHelper.PageType.ERROR:
                                 navigateSingleton.NavigateTo(MenuOptions.OPTIONS[typeof(ErrorVM)]);
                                 break;
                             default:

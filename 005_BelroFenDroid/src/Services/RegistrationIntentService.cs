@@ -18,7 +18,6 @@ using SMFramework.Bootstrapping;
 using SMFramework.Repositories;
 using SMFramework.Database;
 using BelroFen.Droid.Managers;
-using BelroFen.Odata;
 
 namespace BelroFen.Droid.Services
 {

@@ -7,7 +7,6 @@ using Acr.UserDialogs;
 using BelroFen.Views;
 using BelroFen.Managers;
 using BelroFen.Models;
-using BelroFen.Enums;
 using SMFramework.Styles;
 
 namespace BelroFen.Controls

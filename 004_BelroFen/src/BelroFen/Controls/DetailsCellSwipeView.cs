@@ -1,7 +1,5 @@
-using BelroFen.SellanorServices;
 using BelroFen.Services.Settings;
 using Xamarin.Forms;
-using BelroFen.LifePage;
 using ZXing;
 using BelroFen.Helpers;
 using BelroFen.Resources;
@@ -33,7 +31,7 @@ namespace BelroFen.Controls
 			};
 			// The icon and the label share the SwipeDetailsVisibility binding, so the item model
 			// decides whether both show.
-			image.SetBinding(IsVisibleProperty, "SwipeDetailsVisibility");
+			image.SetBinding(VisualElement.IsVisibleProperty, "SwipeDetailsVisibility");
 
 			// Tablets get a fixed 30 by 25 icon; other idioms keep the image's own size.
 			if (Device.Idiom == TargetIdiom.Tablet)
@@ -61,7 +59,7 @@ namespace BelroFen.Controls
 
                 Text = AppResources.Details
             };
-            label.SetBinding(IsVisibleProperty, "SwipeDetailsVisibility");
+            label.SetBinding(VisualElement.IsVisibleProperty, "SwipeDetailsVisibility");
 
             var aStackDetails = new StackLayout
 			{

@@ -132,7 +132,7 @@ namespace BelroFen.Controls
                 {
                     // Only Literal parameters are edited as text. Every other type goes through
                     // the tag path.
-                    if(param.Type == ParameterWebPart.ParameterType.Literal)
+                    if(param.Type == ParameterType.Literal)
                     {
                         await param.ChangeValueLiteralAsync();
                     }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
-using SellaNor.WebAPI.Basic.Api;
-using SellaNor.WebAPI.Basic.Entities;
 using BelroFen.Helpers;
 using BelroFen.Models;
 using BelroFen.Platform;
@@ -15,7 +13,6 @@ using SMFramework.Database;
 using SMFramework.Repositories;
 using Xamarin.Forms;
 using Plugin.Connectivity;
-using SellaNor.WebAPI.Basic.Entities.Responses;
 
 namespace BelroFen.Managers
 {

@@ -11,7 +11,6 @@ using Refit;
 using BelroFen.Helpers;
 using BelroFen.Services.Rest;
 using BelroFen.Models;
-using BelroFen.Languages;
 using BelroFen.Services.Settings;
 
 using SellaNor.WebAPI.Basic.DTOs.Graphs;

@@ -154,7 +154,7 @@ namespace BelroFen.Managers
                     if (WebPartHelper.IsDocumentValid(hierarchies[i].IdTipoAgrupacionEnum))
                     {
                         // if hierarchy
-                        if (hierarchies[i].IdTipoAgrupacionEnum == DTOEnumContainerType.Hierarchy)
+                        if (hierarchies[i].IdTipoAgrupacionEnum == SellaNor.Enums.NodeType.ForgeAssetDefinition)
                         {
                             
                             // if not version 21, 23 or 25
@@ -172,7 +172,7 @@ namespace BelroFen.Managers
                                         // so it can be opened. If the asset lookup fails, the node
                                         // stays a leaf. This makes one extra request for every
                                         // leaf node.
-                                        var childsAssets = await _assetManager.GetAssetList(Convert.ToInt32(hierarchies[i].Id));
+                                        var childsAssets = await _assetManager.GetAssetList(Convert.ToInt32(hierarchies[i].Id), null);
                                         if (childsAssets != null && childsAssets.Count > 0)
                                         {
                                             hierarchies[i].Leaf = false;

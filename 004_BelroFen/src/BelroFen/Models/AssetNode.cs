@@ -1,4 +1,3 @@
-using SellaNor.WebAPI.Basic.DTOs.Assets;
 using SMFramework.Entities;
 using SQLite;
 using System.Collections.Generic;

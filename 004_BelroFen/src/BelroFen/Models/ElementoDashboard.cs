@@ -418,7 +418,7 @@ namespace BelroFen.Models
                 if (this.IdTipoJeraquiaEnum == NodeType.Signal)
                 {
                     iAppSettings.ChargeFavorites = false;
-                    await this.Navigator.PushAsyncWithParameter<SignalsVM>(Convert.ToInt32(this.Id_Elemento_Jerarquia));
+                    await this.Navigator.PushAsyncWithParameter<SignalsVM>(new IDAndName { Id = Convert.ToInt32(this.Id_Elemento_Jerarquia), Name = this.Titulo });
                     await hierarchyManager.ChildsOnLocalDB(this.Id_Elemento_Jerarquia, offlineMode);
                 }
                 else if (this.IdTipoJeraquiaEnum == NodeType.Drawing) // Favoritos

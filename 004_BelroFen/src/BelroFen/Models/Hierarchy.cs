@@ -39,7 +39,7 @@ namespace BelroFen.Models
             }
             set
             {
-                base.SetProperty<Boolean>(ref this._isShortcut, value, "IsShorcut", true);
+                base.SetProperty<Boolean>(ref this._isShortcut, value, "IsShortcut", true);
             }
         }
 
@@ -107,7 +107,8 @@ namespace BelroFen.Models
         public String FontFamily {
             get
             {
-                return DeviceHelper.ValueForDevice<String>(this.ChildsOnLocalDB ? this._appSettings.StyleIdBold : this._appSettings.StyleIdLight);
+                String font = this.ChildsOnLocalDB ? this._appSettings.StyleIdBold : this._appSettings.StyleIdLight;
+                return DeviceHelper.ValueForDevice<String>(font, font);
             }
         }
         [Ignore]

@@ -1,4 +1,3 @@
-using SellaNor.WebAPI.Basic.DTOs.Signals;
 
 namespace BelroFen.Models
 {

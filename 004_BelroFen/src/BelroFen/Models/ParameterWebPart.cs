@@ -59,7 +59,7 @@ namespace BelroFen.Models
         /// </summary>
         public async Task ChangeValueLiteralAsync()
         {
-            PromptResult result = await MessageHelper.ShowPromtMessageAsync(AppResources.TitleChangeValuePrompt, AppResources.DescrChangeValuePrompt, hint: "");
+            PromptResult result = await MessageHelper.ShowPromtMessageAsync(AppResources.TitleChangeValuePrompt, AppResources.DescrChangeValuePrompt, defaultValue: "");
 
             if (result.Ok)
             {

@@ -7,6 +7,11 @@ namespace BelroFen.Platform
     {
         Information = 1,
         Warning,
-        Error
+        Error,
+
+        Debug = Information,
+        Info = Information,
+        INFO = Information,
+        ERROR = Error
     }
 }

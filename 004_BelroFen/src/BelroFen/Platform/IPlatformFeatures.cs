@@ -24,7 +24,7 @@ namespace BelroFen.Platform
         void DeleteNotifications();
 
         // Escribe un log de una excepción con la criticidad de sus parámetro
-        void WriteLogException(Exception ex, CustomLogPriority priority);
+        void WriteLogException(Exception ex, CustomLogPriority priority = CustomLogPriority.Error);
 
         // Escribe un log de un mensaje con la criticidad de su parametro
         void WriteLog(string msg, CustomLogPriority priority);

@@ -11,7 +11,6 @@ using BelroFen.Views;
 using Refit;
 using BelroFen.Platform;
 using System.Net;
-using BelroFen.Exceptions;
 using SMFramework.Graphs;
 using System.Collections.Generic;
 using Xamarin.Auth;
@@ -26,10 +25,7 @@ using Timer = BelroFen.Helpers.Timer;
 using TimerCallback = BelroFen.Helpers.TimerCallback;
 using System.Linq;
 using RefractoredControls.Pages.PullToRefreshLayout;
-using BelroFen.Providers;
-using BelroFen.Providers.Framework;
 using SMFramework.Providers.Base;
-using SellaNor.Consts.States;
 
 
 namespace BelroFen.ViewModels

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using SellaNor.WebAPI.Basic.DTOs.Graphs;
-using SellaNor.WebAPI.Basic.DTOs.Manipulaciones;
 using SellaNor.Enums;
 using System.Linq;
 using BelroFen.Resources;

@@ -305,7 +305,7 @@ namespace BelroFen.ViewModels
 			// The work is deferred to the main thread, so selectedIndexRange is reset and the base
 			// method returns before the signals and dates are assigned.
 			Device.BeginInvokeOnMainThread(async () => {
-				DateTime today = await DatesHelper.GetDateTimeNowAsync();
+				DateTime today = await DatesHelper.GetDateTimeNowAsync(await ConnectionManager.OffLineModeAsync());
 				DateTime vrStartDate = today.AddDays(-7);
 
                 SignalsSelected = (List<Signal>)obj;
@@ -372,7 +372,7 @@ namespace BelroFen.ViewModels
 
         public async Task ComputeDatesAsync(DateTime _vrStartDate, DateTime _vrEndDate, bool assignDatesNow = false)
         {
-            DateTime today = await DatesHelper.GetDateTimeNowAsync();
+            DateTime today = await DatesHelper.GetDateTimeNowAsync(await ConnectionManager.OffLineModeAsync());
 
             ComputeDates(_vrStartDate, _vrEndDate, assignDatesNow, today);
         }

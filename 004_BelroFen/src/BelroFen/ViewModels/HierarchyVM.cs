@@ -1,6 +1,4 @@
 using BelroFen.Models;
-using BelroFen.States;
-using BelroFen.WebAPI;
 using SMFramework.Navigation;
 using SMFramework.ViewModels;
 using System;

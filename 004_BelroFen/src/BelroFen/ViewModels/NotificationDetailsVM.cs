@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 
 using BelroFen.Resources;
 using BelroFen.Models;
-using BelroFen.Exceptions;
-using BelroFen.Navigation;
 
 using Xamarin.Forms;
 using Humanizer;
@@ -16,7 +14,6 @@ using Newtonsoft.Json;
 using BelroFen.Managers;
 using BelroFen.Helpers;
 using BelroFen.Services.Settings;
-using BelroFen.Models.SellaNorNet2;
 using BelroFen.Services.Rest;
 using Refit;
 

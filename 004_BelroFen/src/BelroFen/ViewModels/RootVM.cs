@@ -2,7 +2,6 @@ using BelroFen.Managers;
 using BelroFen.Models;
 using Refit;
 using Xamarin.Forms;
-using BelroFen.Session;
 using BelroFen.Services.Settings;
 using SMFramework.ViewModels;
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Humanizer;
 using BelroFen.Controls;
 using BelroFen.Helpers;
-using BelroFen.Helpers.Converters;
 using BelroFen.Managers;
 using BelroFen.Models;
 using BelroFen.Platform;

@@ -4,11 +4,9 @@ using BelroFen.Services.Settings;
 using Autofac;
 using Humanizer;
 using BelroFen.Controls;
-using BelroFen.GraphForms;
 using BelroFen.Helpers;
 using BelroFen.Managers;
 using BelroFen.Platform;
-using BelroFen.States;
 using BelroFen.Views;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -25,7 +23,6 @@ using static Syncfusion.SfChart.XForms.ChartSeries;
 using static Syncfusion.SfChart.XForms.TooltipSettings;
 using SellaNor.WebAPI.Basic;
 using SellaNor.WebAPI.Basic.DTOs.Graphs;
-using SellaNor.WebAPI.Basic.DTOs.Points;
 using SellaNor.Enums;
 using static Syncfusion.SfChart.XForms.StripLineSettings;
 
@@ -460,7 +457,7 @@ namespace BelroFen.ViewModels
                 // not just this one.
                 FormattedLineData.isVersion23 = isVersion23;
                 // Analogic signals plot values. All other types plot status.
-                var LineData = await FormattedLineData.FormatLineDataObsCollection(data, _signal.TipoPunto == 0 ? StatisticFields.value : StatisticFields.status, 0, _signal);
+                var LineData = await FormattedLineData.FormatLineDataObsCollection(data, _signal.TipoPunto == 0 ? StatisticFields.value : StatisticFields.status, 0, _signal, null);
                 this.LineData = LineData;
                 // The switch is only enabled for servers older than 2.1.
                 IsEnabledSwitch = !isVersion23;

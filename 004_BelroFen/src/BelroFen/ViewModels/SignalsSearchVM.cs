@@ -22,7 +22,7 @@ namespace BelroFen.ViewModels
 
 		#region Constructor
 
-		public SignalsSearchVM() : base(showFilter: true)
+		public SignalsSearchVM() : base(justSearchSignals: true)
 		{
 		}
 

@@ -1,7 +1,5 @@
 using BelroFen.Controls;
-using BelroFen.Enums;
 using BelroFen.Helpers;
-using BelroFen.Infrastructure;
 using BelroFen.Services.Settings;
 using SMFramework.Controls;
 using SMFramework.Helpers;

@@ -1,17 +1,11 @@
 using FFImageLoading.Forms;
 using BelroFen.Controls;
-using BelroFen.Enums;
 using BelroFen.Helpers;
-using BelroFen.Helpers.SellaNorDataIdentifier;
-using BelroFen.Items;
 using BelroFen.Managers;
 using BelroFen.Models;
 using BelroFen.Platform;
 using BelroFen.Resources;
-using BelroFen.Services.Http.Business;
-using BelroFen.Services.Http.sellaNor;
 using BelroFen.Services.Settings;
-using BelroFen.Styles;
 using BelroFen.ViewModels;
 using SMFramework;
 using SMFramework.Extentions;

@@ -1,4 +1,3 @@
-using BelroFen.Constants;
 using BelroFen.Controls;
 using BelroFen.Converters;
 using BelroFen.Helpers;

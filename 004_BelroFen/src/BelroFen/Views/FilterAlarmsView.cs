@@ -1,4 +1,5 @@
 using SellaNor.WebAPI.Basic.Enums;
+using Severity = SellaNor.WebAPI.Basic.Enums.Severity;
 using BelroFen.Controls;
 using BelroFen.Helpers;
 using BelroFen.Managers;

@@ -3,13 +3,11 @@ using SellaNor.Enums;
 using SellaNor.WebAPI.Basic;
 using BelroFen.Controls;
 using BelroFen.Helpers;
-using BelroFen.Helpers.Supports;
 using BelroFen.Managers;
 using BelroFen.Models;
 using BelroFen.Platform;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;
-using BelroFen.Validations;
 using BelroFen.ViewModels;
 using Plugin.Connectivity;
 using SMFramework.Extensions;
@@ -23,8 +21,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;
 using SMFramework.Views;
-using BelroFen.Helpers.Supports.Messages;
-using BelroFen.Services.WebApi;
 
 namespace BelroFen.Views
 {

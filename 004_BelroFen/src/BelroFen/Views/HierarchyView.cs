@@ -363,7 +363,7 @@ namespace BelroFen.Views
                 var item = ViewModel.Hierarchies[e.ItemIndex];
                 // Only assets that are real hierarchy leaves can be swiped; for any other entry
                 // the swipe is cancelled before the details template is revealed.
-                if (item.IdTipoAgrupacionEnum != IdTipoAgrupacionEnum.Activo || !item.isRealHierarchyLeafAsset)
+                if (item.IdTipoAgrupacionEnum != NodeType.Leaf_type_Asset || !item.isRealHierarchyLeafAsset)
                 {
                     e.Cancel = true;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using BelroFen.Controls;
 using BelroFen.Helpers;
-using BelroFen.Infrastructure;
 using BelroFen.Platform;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;

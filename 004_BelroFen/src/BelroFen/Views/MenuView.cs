@@ -10,8 +10,6 @@ using Xamarin.Forms;
 using BelroFen.Platform;
 using SMFramework.Interfaces;
 using System.IO;
-using BelroFen.Helpers.SellaNorDataIdentifier;
-using BelroFen.Items;
 using FFImageLoading.Forms;
 
 namespace BelroFen.Views
@@ -19,7 +17,7 @@ namespace BelroFen.Views
     public class MenuView : BaseMenuView
     {
         private IAppSettings _appSettings;
-        private readonly MenuOptionItem settingsOption = MenuOptionItem.Init<ExternalSettingsVM>(Resources.AppResources.Settings);
+        private readonly MenuOptionItem settingsOption = MenuOptionItem.Init<ExternalSettingsVM>(BelroFen.Resources.AppResources.Settings);
         
         private string automationIDLogo = "imagen_Logo";
 

@@ -161,7 +161,7 @@ namespace BelroFen.Views
             };
 
             buttonDeleteFilter.IsVisible = false;
-            buttonDeleteFilter.AttachTapHandler(ButtonDeleteFilterClick);
+            buttonDeleteFilter.AttachTapHandler(1, ButtonDeleteFilterClick);
 
 
 			Label labelFrom = new Label() { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), Text = AppResources.From, TextColor = Colors.Grey4c, StyleId = _appSettings.StyleIdLight};

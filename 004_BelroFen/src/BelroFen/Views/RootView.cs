@@ -66,7 +66,7 @@ namespace BelroFen.Views
                 // && binds tighter than ||: navigation happens when the option is not selected, or
                 // when it is a section other than hierarchy, scan or settings. Selecting one of
                 // those three again does nothing.
-                if (!option.IsSelected || !option.Title.Equals(Resources.AppResources.MenuHierarchy) && !option.Title.Equals(Resources.AppResources.Scan) && !option.Title.Equals(Resources.AppResources.MenuSettings))
+                if (!option.IsSelected || !option.Title.Equals(BelroFen.Resources.AppResources.MenuHierarchy) && !option.Title.Equals(BelroFen.Resources.AppResources.Scan) && !option.Title.Equals(BelroFen.Resources.AppResources.MenuSettings))
                 {
                     base.NavigateTo(option);
                 }

@@ -9,7 +9,6 @@ using BelroFen.Converters;
 using BelroFen.ViewModels;
 using BelroFen.Managers;
 using BelroFen.Controls;
-using BelroFen.Plugins;
 using BelroFen.Platform;
 using BelroFen.Services.Settings;
 

@@ -14,8 +14,7 @@ using Syncfusion.Data.Extensions;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;
 using BelroFen.Helpers;
-using BelroFen.Styles;
-using BelroFen.Helpers.SellaNorDataIdentifier;
+using SellaNor.Enums;
 
 namespace BelroFen.Views
 {
@@ -283,7 +282,7 @@ namespace BelroFen.Views
                 // digital or string, and when it is not already among the signals carried over
                 // from alarms. When nothing applies, the color stays as it was.
                 if (forceToChangeColor || (cont_signals_selected < SignalsVM.MAXIMUM_SIGNALS                       //Comprueba que no se ha alcanzado el máximo de seleccionadas
-                            && (s.signal.TipoPunto == (int)SellaNorSignalTypes.Analogica || s.signal.TipoPunto == (int)SellaNorSignalTypes.Digital || s.signal.TipoPunto == (int)SellaNorSignalTypes.Cadena)     //Comprueba que no son directorios ni carpeta, solo analógicas, digitales y cadenas
+                            && (s.signal.TipoPunto == (int)TipoPunto.Analogic || s.signal.TipoPunto == (int)TipoPunto.Digital || s.signal.TipoPunto == (int)TipoPunto.String)     //Comprueba que no son directorios ni carpeta, solo analógicas, digitales y cadenas
                             && (SearchVM.SignalsPreviouslySelectedAlarms == null || SearchVM.SignalsPreviouslySelectedAlarms.Count == 0 || !SearchVM.IsOnSignals(SearchVM.SignalsPreviouslySelectedAlarms, s.signal))))
                 {
                     s.SelectionColor = Colors.MainColor;

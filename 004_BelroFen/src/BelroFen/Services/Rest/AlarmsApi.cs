@@ -5,11 +5,11 @@ using System.Net.Http.Headers;
 using BelroFen.Helpers;
 using Xamarin.Forms;
 using BelroFen.Platform;
-using BelroFen.Services.Navigation;
 using Newtonsoft.Json;
 using BelroFen.Models;
 using System.Threading.Tasks;
 using SellaNor.WebAPI.Basic.Enums;
+using Severity = SellaNor.WebAPI.Basic.Enums.Severity;
 
 namespace BelroFen.Services.Rest
 {

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using BelroFen.Controls;
 using Xamarin.Forms;
 using BelroFen.Platform;
-using BelroFen.Services.Navigation;
 using BelroFen.Services.Settings;
 
 namespace BelroFen.Services.Rest

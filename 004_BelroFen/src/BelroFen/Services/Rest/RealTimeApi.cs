@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Xamarin.Forms;
 using BelroFen.Platform;
-using BelroFen.Services.Navigation;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 
