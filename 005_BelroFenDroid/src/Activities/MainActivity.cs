@@ -25,7 +25,6 @@ using DataMarkerSample.Droid;
 
 using XLabs.Ioc;
 using XLabs.Platform.Device;
-using XLabs.Platform.Services.Media;
 using XLabs.Serialization;
 
 using ZXing.Net.Mobile.Forms.Android;
@@ -107,10 +106,13 @@ namespace BelroFen.Droid.Activities
                     //UserDialogs
                     UserDialogs.Init(this);
 
+                    //CurrentActivity
+                    Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, bundle);
+
                     // These libraries need Forms set up first, so they run after Forms.Init.
                     SMFramework.Droid.SMF.Init();
 
-                    var r = FFImageLoading.Forms.Droid.CachedImageRenderer.Init(true);
+                    FFImageLoading.Forms.Droid.CachedImageRenderer.Init(true);
 
                     app = AppInitializer.Instance.Application as SellaNorApp;
 

@@ -1,5 +1,4 @@
 using System;
-using PCLStorage;
 using BelroFen.Droid.Helpers;
 using BelroFen.Droid.Activities;
 using BelroFen.Platform;
@@ -30,6 +29,8 @@ using Refit;
 using BelroFen.Helpers;
 using Plugin.Connectivity;
 using Android;
+
+[assembly: Xamarin.Forms.Dependency(typeof(BelroFen.Droid.Platform.AndroidFeatures))]
 
 namespace BelroFen.Droid.Platform
 {

@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BelroFen.Droid.Platform.DownloadService))]
+
 namespace BelroFen.Droid.Platform
 {
     public class DownloadService : IDownloadService

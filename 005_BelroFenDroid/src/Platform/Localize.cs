@@ -8,6 +8,8 @@ using BelroFen.Services.Settings;
 using Syncfusion.RangeNavigator.XForms;
 using AndroidApp = Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BelroFen.Droid.Platform.Localize))]
+
 namespace BelroFen.Droid.Platform
 {
 	public class Localize : ILocalize

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using BelroFen.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BelroFen.Droid.Platform.SaveAndLoad))]
+
 namespace BelroFen.Droid.Platform
 {
     class SaveAndLoad : ISaveAndLoad

@@ -3,6 +3,8 @@ using Android.Graphics;
 using Syncfusion.SfAutoComplete.XForms.Droid;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BelroFen.Controls.AutoCompleteRounded), typeof(BelroFen.Droid.Renderers.AutoCompleteRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     public class AutoCompleteRenderer : SfAutoCompleteRenderer

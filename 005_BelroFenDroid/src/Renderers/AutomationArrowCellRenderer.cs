@@ -4,6 +4,8 @@ using Android.Views;
 using Android.Content;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BelroFen.Controls.AutomationArrowCell), typeof(BelroFen.Droid.Renderers.AutomationArrowCellRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
 	internal class AutomationArrowCellRenderer : ViewCellRenderer

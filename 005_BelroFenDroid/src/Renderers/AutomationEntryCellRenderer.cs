@@ -4,6 +4,8 @@ using Android.Views;
 using Android.Content;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.EntryCell), typeof(BelroFen.Droid.Renderers.AutomationEntryCellRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
 	internal class AutomationEntryCellRenderer : EntryCellRenderer

@@ -4,6 +4,8 @@ using Android.Views;
 using Android.Content;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.SwitchCell), typeof(BelroFen.Droid.Renderers.AutomationSwitchCellRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
 	internal class AutomationSwitchCellRenderer : SwitchCellRenderer

@@ -4,6 +4,8 @@ using Android.Views;
 using Android.Content;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TextCell), typeof(BelroFen.Droid.Renderers.AutomationTextCellRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     public class AutomationTextCellRenderer : TextCellRenderer

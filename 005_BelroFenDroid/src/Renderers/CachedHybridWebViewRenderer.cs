@@ -14,6 +14,8 @@ using Xamarin.Forms.Platform.Android;
 
 using XLabs.Ioc;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BelroFen.Controls.CachedHybridWebView), typeof(BelroFen.Droid.Renderers.HybridWebViewCacheRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

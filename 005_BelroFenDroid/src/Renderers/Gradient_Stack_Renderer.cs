@@ -6,6 +6,8 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BelroFen.Controls.Gradient_Stack), typeof(BelroFen.Droid.Renderers.Gradient_Stack_Renderer))]
+
 namespace BelroFen.Droid.Renderers
 {
 	public class Gradient_Stack_Renderer : VisualElementRenderer<StackLayout>

@@ -9,6 +9,8 @@ using Xamarin.Forms.Platform.Android;
 
 using BelroFen.Controls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BelroFen.Controls.SfChartExt), typeof(BelroFen.Droid.Renderers.MyChartRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

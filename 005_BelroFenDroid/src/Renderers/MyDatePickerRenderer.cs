@@ -6,6 +6,8 @@ using Android.Graphics;
 
 using BelroFen.Services.Settings;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(BelroFen.Droid.Renderers.MyDatePickerRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

@@ -7,6 +7,8 @@ using Android.Widget;
 
 using BelroFen.Services.Settings;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Label), typeof(BelroFen.Droid.Renderers.MyLabelRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using BelroFen.Services.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(BelroFen.Droid.Renderers.MyPickerRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     public class MyPickerRenderer : PickerRenderer

@@ -4,6 +4,8 @@ using Xamarin.Forms.Platform.Android;
 using Context = Android.Content.Context;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TableView), typeof(BelroFen.Droid.Renderers.CustomTableViewRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Android.Graphics;
 
 using BelroFen.Services.Settings;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BelroFen.Controls.MyTimePicker), typeof(BelroFen.Droid.Renderers.MyTimePickerRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

@@ -2,6 +2,8 @@ using Android.Support.V4.App;
 
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(BelroFen.Droid.Renderers.NavigationPageRendererTransitions))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

@@ -14,6 +14,8 @@ using SMFramework.Controls;
 using BelroFen.Services.Settings;
 using Android.Widget;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SMFramework.Controls.SMEntry), typeof(BelroFen.Droid.Renderers.SMEntryRenderer))]
+
 namespace BelroFen.Droid.Renderers
 {
     /// <summary>

@@ -14,6 +14,9 @@ namespace Xamarin.Forms
 
         public static Context Context { get; private set; }
 
+        /// <summary>Raised when a native view is made for a Forms view; no native views are made here.</summary>
+        public static event EventHandler<ViewInitializedEventArgs> ViewInitialized;
+
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;

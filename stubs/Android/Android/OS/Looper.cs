@@ -13,12 +13,19 @@ namespace Android.OS
 
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread thread;
+        volatile bool running;
 
         public static Looper MainLooper => mainLooper.Value;
 
         public Thread Thread => thread;
 
         public bool IsCurrentThread => Thread.CurrentThread == thread;
+
+        /// <summary>Raised on the looper's thread each time it has run all the work posted so far.</summary>
+        public event Action Idle;
+
+        /// <summary>Whether no work is running or waiting.</summary>
+        public bool IsIdle => queue.Count == 0 && !running;
 
         Looper(string name)
         {
@@ -33,15 +40,21 @@ namespace Android.OS
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var action in queue.GetConsumingEnumerable())
             {
+                running = true;
                 try
                 {
                     action();
+                    if (queue.Count == 0)
+                    {
+                        Idle?.Invoke();
+                    }
                 }
                 catch (Exception ex)
                 {
                     // Android would end the process here; the stand-in reports it and goes on.
                     Console.Error.WriteLine("Unhandled exception on the main thread: " + ex);
                 }
+                running = false;
             }
         }
 

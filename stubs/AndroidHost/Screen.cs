@@ -1,0 +1,384 @@
+// The device's screen, as text: the app's pages (title, toolbar, the visible views' texts, entries,
+// switches, pickers, list rows), the open dialog, toasts and the status bar's notifications. What
+// the user can touch is numbered; each number keeps the touches that the element takes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Toast = Android.Widget.Toast;
+using Firebase.Messaging;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Application = Xamarin.Forms.Application;
+
+namespace AndroidHost
+{
+    /// <summary>Something on the screen that the user can touch, and the touches it takes.</summary>
+    sealed class Target
+    {
+        public string Text;
+        public Action Tap;
+        public Action<string> Type;
+        public Action Toggle;
+        public Action<string> Pick;
+        public Action<bool> Swipe;
+    }
+
+    sealed class Screen
+    {
+        readonly List<Target> targets = new List<Target>();
+        readonly StringBuilder text = new StringBuilder();
+
+        public IReadOnlyList<Target> Targets => targets;
+
+        public IReadOnlyList<AlertDialog> Dialogs { get; private set; }
+
+        /// <summary>Whether the app shows that it is working (a busy page or a running indicator).</summary>
+        public bool Loading { get; private set; }
+
+        public override string ToString() => text.ToString();
+
+        /// <summary>Reads the screen, on the main thread; toasts are gone once shown.</summary>
+        public static Screen Capture(bool show)
+        {
+            var screen = new Screen();
+            screen.Build(show);
+            return screen;
+        }
+
+        void Line(int depth, string line) => text.Append(' ', depth * 2).AppendLine(line);
+
+        Target Add(int depth, string line, Target target)
+        {
+            targets.Add(target);
+            target.Text = line;
+            Line(depth, "[" + targets.Count + "] " + line);
+            return target;
+        }
+
+        void Build(bool show)
+        {
+            var app = Application.Current;
+            if (ActivityThread.Current == null || app == null)
+            {
+                Line(0, "(home screen)");
+            }
+            else if (ActivityThread.InBackground)
+            {
+                Line(0, "(home screen; the app runs in the background)");
+            }
+            else
+            {
+                BuildPages(app);
+            }
+            Dialogs = AlertDialog.Showing;
+            foreach (var dialog in Dialogs)
+            {
+                Line(0, "+-- " + dialog.Title);
+                if (!string.IsNullOrEmpty(dialog.Message))
+                {
+                    Line(0, "|   " + dialog.Message);
+                }
+                if (dialog.HasTextField)
+                {
+                    Line(0, "|   text: " + dialog.Text);
+                }
+                Line(0, "+-- answer: " + string.Join(" | ", dialog.Buttons));
+            }
+            foreach (var toast in show ? Toast.TakeShown() : new string[0])
+            {
+                Line(0, "(toast) " + toast);
+            }
+            foreach (var posted in NotificationManager.Posted)
+            {
+                Line(0, "(notification " + posted.Key + ") " + posted.Value.Title + ": " + posted.Value.Text);
+            }
+            lock (FirebaseMessaging.Instance.Topics)
+            {
+                if (FirebaseMessaging.Instance.Topics.Count > 0)
+                {
+                    Line(0, "(push topics: " + string.Join(", ", FirebaseMessaging.Instance.Topics) + ")");
+                }
+            }
+        }
+
+        void BuildPages(Application app)
+        {
+            var pages = Platform.OnScreen(app);
+            var page = pages.LastOrDefault();
+            if (page == null)
+            {
+                Line(0, "(blank)");
+                return;
+            }
+            Loading = pages.Any(p => p.IsBusy);
+            Line(0, "== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + (Loading ? " (busy)" : "") + " ==");
+            var flyout = pages.OfType<FlyoutPage>().LastOrDefault();
+            if (flyout != null)
+            {
+                Add(0, "(menu " + (flyout.IsPresented ? "open" : "closed") + ")", new Target { Tap = () => flyout.IsPresented = !flyout.IsPresented });
+            }
+            foreach (var item in pages.SelectMany(p => p.ToolbarItems).Distinct())
+            {
+                var controller = (IMenuItemController)item;
+                Add(0, "(toolbar) " + (string.IsNullOrEmpty(item.Text) ? item.IconImageSource?.ToString() : item.Text), new Target { Tap = controller.Activate });
+            }
+            foreach (var tabbed in pages.OfType<TabbedPage>())
+            {
+                foreach (var tab in tabbed.Children)
+                {
+                    Add(0, "(tab) " + tab.Title + (tab == tabbed.CurrentPage ? " *" : ""), new Target { Tap = () => tabbed.CurrentPage = tab });
+                }
+            }
+            Line(0, "");
+            Walk(flyout != null && flyout.IsPresented ? flyout.Flyout : page, 0, false);
+        }
+
+        /// <summary>
+        /// Shows an element and what is inside it. Inside a row or another touchable container
+        /// (quiet), the labels are already in the container's line and are not repeated.
+        /// </summary>
+        void Walk(Element element, int depth, bool quiet)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            switch (element)
+            {
+                case ContentPage contentPage:
+                    Walk(contentPage.Content, depth, quiet);
+                    return;
+                case Page _:
+                    return;
+                case Label label:
+                    var labelText = label.FormattedText?.ToString() ?? label.Text;
+                    if (Tappable(label) && !string.IsNullOrWhiteSpace(labelText))
+                    {
+                        Add(depth, labelText, new Target { Tap = () => Tap(label) });
+                    }
+                    else if (!quiet && !string.IsNullOrWhiteSpace(labelText))
+                    {
+                        Line(depth, labelText);
+                    }
+                    return;
+                case Button button:
+                    Add(depth, "[" + (button.Text ?? button.ImageSource?.ToString()) + "]" + (button.IsEnabled ? "" : " (disabled)"), new Target { Tap = button.SendClicked });
+                    return;
+                case ImageButton imageButton:
+                    Add(depth, "[" + imageButton.Source + "]", new Target { Tap = imageButton.SendClicked });
+                    return;
+                case Entry entry:
+                    Add(depth, "entry " + entry.Placeholder + ": " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text),
+                        new Target { Type = value => { entry.Text = value; entry.SendCompleted(); } });
+                    return;
+                case Editor editor:
+                    Add(depth, "editor " + editor.Placeholder + ": " + editor.Text, new Target { Type = value => { editor.Text = value; editor.SendCompleted(); } });
+                    return;
+                case SearchBar search:
+                    Add(depth, "search " + search.Placeholder + ": " + search.Text, new Target { Type = value => { search.Text = value; search.OnSearchButtonPressed(); } });
+                    return;
+                case Switch toggle:
+                    Add(depth, "switch " + (toggle.IsToggled ? "on" : "off"), new Target { Toggle = () => toggle.IsToggled = !toggle.IsToggled });
+                    return;
+                case CheckBox check:
+                    Add(depth, "check " + (check.IsChecked ? "[x]" : "[ ]"), new Target { Toggle = () => check.IsChecked = !check.IsChecked });
+                    return;
+                case Picker picker:
+                    Add(depth, "picker " + picker.Title + ": " + picker.SelectedItem + " {" + string.Join(" | ", picker.Items) + "}",
+                        new Target { Pick = value => picker.SelectedIndex = Index(picker.Items, value) });
+                    return;
+                case DatePicker date:
+                    Add(depth, "date: " + date.Date.ToString("yyyy-MM-dd"), new Target { Pick = value => date.Date = DateTime.Parse(value) });
+                    return;
+                case TimePicker time:
+                    Add(depth, "time: " + time.Time.ToString(@"hh\:mm"), new Target { Pick = value => time.Time = TimeSpan.Parse(value) });
+                    return;
+                case Slider slider:
+                    Add(depth, "slider " + slider.Minimum + ".." + slider.Maximum + ": " + slider.Value, new Target { Pick = value => slider.Value = double.Parse(value) });
+                    return;
+                case ActivityIndicator indicator:
+                    if (indicator.IsRunning)
+                    {
+                        Loading = true;
+                        Line(depth, "(loading...)");
+                    }
+                    return;
+                case WebView web:
+                    Line(depth, "(web page " + ((web.Source as UrlWebViewSource)?.Url ?? "") + ")");
+                    return;
+                case Image image:
+                    if (Tappable(image))
+                    {
+                        Add(depth, "[image " + image.Source + "]", new Target { Tap = () => Tap(image) });
+                    }
+                    return;
+                case ListView list:
+                    if (list.IsPullToRefreshEnabled && list.RefreshAllowed && !list.IsRefreshing)
+                    {
+                        Add(depth, "(pull to refresh)", new Target { Tap = list.BeginRefresh });
+                    }
+                    Rows(list, depth);
+                    return;
+                case RefreshView refresh:
+                    if (refresh.IsEnabled && !refresh.IsRefreshing)
+                    {
+                        Add(depth, "(pull to refresh)", new Target { Tap = () => refresh.IsRefreshing = true });
+                    }
+                    break;
+                case ItemsView items:
+                    Rows(items.ItemsSource, items.ItemTemplate, depth, item => () => (items as SelectableItemsView).SelectedItem = item);
+                    return;
+                case TableView table:
+                    Rows(table, depth);
+                    return;
+            }
+            if (element is View view && Tappable(view))
+            {
+                Add(depth, Texts(view), new Target { Tap = () => Tap(view) });
+                quiet = true;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                Walk(child, depth, quiet);
+            }
+        }
+
+        static int Index(IList<string> items, string value)
+        {
+            int index = items.IndexOf(items.FirstOrDefault(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase)));
+            return index >= 0 ? index : int.Parse(value) - 1;
+        }
+
+        static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+        static void Tap(View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+            {
+                tap.SendTapped(view);
+            }
+        }
+
+        /// <summary>The texts of the labels inside an element, as one line.</summary>
+        static string Texts(Element element)
+        {
+            var texts = new List<string>();
+            void Collect(Element e)
+            {
+                if (e is VisualElement v && !v.IsVisible)
+                {
+                    return;
+                }
+                if (e is Label label && !string.IsNullOrWhiteSpace(label.FormattedText?.ToString() ?? label.Text))
+                {
+                    texts.Add((label.FormattedText?.ToString() ?? label.Text).Trim());
+                }
+                foreach (var child in ((IElementController)e).LogicalChildren)
+                {
+                    Collect(child);
+                }
+            }
+            Collect(element);
+            return texts.Count > 0 ? string.Join(" | ", texts) : element.GetType().Name;
+        }
+
+        void Rows(ListView list, int depth)
+        {
+            if (list.Header is View header)
+            {
+                Walk(header, depth, false);
+            }
+            var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (int g = 0; g < cells.Count; g++)
+                {
+                    Line(depth, "-- " + list.GetDisplayTextFromGroup(cells.GetGroup(g).BindingContext));
+                    var group = cells.GetGroup(g);
+                    for (int i = 0; i < group.Count; i++)
+                    {
+                        int groupIndex = g, index = i;
+                        Row(group[i], depth, () => list.NotifyRowTapped(groupIndex, index, group[index]));
+                    }
+                }
+            }
+            else
+            {
+                for (int i = 0; i < cells.Count; i++)
+                {
+                    int index = i;
+                    Row(cells[i], depth, () => list.NotifyRowTapped(index, cells[index]));
+                }
+            }
+            if (list.Footer is View footer)
+            {
+                Walk(footer, depth, false);
+            }
+        }
+
+        void Rows(TableView table, int depth)
+        {
+            var model = ((ITableViewController)table).Model;
+            for (int s = 0; s < model.GetSectionCount(); s++)
+            {
+                Line(depth, "-- " + model.GetSectionTitle(s));
+                for (int r = 0; r < model.GetRowCount(s); r++)
+                {
+                    int section = s, row = r;
+                    Row((Cell)model.GetItem(s, r), depth, () => model.RowSelected(section, row));
+                }
+            }
+        }
+
+        void Rows(IEnumerable items, DataTemplate template, int depth, Func<object, Action> tap)
+        {
+            foreach (var item in items?.Cast<object>() ?? Enumerable.Empty<object>())
+            {
+                var content = (template is DataTemplateSelector selector ? selector.SelectTemplate(item, null) : template)?.CreateContent();
+                if (content is Cell cell)
+                {
+                    cell.BindingContext = item;
+                    Row(cell, depth, tap(item));
+                }
+                else if (content is View view)
+                {
+                    view.BindingContext = item;
+                    Add(depth, "row: " + Texts(view), new Target { Tap = tap(item) });
+                    Walk(view, depth + 1, true);
+                }
+                else
+                {
+                    Add(depth, "row: " + item, new Target { Tap = tap(item) });
+                }
+            }
+        }
+
+        void Row(Cell cell, int depth, Action tap)
+        {
+            if (cell is ViewCell viewCell && viewCell.View != null)
+            {
+                if (!viewCell.View.IsVisible)
+                {
+                    return;
+                }
+                Add(depth, "row: " + Texts(viewCell.View), new Target { Tap = tap });
+                Walk(viewCell.View, depth + 1, true);
+            }
+            else if (cell is SwitchCell switchCell)
+            {
+                Add(depth, "row: " + switchCell.Text + ": " + (switchCell.On ? "on" : "off"), new Target { Tap = tap, Toggle = () => switchCell.On = !switchCell.On });
+            }
+            else if (cell is EntryCell entryCell)
+            {
+                Add(depth, "row: " + entryCell.Label + ": " + entryCell.Text, new Target { Tap = tap, Type = value => { entryCell.Text = value; entryCell.SendCompleted(); } });
+            }
+            else if (cell is TextCell textCell)
+            {
+                Add(depth, "row: " + textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " - " + textCell.Detail), new Target { Tap = tap });
+            }
+        }
+    }
+}
