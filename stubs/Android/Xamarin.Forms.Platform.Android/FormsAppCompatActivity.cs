@@ -19,7 +19,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Application.SetCurrentApplication(application);
-            platform?.Dispose();
             platform = new Platform(application);
         }
 

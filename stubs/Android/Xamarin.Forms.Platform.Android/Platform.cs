@@ -17,11 +17,15 @@ namespace Xamarin.Forms.Platform.Android
 {
     public sealed class Platform : IDisposable
     {
+        static Platform current;
         readonly Application application;
         IReadOnlyList<Page> shown = new Page[0];
 
         internal Platform(Application application)
         {
+            // One screen: a platform from an activity of an ended process gives way.
+            current?.Dispose();
+            current = this;
             this.application = application;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
                 new AlertDialog(args.Title, args.Message, new[] { args.Cancel, args.Accept },

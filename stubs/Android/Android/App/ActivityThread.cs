@@ -51,7 +51,13 @@ namespace Android.App
             Looper.MainLooper.Post(() => ((Service)Activator.CreateInstance(type)).Start(intent));
         }
 
-        public static void EndProcess(string reason) => Ended?.Invoke(null, reason);
+        /// <summary>The process ends: its activities are gone with it, without any more callbacks.</summary>
+        internal static void EndProcess(string reason)
+        {
+            activities.Clear();
+            InBackground = false;
+            Ended?.Invoke(null, reason);
+        }
 
         internal static void Finish(Activity activity)
         {
@@ -73,7 +79,7 @@ namespace Android.App
                 {
                     if (Current == null)
                     {
-                        EndProcess("the app closed its last activity");
+                        Ended?.Invoke(null, "the app closed its last activity");
                     }
                 });
             }
