@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using Autofac;
+using BelroFen.Models;
+using BelroFen.Resources;
 using FluentValidation;
 using SMFramework;
 using SMFramework.Bootstrapping;
+using SMFramework.Database;
 using SMFramework.Factory;
 using SMFramework.Navigation;
+using SMFramework.Repositories;
 using SMFramework.Validators;
 using SMFramework.ViewModels;
 using SMFramework.Views;
@@ -137,6 +142,24 @@ namespace BelroFen.Tests
             vm.ForceCounter(1);
 
             Assert.Equal(new[] { "Counter", "Counter" }, changes);
+        }
+
+        [Fact]
+        public async Task RepositoryRoundTripsAModelThroughSQLite()
+        {
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory().FullName);
+            var database = new SQLiteDatabase();
+            database.GetConnection(AppResources.DatabaseName).CreateTable<RealTimeValue>();
+            IRealTimeRepository repository = new RealTimeRepository(database);
+
+            await repository.InsertAsync(new RealTimeValue { TAG = "PT-101", FormattedValue = "12.5 bar", Moment = new DateTime(2024, 5, 1, 8, 30, 0) });
+
+            RealTimeValue stored = await repository.FindAsync("PT-101");
+            Assert.Equal("12.5 bar", stored.FormattedValue);
+            Assert.Equal(new DateTime(2024, 5, 1, 8, 30, 0), stored.Moment);
+            Assert.Equal(1, repository.ExecuteScalar<int>("SELECT COUNT(*) FROM RealTimeValue", 1));
+            repository.DeleteRecords();
+            Assert.Null(await repository.FindAsync("PT-101"));
         }
 
         class ServerRule : AbstractValidator<string>
