@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ElementList;
 using SellaNor.Enums;
 using BelroFen.Managers;
 using BelroFen.Models;

@@ -369,10 +369,10 @@ namespace BelroFen.Views
             timer = new Timer(time, "", TIMEOUT_LOADING_DOCUMENT, 0);
 
             var activityIndicator = new ActivityIndicator { Color = Colors.MainColor };
-            activityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(SellaNorBaseViewModel.IsRunningActivity));
+            activityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(DocumentVM.IsRunningActivity));
 
             var activityIndicatorStack = new StackLayout { Padding = new Thickness(0, 30, 0, 0), Children = { activityIndicator } };
-            activityIndicatorStack.SetBinding(VisualElement.IsVisibleProperty, nameof(SellaNorBaseViewModel.IsRunningActivity));
+            activityIndicatorStack.SetBinding(VisualElement.IsVisibleProperty, nameof(DocumentVM.IsRunningActivity));
 
             comboBox = new SfPicker()
             {
