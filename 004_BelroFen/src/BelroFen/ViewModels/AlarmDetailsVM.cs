@@ -4,11 +4,9 @@ using BelroFen.Services.Settings;
 using Autofac;
 using Humanizer;
 using BelroFen.Controls;
-using BelroFen.GraphForms;
 using BelroFen.Helpers;
 using BelroFen.Managers;
 using BelroFen.Platform;
-using BelroFen.States;
 using BelroFen.Views;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -23,7 +21,6 @@ using Xamarin.Forms;
 using static Syncfusion.SfChart.XForms.ChartSeries;
 using SellaNor.WebAPI.Basic;
 using SellaNor.WebAPI.Basic.DTOs.Graphs;
-using SellaNor.WebAPI.Basic.DTOs.Points;
 using SellaNor.Enums;
 
 namespace BelroFen.ViewModels

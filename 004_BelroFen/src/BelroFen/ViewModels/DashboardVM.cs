@@ -11,8 +11,6 @@ using BelroFen.Views;
 using Refit;
 using BelroFen.Platform;
 using System.Net;
-using BelroFen.Exceptions;
-using SMFramework.Graphs;
 using System.Collections.Generic;
 using Xamarin.Auth;
 using FFImageLoading.Helpers.Exif;
@@ -26,10 +24,6 @@ using Timer = BelroFen.Helpers.Timer;
 using TimerCallback = BelroFen.Helpers.TimerCallback;
 using System.Linq;
 using RefractoredControls.Pages.PullToRefreshLayout;
-using BelroFen.Providers;
-using BelroFen.Providers.Framework;
-using SMFramework.Providers.Base;
-using SellaNor.Consts.States;
 
 
 namespace BelroFen.ViewModels

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Humanizer;
 using BelroFen.Controls;
 using BelroFen.Helpers;
-using BelroFen.Helpers.Converters;
 using BelroFen.Managers;
 using BelroFen.Models;
 using BelroFen.Platform;
@@ -18,11 +17,9 @@ using BelroFen.Services.Rest;
 using BelroFen.Services.Settings;
 using SellaNor.Enums;
 using Refit;
-using SMFramework.Helpers;
 using SMFramework.Styles;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
-using ErrorConverter = SMFramework.Helpers.Converters.ErrorConverter;
 
 namespace BelroFen.ViewModels
 {
