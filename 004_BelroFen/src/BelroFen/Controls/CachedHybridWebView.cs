@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using XLabs.Platform.Services.Media;
 using Newtonsoft.Json;
     using BelroFen.Helpers;
     using BelroFen.Platform;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using XLabs.Platform.Services.Media;
 using Newtonsoft.Json;
     using BelroFen.Helpers;
 

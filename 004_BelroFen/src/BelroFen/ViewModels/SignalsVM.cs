@@ -32,7 +32,6 @@ using BelroFen.Behaviours;
 using SMFramework.Behaviours.ListView;
 using SMFramework.Styles;
 using BelroFen.Controls.Picker;
-using SQLiteNetExtensions.ChangeTracking;
 using Plugin.Connectivity;
 using Acr.UserDialogs;
 using SMFramework.Web;

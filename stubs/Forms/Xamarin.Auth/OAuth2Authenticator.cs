@@ -1,0 +1,106 @@
+// Stand-in for Xamarin.Auth 1.x (OAuth2Authenticator, Account, AccountStore, WebAuthenticator, the
+// event args, and Presenters.OAuthLoginPresenter): a sign-in service, not rebuilt. Login opens no
+// browser; OnPageLoading takes the redirect the device hands back: an access_token in it completes
+// the sign-in with an Account holding the redirect's parameters, an error raises Error, anything
+// else completes unauthenticated.
+using System;
+using System.Collections.Generic;
+using System.Net;
+
+namespace Xamarin.Auth
+{
+    public class Account
+    {
+        public Account(IDictionary<string, string> properties)
+        {
+            Properties = new Dictionary<string, string>(properties);
+        }
+
+        public Dictionary<string, string> Properties { get; private set; }
+    }
+
+    public class AccountStore
+    {
+        public static AccountStore Create() => new AccountStore();
+    }
+
+    public static class WebAuthenticator
+    {
+        /// <summary>No browser, so no cookies to clear.</summary>
+        public static void ClearCookies()
+        {
+        }
+    }
+
+    public class AuthenticatorCompletedEventArgs : EventArgs
+    {
+        public AuthenticatorCompletedEventArgs(Account account)
+        {
+            Account = account;
+        }
+
+        public Account Account { get; private set; }
+
+        public bool IsAuthenticated => Account != null;
+    }
+
+    public class AuthenticatorErrorEventArgs : EventArgs
+    {
+        public AuthenticatorErrorEventArgs(string message)
+        {
+            Message = message;
+        }
+
+        public string Message { get; private set; }
+    }
+
+    public class OAuth2Authenticator
+    {
+        public OAuth2Authenticator(string clientId, string clientSecret, string scope, Uri authorizeUrl, Uri redirectUrl, Uri accessTokenUrl)
+        {
+            ClientId = clientId;
+            AuthorizeUrl = authorizeUrl;
+            RedirectUrl = redirectUrl;
+            AccessTokenUrl = accessTokenUrl;
+        }
+
+        public event EventHandler<AuthenticatorCompletedEventArgs> Completed;
+        public event EventHandler<AuthenticatorErrorEventArgs> Error;
+
+        public string ClientId { get; private set; }
+        public Uri AuthorizeUrl { get; private set; }
+        public Uri RedirectUrl { get; private set; }
+        public Uri AccessTokenUrl { get; private set; }
+        public bool ShowErrors { get; set; }
+        public bool ClearCookiesBeforeLogin { get; set; }
+
+        public void OnPageLoading(Uri url)
+        {
+            var parameters = new Dictionary<string, string>();
+            foreach (string part in (url.Query.TrimStart('?') + "&" + url.Fragment.TrimStart('#')).Split('&'))
+            {
+                int eq = part.IndexOf('=');
+                if (eq > 0)
+                    parameters[WebUtility.UrlDecode(part.Substring(0, eq))] = WebUtility.UrlDecode(part.Substring(eq + 1));
+            }
+            if (parameters.ContainsKey("error"))
+                Error?.Invoke(this, new AuthenticatorErrorEventArgs(parameters["error"]));
+            else
+                Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(parameters.ContainsKey("access_token") ? new Account(parameters) : null));
+        }
+    }
+}
+
+namespace Xamarin.Auth.Presenters
+{
+    public class OAuthLoginPresenter
+    {
+        /// <summary>The authenticator whose sign-in page would show now.</summary>
+        public static Xamarin.Auth.OAuth2Authenticator Presented { get; private set; }
+
+        public void Login(Xamarin.Auth.OAuth2Authenticator authenticator)
+        {
+            Presented = authenticator;
+        }
+    }
+}
