@@ -1,31 +1,13 @@
 // Stand-in for MR.Gestures (commercial, 1.x/2.x): the Xamarin.Forms views with gesture events and
 // commands the app uses. There is no touch screen: the device stand-in or a test calls RaiseTapped,
 // RaiseLongPressed, RaiseDown or RaiseUp, which raise the view's event and run its bound command. The
-// licence key (Settings.LicenseKey, set by the Android part) is recorded; no key is taken as valid,
-// so the views run as the unlicensed build does, and say so once in the trace log.
+// licence key is the Android part's (MR.Gestures.Android.Settings), which runs them unlicensed.
 using System;
-using System.Diagnostics;
 using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace MR.Gestures
 {
-    public static class Settings
-    {
-        public static string LicenseKey { get; set; }
-
-        private static bool noticeLogged;
-
-        internal static void CheckLicence()
-        {
-            if (noticeLogged)
-                return;
-            noticeLogged = true;
-            Trace.TraceWarning("MR.Gestures: licence key {0} is not valid; running unlicensed.",
-                LicenseKey == null ? "(none)" : "\"" + LicenseKey + "\"");
-        }
-    }
-
     public class TapEventArgs : EventArgs
     {
     }
@@ -48,7 +30,6 @@ namespace MR.Gestures
 
         internal static void Raise(BindableObject view, BindableProperty command, EventArgs args)
         {
-            Settings.CheckLicence();
             var cmd = (ICommand)view.GetValue(command);
             if (cmd != null && cmd.CanExecute(args))
                 cmd.Execute(args);
@@ -59,11 +40,7 @@ namespace MR.Gestures
     {
         public event EventHandler<TapEventArgs> Tapped;
 
-        public void RaiseTapped()
-        {
-            Settings.CheckLicence();
-            Tapped?.Invoke(this, new TapEventArgs());
-        }
+        public void RaiseTapped() => Tapped?.Invoke(this, new TapEventArgs());
     }
 
     public class StackLayout : Xamarin.Forms.StackLayout

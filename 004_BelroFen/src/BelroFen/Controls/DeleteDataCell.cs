@@ -1,13 +1,11 @@
 using System;
 using Xamarin.Forms;
-using SMFramework.Utils;
 using BelroFen.Services.Settings;
 using BelroFen.Helpers;
 using Acr.UserDialogs;
 using BelroFen.Views;
 using BelroFen.Managers;
 using BelroFen.Models;
-using BelroFen.Enums;
 using SMFramework.Styles;
 
 namespace BelroFen.Controls

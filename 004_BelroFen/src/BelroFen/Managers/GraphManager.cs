@@ -11,14 +11,12 @@ using Refit;
 using BelroFen.Helpers;
 using BelroFen.Services.Rest;
 using BelroFen.Models;
-using BelroFen.Languages;
 using BelroFen.Services.Settings;
 
 using SellaNor.WebAPI.Basic.DTOs.Graphs;
 using SellaNor.Enums;
 
 using SMFramework.Bootstrapping;
-using SMFramework.Validation;
 using BelroFen.Platform;
 using SMFramework.Repositories;
 using SMFramework.Database;

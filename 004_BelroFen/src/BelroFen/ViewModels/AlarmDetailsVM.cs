@@ -4,11 +4,9 @@ using BelroFen.Services.Settings;
 using Autofac;
 using Humanizer;
 using BelroFen.Controls;
-using BelroFen.GraphForms;
 using BelroFen.Helpers;
 using BelroFen.Managers;
 using BelroFen.Platform;
-using BelroFen.States;
 using BelroFen.Views;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -21,12 +19,9 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Xamarin.Forms;
 using static Syncfusion.SfChart.XForms.ChartSeries;
-using static Syncfusion.SfChart.XForms.TooltipSettings;
 using SellaNor.WebAPI.Basic;
 using SellaNor.WebAPI.Basic.DTOs.Graphs;
-using SellaNor.WebAPI.Basic.DTOs.Points;
 using SellaNor.Enums;
-using static Syncfusion.SfChart.XForms.StripLineSettings;
 
 namespace BelroFen.ViewModels
 {

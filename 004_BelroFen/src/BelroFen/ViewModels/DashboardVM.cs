@@ -11,8 +11,6 @@ using BelroFen.Views;
 using Refit;
 using BelroFen.Platform;
 using System.Net;
-using BelroFen.Exceptions;
-using SMFramework.Graphs;
 using System.Collections.Generic;
 using Xamarin.Auth;
 using BelroFen.Services.Settings;
@@ -24,10 +22,6 @@ using System.Threading;
 using Timer = BelroFen.Helpers.Timer;
 using TimerCallback = BelroFen.Helpers.TimerCallback;
 using System.Linq;
-using BelroFen.Providers;
-using BelroFen.Providers.Framework;
-using SMFramework.Providers.Base;
-using SellaNor.Consts.States;
 
 
 namespace BelroFen.ViewModels

@@ -5,6 +5,10 @@ using SMFramework;
 using SMFramework.Styles;
 using Xamarin.Forms;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+using SelectionMode = Syncfusion.ListView.XForms.SelectionMode;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 using Syncfusion.SfPullToRefresh.XForms;
 
 using SellaNor.Enums;
@@ -363,7 +367,7 @@ namespace BelroFen.Views
                 var item = ViewModel.Hierarchies[e.ItemIndex];
                 // Only assets that are real hierarchy leaves can be swiped; for any other entry
                 // the swipe is cancelled before the details template is revealed.
-                if (item.IdTipoAgrupacionEnum != IdTipoAgrupacionEnum.Activo || !item.isRealHierarchyLeafAsset)
+                if (item.IdTipoAgrupacionEnum != NodeType.Leaf_type_Asset || !item.isRealHierarchyLeafAsset)
                 {
                     e.Cancel = true;
                 }

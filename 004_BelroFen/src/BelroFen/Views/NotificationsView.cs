@@ -7,6 +7,8 @@ using Xamarin.Forms.Xaml;
 using Syncfusion.GridCommon.ScrollAxis;
 using System.Reflection;
 using Syncfusion.ListView.XForms;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 using BelroFen.Controls;
 using BelroFen.Services.Settings;
 using BelroFen.Helpers;
@@ -161,7 +163,7 @@ namespace BelroFen.Views
             };
 
             buttonDeleteFilter.IsVisible = false;
-            buttonDeleteFilter.AttachTapHandler(ButtonDeleteFilterClick);
+            buttonDeleteFilter.AttachTapHandler(1, ButtonDeleteFilterClick);
 
 
 			Label labelFrom = new Label() { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), Text = AppResources.From, TextColor = Colors.Grey4c, StyleId = _appSettings.StyleIdLight};

@@ -2,14 +2,12 @@ using SMFramework.Views;
 using Xamarin.Forms;
 using Autofac;
 using SMFramework;
-using SMFramework.Services;
 using BelroFen.Resources;
 
 using BelroFen.Converters;
 using BelroFen.ViewModels;
 using BelroFen.Managers;
 using BelroFen.Controls;
-using BelroFen.Plugins;
 using BelroFen.Platform;
 using BelroFen.Services.Settings;
 
