@@ -20,14 +20,14 @@ namespace Plugin.Connectivity.Abstractions
     {
         public bool IsConnected { get; set; }
 
-        public IEnumerable<ConnectionType> ConnectionTypes { get; set; }
+        public IList<ConnectionType> ConnectionTypes { get; set; }
     }
 
     public interface IConnectivity
     {
         bool IsConnected { get; }
 
-        IEnumerable<ConnectionType> ConnectionTypes { get; }
+        IList<ConnectionType> ConnectionTypes { get; }
 
         event EventHandler<ConnectivityTypeChangedEventArgs> ConnectivityTypeChanged;
     }
@@ -52,7 +52,7 @@ namespace Plugin.Connectivity
 
         public bool IsConnected => Active().Count > 0;
 
-        public IEnumerable<ConnectionType> ConnectionTypes => Active().Select(KindOf).Distinct().ToList();
+        public IList<ConnectionType> ConnectionTypes => Active().Select(KindOf).Distinct().ToList();
 
         /// <summary>
         /// The interfaces that are up, the loopback left out; on a machine whose only network is
