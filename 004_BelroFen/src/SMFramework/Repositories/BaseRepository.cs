@@ -1,14 +1,11 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Linq.Expressions;
-using System.Reflection;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using SMFramework.Database;
 using SMFramework.Entities;
 using SQLite;
+using SQLiteNetExtensionsAsync.Extensions;
 
 namespace SMFramework.Repositories
 {
@@ -89,59 +86,20 @@ namespace SMFramework.Repositories
 
         #region Children
 
-        // The models mark their relations with SQLiteNetExtensions' attributes, read here by
-        // name: [TextBlob(textProperty)] keeps a list as JSON in the text property, and the rows
-        // of a [OneToMany] list point at their parent's key with a [ForeignKey(typeof(parent))]
-        // property. Children are stored and read with their parent.
-
-        private static CustomAttributeData FindAttribute(PropertyInfo property, string name)
-        {
-            return property.CustomAttributes.FirstOrDefault(a => a.AttributeType.Name == name);
-        }
-
-        private static PropertyInfo TextProperty(CustomAttributeData textBlob)
-        {
-            return typeof(T).GetProperty((string)textBlob.ConstructorArguments[0].Value);
-        }
-
-        private async Task<(TableMapping map, string foreignKey)> ChildTable(PropertyInfo oneToMany)
-        {
-            Type childType = oneToMany.PropertyType.GetGenericArguments()[0];
-            PropertyInfo foreignKey = childType.GetProperties()
-                .First(p => (Type)FindAttribute(p, "ForeignKeyAttribute")?.ConstructorArguments[0].Value == typeof(T));
-            TableMapping map = await _connection.GetMappingAsync(childType);
-            return (map, map.FindColumnWithPropertyName(foreignKey.Name).Name);
-        }
+        // The models mark their relations with SQLiteNetExtensions' attributes; its extensions
+        // store and read the children with their parent.
 
         /// <summary>
         /// Throws when no row has the key.
         /// </summary>
-        public async Task<T> GetWithChildrenAsync(object primaryKey)
+        public Task<T> GetWithChildrenAsync(object primaryKey)
         {
-            T entity = await _connection.GetAsync<T>(primaryKey);
-            foreach (PropertyInfo property in typeof(T).GetProperties())
-            {
-                CustomAttributeData textBlob = FindAttribute(property, "TextBlobAttribute");
-                if (textBlob != null)
-                {
-                    var text = (string)TextProperty(textBlob).GetValue(entity);
-                    property.SetValue(entity, text == null ? null : JsonConvert.DeserializeObject(text, property.PropertyType));
-                }
-                else if (FindAttribute(property, "OneToManyAttribute") != null)
-                {
-                    var child = await ChildTable(property);
-                    List<object> rows = await _connection.QueryAsync(child.map, $"SELECT * FROM \"{child.map.TableName}\" WHERE \"{child.foreignKey}\" = ?", primaryKey);
-                    var children = (IList)Activator.CreateInstance(property.PropertyType);
-                    rows.ForEach(row => children.Add(row));
-                    property.SetValue(entity, children);
-                }
-            }
-            return entity;
+            return _connection.GetWithChildrenAsync<T>(primaryKey);
         }
 
         public Task InsertWithChildrenAsync(T entity)
         {
-            return InsertWithChildrenAsync(entity, false);
+            return _connection.InsertWithChildrenAsync(entity);
         }
 
         /// <summary>
@@ -149,43 +107,7 @@ namespace SMFramework.Repositories
         /// </summary>
         public Task InsertOrReplaceWithChildrenAsync(T entity)
         {
-            return InsertWithChildrenAsync(entity, true);
-        }
-
-        private async Task InsertWithChildrenAsync(T entity, bool replace)
-        {
-            foreach (PropertyInfo property in typeof(T).GetProperties())
-            {
-                CustomAttributeData textBlob = FindAttribute(property, "TextBlobAttribute");
-                if (textBlob != null)
-                {
-                    object list = property.GetValue(entity);
-                    TextProperty(textBlob).SetValue(entity, list == null ? null : JsonConvert.SerializeObject(list));
-                }
-            }
-            if (replace)
-            {
-                await _connection.InsertOrReplaceAsync(entity);
-            }
-            else
-            {
-                await _connection.InsertAsync(entity);
-            }
-
-            object key = (await _connection.GetMappingAsync<T>()).PK.GetValue(entity);
-            foreach (PropertyInfo property in typeof(T).GetProperties().Where(p => FindAttribute(p, "OneToManyAttribute") != null))
-            {
-                var child = await ChildTable(property);
-                if (replace)
-                {
-                    await _connection.ExecuteAsync($"DELETE FROM \"{child.map.TableName}\" WHERE \"{child.foreignKey}\" = ?", key);
-                }
-                foreach (object row in (IEnumerable)property.GetValue(entity) ?? new object[0])
-                {
-                    child.map.FindColumn(child.foreignKey).SetValue(row, key);
-                    await _connection.InsertAsync(row);
-                }
-            }
+            return _connection.InsertOrReplaceWithChildrenAsync(entity);
         }
 
         #endregion
