@@ -13,7 +13,6 @@ using BelroFen.Platform;
 using System.Net;
 using System.Collections.Generic;
 using Xamarin.Auth;
-using FFImageLoading.Helpers.Exif;
 using BelroFen.Services.Settings;
 using FFImageLoading.Forms;
 using BelroFen.Helpers;
@@ -23,7 +22,6 @@ using System.Threading;
 using Timer = BelroFen.Helpers.Timer;
 using TimerCallback = BelroFen.Helpers.TimerCallback;
 using System.Linq;
-using RefractoredControls.Pages.PullToRefreshLayout;
 
 
 namespace BelroFen.ViewModels

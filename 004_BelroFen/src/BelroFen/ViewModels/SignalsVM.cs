@@ -20,7 +20,6 @@ using BelroFen.Platform;
 using BelroFen.ViewModels;
 using Humanizer;
 using SMFramework.Styles;
-using SQLiteNetExtensions.ChangeTracking;
 using Plugin.Connectivity;
 using Acr.UserDialogs;
 using Settings = BelroFen.Services.Settings.AppSettings;
