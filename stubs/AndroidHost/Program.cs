@@ -22,10 +22,11 @@ namespace AndroidHost
         const string Help = @"commands (a target is the number shown in [ ] or its text):
   show                      show the screen again
   tap <target>              a button, toolbar item, menu option, tab, list row or touchable text
-  swipe <target> left|right swipe a list row
+  swipe <target> left|right [distance]  swipe a list row (120 unless given)
   type <target> <text>      type into an entry (the keyboard's done key follows)
   toggle <target>           a switch or check box
-  pick <target> <value>     a picker option, a date (yyyy-mm-dd), a time (hh:mm) or a number
+  pick <target> <value>     a picker option, a date (yyyy-mm-dd), a time (hh:mm), a number,
+                            or a range (two dates or two numbers)
   refresh                   pull the list on the screen down to refresh it
   back                      the hardware back key
   answer <button> [text]    answer the open dialog (a prompt takes the text)
@@ -108,8 +109,9 @@ namespace AndroidHost
                     Touch(() => picker.Pick(value));
                     return;
                 case "swipe":
-                    var row = Find(rest, t => t.Swipe != null, out var direction);
-                    Touch(() => row.Swipe(direction == "left"));
+                    var row = Find(rest, t => t.Swipe != null, out var how);
+                    var swipe = how.Split(' ');
+                    Touch(() => row.Swipe(swipe[0] == "left", swipe.Length > 1 ? double.Parse(swipe[1]) : 120));
                     return;
                 case "refresh":
                     Touch(screen.Targets.FirstOrDefault(t => t.Text == "(pull to refresh)")?.Tap);

@@ -1,6 +1,8 @@
 // The device's screen, as text: the app's pages (title, toolbar, the visible views' texts, entries,
-// switches, pickers, list rows), the open dialog, toasts and the status bar's notifications. What
-// the user can touch is numbered; each number keeps the touches that the element takes.
+// switches, pickers, list rows), the open dialogs (Android's and Acr.UserDialogs'), toasts, the
+// loading overlay and the status bar's notifications. What the user can touch is numbered; each
+// number keeps the touches that the element takes, through the controls' own calls or the
+// stand-ins' device calls (RaiseItemTapped, Swipe, Pull, Deliver...).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,8 +10,21 @@ using System.Linq;
 using System.Text;
 using Android.App;
 using Toast = Android.Widget.Toast;
+using Acr.UserDialogs;
 using Firebase.Messaging;
+using Refractored.XamForms.PullToRefresh;
+using Syncfusion.ListView.XForms;
+using Syncfusion.RangeNavigator.XForms;
+using Syncfusion.SfAutoComplete.XForms;
+using Syncfusion.SfCalendar.XForms;
+using Syncfusion.SfChart.XForms;
+using Syncfusion.SfPdfViewer.XForms;
+using Syncfusion.SfPicker.XForms;
+using Syncfusion.SfPullToRefresh.XForms;
+using Syncfusion.SfRangeSlider.XForms;
 using Xamarin.Forms;
+using XLabs.Forms.Controls;
+using ZXing.Net.Mobile.Forms;
 using Xamarin.Forms.Platform.Android;
 using Application = Xamarin.Forms.Application;
 
@@ -23,7 +38,18 @@ namespace AndroidHost
         public Action<string> Type;
         public Action Toggle;
         public Action<string> Pick;
-        public Action<bool> Swipe;
+        public Action<bool, double> Swipe;
+    }
+
+    /// <summary>An open dialog: its texts, its buttons and how the user answers it.</summary>
+    sealed class Dialog
+    {
+        public string Title;
+        public string Message;
+        public IReadOnlyList<string> Buttons;
+        public bool HasTextField;
+        public string Text;
+        public Action<string, string> Answer;
     }
 
     sealed class Screen
@@ -33,7 +59,7 @@ namespace AndroidHost
 
         public IReadOnlyList<Target> Targets => targets;
 
-        public IReadOnlyList<AlertDialog> Dialogs { get; private set; }
+        public List<Dialog> Dialogs { get; } = new List<Dialog>();
 
         /// <summary>Whether the app shows that it is working (a busy page or a running indicator).</summary>
         public bool Loading { get; private set; }
@@ -73,7 +99,27 @@ namespace AndroidHost
             {
                 BuildPages(app);
             }
-            Dialogs = AlertDialog.Showing;
+            foreach (var alert in AlertDialog.Showing)
+            {
+                Dialogs.Add(new Dialog { Title = alert.Title, Message = alert.Message, Buttons = alert.Buttons, HasTextField = alert.HasTextField, Text = alert.Text, Answer = alert.Answer });
+            }
+            var dialogs = UserDialogs.Instance;
+            lock (dialogs.Dialogs)
+            {
+                foreach (var pending in dialogs.Dialogs)
+                {
+                    Dialogs.Add(new Dialog
+                    {
+                        Title = pending.Title, Message = pending.Message, Buttons = new[] { pending.CancelText, pending.OkText },
+                        HasTextField = pending.IsPrompt, Text = pending.Text, Answer = (button, typed) => pending.Answer(button == pending.OkText, typed),
+                    });
+                }
+            }
+            if (dialogs.Loading != null)
+            {
+                Loading = true;
+                Line(0, "(loading) " + dialogs.Loading);
+            }
             foreach (var dialog in Dialogs)
             {
                 Line(0, "+-- " + dialog.Title);
@@ -90,6 +136,13 @@ namespace AndroidHost
             foreach (var toast in show ? Toast.TakeShown() : new string[0])
             {
                 Line(0, "(toast) " + toast);
+            }
+            lock (dialogs.Toasts)
+            {
+                foreach (var toast in dialogs.Toasts)
+                {
+                    Line(0, "(toast) " + toast);
+                }
             }
             foreach (var posted in NotificationManager.Posted)
             {
@@ -209,6 +262,65 @@ namespace AndroidHost
                 case WebView web:
                     Line(depth, "(web page " + ((web.Source as UrlWebViewSource)?.Url ?? "") + ")");
                     return;
+                case ZXingScannerView scanner:
+                    Add(depth, "(camera " + (scanner.IsScanning && scanner.IsAnalyzing ? "scanning" : "paused") + ")", new Target { Type = text => scanner.Deliver(text) });
+                    return;
+                case SfListView sfList:
+                    Rows(sfList, depth);
+                    return;
+                case SfPullToRefresh sfPull:
+                    if (sfPull.IsEnabled && !sfPull.IsRefreshing)
+                    {
+                        Add(depth, "(pull to refresh)", new Target { Tap = () => sfPull.Pull() });
+                    }
+                    break;
+                case PullToRefreshLayout pull:
+                    if (pull.IsEnabled && !pull.IsRefreshing)
+                    {
+                        Add(depth, "(pull to refresh)", new Target { Tap = () => pull.Pull() });
+                    }
+                    break;
+                case SfPicker sfPicker:
+                    if (sfPicker.IsOpen)
+                    {
+                        var options = sfPicker.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                        Add(depth, "picker " + sfPicker.HeaderText + ": " + sfPicker.SelectedItem + " {" + string.Join(" | ", options) + "}",
+                            new Target { Pick = value => sfPicker.Pick(options[Index(options.Select(o => o?.ToString()).ToList(), value)]) });
+                    }
+                    return;
+                case SfCalendar calendar:
+                    var range = calendar.SelectedRange as SelectionRange;
+                    Add(depth, "calendar: " + (range == null ? "" : range.StartDate.ToString("yyyy-MM-dd") + " " + range.EndDate.ToString("yyyy-MM-dd")),
+                        new Target { Pick = value => calendar.SelectedRange = new SelectionRange(Dates(value)[0], Dates(value)[1]) });
+                    return;
+                case SfDateTimeRangeNavigator navigator:
+                    Add(depth, "range: " + navigator.ViewRangeStart + " - " + navigator.ViewRangeEnd,
+                        new Target { Pick = value => { navigator.ViewRangeStart = Dates(value)[0]; navigator.ViewRangeEnd = Dates(value)[1]; } });
+                    return;
+                case SfRangeSlider rangeSlider:
+                    Add(depth, "range " + rangeSlider.Minimum + ".." + rangeSlider.Maximum + ": " + rangeSlider.RangeStart + " " + rangeSlider.RangeEnd,
+                        new Target { Pick = value => { var ends = value.Split(' '); rangeSlider.RangeStart = double.Parse(ends[0]); rangeSlider.RangeEnd = double.Parse(ends[1]); } });
+                    return;
+                case SfAutoComplete autoComplete:
+                    Add(depth, "entry: " + autoComplete.Text + " {" + string.Join(" | ", autoComplete.Suggestions) + "}", new Target
+                    {
+                        Type = value =>
+                        {
+                            ((IElementController)autoComplete).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                            autoComplete.Text = value;
+                            ((IElementController)autoComplete).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                        },
+                    });
+                    return;
+                case SfPdfViewer pdf:
+                    Line(depth, "(pdf document, " + pdf.PageCount + " pages)");
+                    return;
+                case SfChart chart:
+                    Line(depth, "(chart, " + chart.Series.Count + " series)");
+                    return;
+                case HybridWebView hybrid:
+                    Line(depth, "(web page " + hybrid.Source + ")");
+                    return;
                 case Image image:
                     if (Tappable(image))
                     {
@@ -252,7 +364,10 @@ namespace AndroidHost
             return index >= 0 ? index : int.Parse(value) - 1;
         }
 
-        static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        static DateTime[] Dates(string value) => value.Split(' ').Select(DateTime.Parse).ToArray();
+
+        static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || view is MR.Gestures.Image
+            || (view is MR.Gestures.StackLayout gestures && gestures.GetValue(MR.Gestures.StackLayout.TappedCommandProperty) != null);
 
         static void Tap(View view)
         {
@@ -260,6 +375,8 @@ namespace AndroidHost
             {
                 tap.SendTapped(view);
             }
+            (view as MR.Gestures.Image)?.RaiseTapped();
+            (view as MR.Gestures.StackLayout)?.RaiseTapped();
         }
 
         /// <summary>The texts of the labels inside an element, as one line.</summary>
@@ -316,6 +433,34 @@ namespace AndroidHost
             if (list.Footer is View footer)
             {
                 Walk(footer, depth, false);
+            }
+        }
+
+        void Rows(SfListView list, int depth)
+        {
+            var views = (list.Content as Layout<View>)?.Children;
+            var items = list.DataSource.DisplayItems;
+            for (int i = 0; i < items.Count; i++)
+            {
+                int index = i;
+                var view = views != null && i < views.Count ? views[i] : null;
+                if (view != null && !view.IsVisible)
+                {
+                    continue;
+                }
+                Add(depth, "row: " + (view == null ? items[i]?.ToString() : Texts(view)), new Target
+                {
+                    Tap = () => list.RaiseItemTapped(index),
+                    Swipe = (left, offset) => list.Swipe(index, left ? Syncfusion.ListView.XForms.SwipeDirection.Left : Syncfusion.ListView.XForms.SwipeDirection.Right, offset),
+                });
+                if (view != null)
+                {
+                    Walk(view, depth + 1, true);
+                }
+            }
+            if (items.Count > 0)
+            {
+                Add(depth, "(scroll to the end)", new Target { Tap = () => list.ScrollToRow(items.Count - 1) });
             }
         }
 
