@@ -3,6 +3,7 @@
 // bindings (ItemsSource, Label, axis limits, titles, strip line texts) follow the view model.
 // Drawing, zooming and scrolling are the renderer's job: none here.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Xamarin.Forms;
@@ -77,7 +78,7 @@ namespace Syncfusion.SfChart.XForms
     {
     }
 
-    public class ChartColorCollection : Collection<Color>
+    public class ChartColorCollection : List<Color>
     {
     }
 
