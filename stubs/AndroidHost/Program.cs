@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -47,7 +46,6 @@ namespace AndroidHost
             var storage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".belrofen-device");
             Directory.CreateDirectory(Path.Combine(storage, "Documents"));
             Environment.SetEnvironmentVariable("HOME", storage);
-            Assembly.Load("BelroFen.Droid");
             ActivityThread.Ended += (sender, reason) => ended = reason;
             Console.WriteLine(Help);
             ActivityThread.StartActivity(args.Length > 0 ? Link(args[0]) : Launcher());

@@ -347,7 +347,7 @@ namespace AndroidHost
                     Rows(table, depth);
                     return;
             }
-            if (element is View view && Tappable(view))
+            if (element is View view && !quiet && Tappable(view))
             {
                 Add(depth, Texts(view), new Target { Tap = () => Tap(view) });
                 quiet = true;
@@ -399,7 +399,7 @@ namespace AndroidHost
                 }
             }
             Collect(element);
-            return texts.Count > 0 ? string.Join(" | ", texts) : element.GetType().Name;
+            return texts.Count > 0 ? string.Join(" | ", texts) : "(touchable)";
         }
 
         void Rows(ListView list, int depth)

@@ -19,6 +19,7 @@ namespace Android.App
         static readonly List<Activity> activities = new List<Activity>();
         static readonly string grantsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".android_permissions");
         static HashSet<string> granted;
+        static IReadOnlyList<Type> components;
 
         /// <summary>Raised when the process ends, with the reason.</summary>
         public static event EventHandler<string> Ended;
@@ -154,11 +155,7 @@ namespace Android.App
         /// <summary>The component of the app (an activity or a service) that the intent is for.</summary>
         internal static Type Resolve(Intent intent, Type kind)
         {
-            var assemblyName = typeof(Activity).Assembly.GetName().Name;
-            var types = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == assemblyName))
-                .SelectMany(a => a.GetTypes())
-                .Where(t => kind.IsAssignableFrom(t) && !t.IsAbstract);
+            var types = Components.Where(t => kind.IsAssignableFrom(t) && !t.IsAbstract);
             foreach (var type in types)
             {
                 if (intent.Action == Intent.ActionMain && intent.Categories.Contains(Intent.CategoryLauncher))
@@ -174,6 +171,34 @@ namespace Android.App
                 }
             }
             return null;
+        }
+
+        /// <summary>The classes of the installed package: the app's assemblies in its folder.</summary>
+        static IReadOnlyList<Type> Components
+        {
+            get
+            {
+                if (components == null)
+                {
+                    var own = typeof(Activity).Assembly.GetName().Name;
+                    components = Directory.GetFiles(AppContext.BaseDirectory, "*.dll").Select(Load)
+                        .Where(a => a != null && a.GetReferencedAssemblies().Any(r => r.Name == own))
+                        .SelectMany(a => a.GetTypes()).ToList();
+                }
+                return components;
+            }
+        }
+
+        static Assembly Load(string path)
+        {
+            try
+            {
+                return Assembly.LoadFrom(path);
+            }
+            catch (BadImageFormatException)
+            {
+                return null;
+            }
         }
 
         static bool Matches(IntentFilterAttribute filter, Intent intent, bool activity)
