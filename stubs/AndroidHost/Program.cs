@@ -125,7 +125,7 @@ namespace AndroidHost
                     Touch(() => dialog.Answer(button, dialog.HasTextField ? typed : null));
                     return;
                 case "scan":
-                    var camera = screen.Targets.FirstOrDefault(t => t.Text.StartsWith("(camera)")) ?? throw new InvalidOperationException("no camera is on");
+                    var camera = screen.Targets.FirstOrDefault(t => t.Text.StartsWith("(camera ")) ?? throw new InvalidOperationException("no camera is on");
                     Touch(() => camera.Type(rest));
                     return;
                 case "push":

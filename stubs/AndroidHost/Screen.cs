@@ -148,12 +148,10 @@ namespace AndroidHost
             {
                 Line(0, "(notification " + posted.Key + ") " + posted.Value.Title + ": " + posted.Value.Text);
             }
-            lock (FirebaseMessaging.Instance.Topics)
+            var topics = FirebaseMessaging.Instance.Topics;
+            if (topics.Count > 0)
             {
-                if (FirebaseMessaging.Instance.Topics.Count > 0)
-                {
-                    Line(0, "(push topics: " + string.Join(", ", FirebaseMessaging.Instance.Topics) + ")");
-                }
+                Line(0, "(push topics: " + string.Join(", ", topics) + ")");
             }
         }
 

@@ -1,10 +1,12 @@
 // Stand-in for Firebase (FirebaseApp, FirebaseOptions, Iid, Messaging) and Google Play services'
 // availability check, as the device's Play services run them: an initialised app gets an instance
-// token, whose creation the app's instance-id service hears; the device keeps its topic
+// token if it has none, whose creation the app's instance-id service hears; the device keeps its topic
 // subscriptions; a message sent to a subscribed topic starts the app's messaging service, which
-// gets it off the main thread. Deleting the instance id drops the token and the subscriptions.
+// gets it off the main thread. Deleting the instance id drops the token and the subscriptions. The
+// token and the subscriptions stay on the device from one start of the app to the next.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
@@ -66,7 +68,10 @@ namespace Firebase
             }
             var app = new FirebaseApp(options);
             lock (apps) apps.Add(app);
-            Iid.FirebaseInstanceId.Instance.Refresh();
+            if (Iid.FirebaseInstanceId.Instance.Token == null)
+            {
+                Iid.FirebaseInstanceId.Instance.Refresh();
+            }
             return app;
         }
     }
@@ -78,7 +83,14 @@ namespace Firebase.Iid
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
-        public string Token { get; private set; }
+        /// <summary>Where the device keeps the token (first line) and the topics (the others).</summary>
+        internal static string StoreFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".firebase_instance");
+
+        public string Token
+        {
+            get { return File.Exists(StoreFile) ? File.ReadLines(StoreFile).First() : null; }
+            private set { Messaging.FirebaseMessaging.Instance.Save(value, new string[0]); }
+        }
 
         public string GetToken(string authorizedEntity, string scope)
         {
@@ -89,11 +101,7 @@ namespace Firebase.Iid
             return Token;
         }
 
-        public void DeleteInstanceId()
-        {
-            Token = null;
-            Messaging.FirebaseMessaging.Instance.Topics.Clear();
-        }
+        public void DeleteInstanceId() => File.Delete(StoreFile);
 
         /// <summary>Issues a new token and tells the app's instance-id service.</summary>
         internal void Refresh()
@@ -135,15 +143,20 @@ namespace Firebase.Messaging
         public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
 
         /// <summary>The topics this device is subscribed to.</summary>
-        public ISet<string> Topics { get; } = new SortedSet<string>();
+        public IReadOnlyList<string> Topics
+        {
+            get { lock (this) return File.Exists(Iid.FirebaseInstanceId.StoreFile) ? File.ReadLines(Iid.FirebaseInstanceId.StoreFile).Skip(1).ToList() : new List<string>(); }
+        }
 
         public void SubscribeToTopic(string topic)
         {
-            if (Iid.FirebaseInstanceId.Instance.Token == null)
-            {
-                throw new InvalidOperationException("Default FirebaseApp is not initialized in this process.");
-            }
-            lock (Topics) Topics.Add(topic.StartsWith("/topics/") ? topic.Substring(8) : topic);
+            var token = Iid.FirebaseInstanceId.Instance.Token ?? throw new InvalidOperationException("Default FirebaseApp is not initialized in this process.");
+            lock (this) Save(token, Topics.Union(new[] { topic.StartsWith("/topics/") ? topic.Substring(8) : topic }).OrderBy(t => t));
+        }
+
+        internal void Save(string token, IEnumerable<string> topics)
+        {
+            lock (this) File.WriteAllLines(Iid.FirebaseInstanceId.StoreFile, new[] { token }.Concat(topics));
         }
 
         /// <summary>
@@ -152,12 +165,9 @@ namespace Firebase.Messaging
         /// </summary>
         public static bool Send(string topic, IDictionary<string, string> data)
         {
-            lock (Instance.Topics)
+            if (!Instance.Topics.Contains(topic))
             {
-                if (!Instance.Topics.Contains(topic))
-                {
-                    return false;
-                }
+                return false;
             }
             var intent = new Intent(MessagingEvent).PutExtra("from", "/topics/" + topic);
             foreach (var pair in data)
