@@ -173,9 +173,9 @@ namespace AndroidHost
                 name = split[0];
                 rest = split.Length > 1 ? split[1].Trim() : "";
             }
-            if (int.TryParse(name, out int number) && number >= 1 && number <= screen.Targets.Count && takes(screen.Targets[number - 1]))
+            if (int.TryParse(name, out int number) && number >= 1 && number <= screen.Targets.Count)
             {
-                return screen.Targets[number - 1];
+                return takes(screen.Targets[number - 1]) ? screen.Targets[number - 1] : throw new ArgumentException("[" + number + "] doesn't take that");
             }
             return candidates.FirstOrDefault(t => Bare(t.Text).Equals(name, StringComparison.OrdinalIgnoreCase))
                 ?? candidates.FirstOrDefault(t => t.Text.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)

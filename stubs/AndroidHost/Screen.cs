@@ -56,6 +56,7 @@ namespace AndroidHost
     {
         readonly List<Target> targets = new List<Target>();
         readonly StringBuilder text = new StringBuilder();
+        bool inTouchable;
 
         public IReadOnlyList<Target> Targets => targets;
 
@@ -206,7 +207,7 @@ namespace AndroidHost
                     return;
                 case Label label:
                     var labelText = label.FormattedText?.ToString() ?? label.Text;
-                    if (Tappable(label) && !string.IsNullOrWhiteSpace(labelText))
+                    if (Tappable(label) && !inTouchable && !string.IsNullOrWhiteSpace(labelText))
                     {
                         Add(depth, labelText, new Target { Tap = () => Tap(label) });
                     }
@@ -219,7 +220,7 @@ namespace AndroidHost
                     Add(depth, "[" + (button.Text ?? button.ImageSource?.ToString()) + "]" + (button.IsEnabled ? "" : " (disabled)"), new Target { Tap = button.SendClicked });
                     return;
                 case ImageButton imageButton:
-                    Add(depth, "[" + imageButton.Source + "]", new Target { Tap = imageButton.SendClicked });
+                    Add(depth, "[" + Name(imageButton) + "]", new Target { Tap = imageButton.SendClicked });
                     return;
                 case Entry entry:
                     Add(depth, "entry " + entry.Placeholder + ": " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text),
@@ -320,9 +321,9 @@ namespace AndroidHost
                     Line(depth, "(web page " + hybrid.Source + ")");
                     return;
                 case Image image:
-                    if (Tappable(image))
+                    if (Tappable(image) && !inTouchable)
                     {
-                        Add(depth, "[image " + image.Source + "]", new Target { Tap = () => Tap(image) });
+                        Add(depth, "[" + Name(image) + "]", new Target { Tap = () => Tap(image) });
                     }
                     return;
                 case ListView list:
@@ -345,15 +346,18 @@ namespace AndroidHost
                     Rows(table, depth);
                     return;
             }
-            if (element is View view && !quiet && Tappable(view))
+            bool touchable = element is View view && !quiet && Tappable(view);
+            if (touchable)
             {
-                Add(depth, Texts(view), new Target { Tap = () => Tap(view) });
-                quiet = true;
+                // Its labels and the touchable things inside it are in its line.
+                Add(depth, Texts(element), new Target { Tap = () => Tap((View)element) });
+                quiet = inTouchable = true;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
                 Walk(child, depth, quiet);
             }
+            inTouchable &= !touchable;
         }
 
         static int Index(IList<string> items, string value)
@@ -397,7 +401,21 @@ namespace AndroidHost
                 }
             }
             Collect(element);
-            return texts.Count > 0 ? string.Join(" | ", texts) : "(touchable)";
+            return texts.Count > 0 ? string.Join(" | ", texts) : "(" + Name(element) + ")";
+        }
+
+        /// <summary>What names an element with no text: its automation id, or an image's file.</summary>
+        static string Name(Element element)
+        {
+            if (!string.IsNullOrEmpty(element.AutomationId))
+            {
+                return element.AutomationId;
+            }
+            if (element is Image image && image.Source is FileImageSource file)
+            {
+                return file.File;
+            }
+            return ((IElementController)element).LogicalChildren.Select(Name).FirstOrDefault(n => n != "touchable") ?? "touchable";
         }
 
         void Rows(ListView list, int depth)
