@@ -66,6 +66,7 @@ namespace BelroFen.Views
             //prepare copy of filter in case of user not accepting changes
             _filter = new AlarmFilter
             {
+                Id = filter.Id,
                 StartDate = filter.StartDate,
                 EndDate = filter.EndDate,
                 SelectedIndexRange = filter.SelectedIndexRange,
