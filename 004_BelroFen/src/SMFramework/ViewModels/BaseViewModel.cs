@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Autofac;
 using SMFramework.Bootstrapping;
 using SMFramework.Navigation;
@@ -12,7 +13,7 @@ namespace SMFramework.ViewModels
     /// Base of the view models, and of the models that are shown and stored. Read-only members
     /// are not columns when a model is stored.
     /// </summary>
-    public abstract partial class BaseViewModel : INotifyPropertyChanged
+    public abstract class BaseViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -42,6 +43,11 @@ namespace SMFramework.ViewModels
         /// navigate too.
         /// </summary>
         public INavigator Navigator => Bootstrapper.Container.Resolve<INavigator>();
+
+        /// <summary>
+        /// The dialogs shown over the page (loading overlay).
+        /// </summary>
+        protected IUserDialogs DialogService => UserDialogs.Instance;
 
         /// <summary>
         /// Sets the field and raises PropertyChanged when the value changes, or always when
