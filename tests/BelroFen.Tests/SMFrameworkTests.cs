@@ -5,6 +5,9 @@ using System.Threading.Tasks;
 using Autofac;
 using BelroFen.Models;
 using BelroFen.Resources;
+using BelroFen.Services.Settings;
+using BelroFen.ViewModels;
+using BelroFen.Views;
 using FluentValidation;
 using SMFramework;
 using SMFramework.Bootstrapping;
@@ -52,28 +55,13 @@ namespace BelroFen.Tests
         }
 
         public class StepView : BaseContentPage { }
-        public class ShellVM : BaseViewModel { }
-        public class MenuVM : BaseMenuViewModel
-        {
-            public static readonly MenuOptionItem First = MenuOptionItem.Init<ShellVM>("first");
-            public static readonly MenuOptionItem Steps = MenuOptionItem.Init<StepVM>("steps");
-            public MenuVM() : base(new List<MenuOptionItem> { First, Steps }) { }
-        }
-        public class MenuView : BaseMenuView { public MenuView() : base(new MenuStyleConfiguration(), "") { } }
-        public class ShellView : BaseMasterDetailPage<MenuVM, MenuView> { public ShellView() : base(Color.Blue, Color.White) { } }
-        public class TestApp : BaseApplicationWithLogin<StepVM, ShellVM> { public TestApp() : base(true, false, Color.Blue, Color.White) { } }
 
-        public class TestInitializer : BaseAppInitializer
+        // The app as it starts: tables, container, pages, SellaNorApp; a fresh personal folder.
+        static SellaNorApp Start()
         {
-            public TestInitializer() { Init(); }
-            protected override void InitializeDatabase() { }
-            protected override void RegisterIoCAppModules() { }
-            protected override void RegisterViews(IViewFactory viewFactory)
-            {
-                viewFactory.Register<StepVM, StepView>();
-                viewFactory.Register<ShellVM, ShellView>();
-            }
-            protected override Application GetApplication() => new TestApp();
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory().FullName);
+            Forms.Init(null, null);
+            return (SellaNorApp)new AppInitializer(new AppSettings()).Application;
         }
 
         static Task OnMain(Func<Task> work)
@@ -83,29 +71,42 @@ namespace BelroFen.Tests
         }
 
         [Fact]
-        public Task MainPageOpensTheDefaultOptionStartedAndSelected() => OnMain(async () =>
+        public Task AppInitializerCreatesTheTablesAndTheApplication() => OnMain(async () =>
         {
-            var app = (TestApp)new TestInitializer().Application;
+            SellaNorApp app = Start();
+
+            // With no session the application opens on the login page, inside a navigation page.
+            Assert.IsType<LoginVM>(((NavigationPage)app.Init().MainPage).CurrentPage.BindingContext);
+            SQLite.SQLiteConnection db = Bootstrapper.Container.Resolve<ISQLiteDatabase>().GetConnection(AppResources.DatabaseName);
+            Assert.Equal(14, db.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'"));
+            Assert.NotEmpty(db.GetTableInfo(nameof(Signal)));
+        });
+
+        [Fact]
+        public Task MainPageOpensTheDefaultOptionSelected() => OnMain(async () =>
+        {
+            SellaNorApp app = Start();
             Page presented = null;
             app.MainPageIsPresented += page => presented = page;
-            MenuVM.Steps.IsDefaultOption = true;
+            MenuOptions.SetDefaultVM<ErrorVM>();
 
-            TestApp.GoToMainPage();
+            SellaNorApp.GoToMainPage();
 
-            var shell = Assert.IsType<ShellView>(app.MainPage);
-            Assert.Same(shell, presented);
-            var vm = (StepVM)((NavigationPage)shell.Detail).CurrentPage.BindingContext;
-            Assert.Equal(new[] { "start" }, vm.Calls);
-            Assert.True(MenuVM.Steps.IsSelected);
-            Assert.False(MenuVM.First.IsSelected);
-            Assert.IsType<StepView>(ShellView.actualPage);
+            var root = Assert.IsType<RootView>(app.MainPage);
+            Assert.Same(root, presented);
+            Assert.IsType<ErrorVM>(((NavigationPage)root.Detail).CurrentPage.BindingContext);
+            Assert.IsType<ErrorView>(RootView.actualPage);
+            Assert.True(MenuOptions.OPTIONS[typeof(ErrorVM)].IsSelected);
+            Assert.False(MenuOptions.OPTIONS[typeof(HierarchyVM)].IsSelected);
         });
 
         [Fact]
         public Task NavigatorHandsTheParameterStartsAndPushesOnTheDetail() => OnMain(async () =>
         {
-            new TestInitializer();
-            TestApp.GoToMainPage();
+            Start();
+            Bootstrapper.Container.Resolve<IViewFactory>().Register<StepVM, StepView>();
+            MenuOptions.SetDefaultVM<ErrorVM>();
+            SellaNorApp.GoToMainPage();
             var detail = ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation;
             var vm = new StepVM();
 
@@ -120,7 +121,6 @@ namespace BelroFen.Tests
         [Fact]
         public Task PageShowsTheTitleAndForwardsAppearing() => OnMain(async () =>
         {
-            new TestInitializer();
             var vm = new StepVM { Title = "Steps" };
             var page = new StepView { BindingContext = vm };
 
@@ -147,10 +147,8 @@ namespace BelroFen.Tests
         [Fact]
         public async Task RepositoryRoundTripsAModelThroughSQLite()
         {
-            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory().FullName);
-            var database = new SQLiteDatabase();
-            database.GetConnection(AppResources.DatabaseName).CreateTable<RealTimeValue>();
-            IRealTimeRepository repository = new RealTimeRepository(database);
+            Start();
+            var repository = Bootstrapper.Container.Resolve<IRealTimeRepository>();
 
             await repository.InsertAsync(new RealTimeValue { TAG = "PT-101", FormattedValue = "12.5 bar", Moment = new DateTime(2024, 5, 1, 8, 30, 0) });
 
