@@ -2,11 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
-using BelroFen.Droid.Activities;
 using BelroFen.Services.Settings;
 using BelroFen.Views;
 using Xamarin.Forms;
@@ -15,14 +13,6 @@ using Application = Xamarin.Forms.Application;
 
 namespace BelroFen.Tests
 {
-    // The app's process has its assemblies loaded before Forms is set up, so that its platform
-    // services and renderers register then, whichever test sets Forms up first.
-    static class AppProcess
-    {
-        [ModuleInitializer]
-        internal static void LoadApp() => RuntimeHelpers.RunModuleConstructor(typeof(MainActivity).Module.ModuleHandle);
-    }
-
     // The app's start as Android makes it: MainActivity with the launcher intent, through the
     // Android stand-in. Each test is a new process on a phone with empty storage.
     public class ColdStartTests : IDisposable
