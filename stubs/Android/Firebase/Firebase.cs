@@ -48,13 +48,6 @@ namespace Firebase
     {
         static readonly List<FirebaseApp> apps = new List<FirebaseApp>();
 
-        FirebaseApp(FirebaseOptions options)
-        {
-            Options = options;
-        }
-
-        public FirebaseOptions Options { get; }
-
         public static IList<FirebaseApp> GetApps(Context context)
         {
             lock (apps) return apps.ToList();
@@ -66,7 +59,7 @@ namespace Firebase
             {
                 throw new ArgumentException("ApplicationId must be set.");
             }
-            var app = new FirebaseApp(options);
+            var app = new FirebaseApp();
             lock (apps) apps.Add(app);
             if (Iid.FirebaseInstanceId.Instance.Token == null)
             {

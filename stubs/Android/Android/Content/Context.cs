@@ -20,8 +20,6 @@ namespace Android.Content
 
         public Java.IO.File CacheDir => new Java.IO.File(Path.Combine(Path.GetTempPath(), PackageName, "cache"));
 
-        public Resources Resources => new Resources();
-
         public PackageManager PackageManager => PackageManager.Instance;
 
         public string PackageName => PackageManager.Instance.Package;

@@ -6,21 +6,12 @@ namespace Android.Graphics
 {
     public struct Color
     {
+        readonly int argb;
+
         public Color(int r, int g, int b, int a)
         {
-            R = (byte)r;
-            G = (byte)g;
-            B = (byte)b;
-            A = (byte)a;
+            argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff);
         }
-
-        public byte R { get; }
-
-        public byte G { get; }
-
-        public byte B { get; }
-
-        public byte A { get; }
     }
 
     public class Canvas
@@ -34,9 +25,7 @@ namespace Android.Graphics
     {
         public bool Dither { get; set; }
 
-        public Shader Shader { get; private set; }
-
-        public Shader SetShader(Shader shader) => Shader = shader;
+        public Shader SetShader(Shader shader) => shader;
     }
 
     public class Shader
@@ -58,14 +47,7 @@ namespace Android.Graphics
 
     public class Typeface
     {
-        Typeface(string path)
-        {
-            Path = path;
-        }
-
-        public string Path { get; }
-
-        public static Typeface CreateFromAsset(AssetManager mgr, string path) => new Typeface(path);
+        public static Typeface CreateFromAsset(AssetManager mgr, string path) => new Typeface();
     }
 }
 
@@ -75,9 +57,6 @@ namespace Android.Graphics.Drawables
     {
         public Drawable(int id)
         {
-            Id = id;
         }
-
-        public int Id { get; }
     }
 }

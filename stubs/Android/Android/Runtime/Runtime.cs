@@ -7,9 +7,6 @@ namespace Android.Runtime
 {
     public class RaiseThrowableEventArgs : EventArgs
     {
-        public Exception Exception { get; set; }
-
-        public bool Handled { get; set; }
     }
 
     public static class AndroidEnvironment
@@ -26,10 +23,7 @@ namespace Android.Runtime
     {
         public JValue(bool value)
         {
-            Z = value;
         }
-
-        public bool Z { get; }
     }
 
     public static class JNIEnv

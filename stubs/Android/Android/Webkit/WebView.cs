@@ -59,11 +59,9 @@ namespace Android.Webkit
 
         public WebSettings Settings { get; } = new WebSettings();
 
-        public WebViewClient Client { get; private set; }
-
-        public string Url => history.Count > 0 ? history[history.Count - 1] : null;
-
-        public void SetWebViewClient(WebViewClient client) => Client = client;
+        public void SetWebViewClient(WebViewClient client)
+        {
+        }
 
         public void LoadUrl(string url) => history.Add(url);
 

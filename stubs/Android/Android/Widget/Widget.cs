@@ -44,9 +44,6 @@ namespace Android.Widget
 
         public class EditorActionEventArgs : EventArgs
         {
-            public ImeAction ActionId { get; set; }
-
-            public bool Handled { get; set; }
         }
     }
 
