@@ -303,7 +303,8 @@ namespace SellaNorServer
 
         /// <summary>
         /// Points of [from, to] in buckets of interval ms (0 = raw samples), reduced by the statistic;
-        /// with no interval and more samples than asked for, the bucket is widened to fit samples.
+        /// with no interval and more samples than asked for, the bucket is widened to fit samples;
+        /// with an interval, at most samples buckets from the start are returned.
         /// Empty buckets are filled by the interpolation method (2 = step, otherwise linear).
         /// </summary>
         public (List<object> Points, long Interval) Series(SignalDef s, DateTime from, DateTime to, StatisticFields stat, long interval, int samples, int? interpolation, bool anomalies)
@@ -322,7 +323,7 @@ namespace SellaNorServer
                 return (points, 0);
             }
             Sample last = At(s, Align(from, s.Rule.StepSeconds));
-            for (var b = from; b <= to; b = b.AddMilliseconds(interval))
+            for (var b = from; b <= to && (samples <= 0 || points.Count < samples); b = b.AddMilliseconds(interval))
             {
                 var end = b.AddMilliseconds(interval);
                 var inside = raw.Where(x => x.T >= b && x.T < end).ToList();

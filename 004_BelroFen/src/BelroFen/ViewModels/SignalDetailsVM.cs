@@ -307,8 +307,7 @@ namespace BelroFen.ViewModels
             realTimeManager = new RealTimeManager();
             signalManager = new SignalManager();
             // This work is queued on the main thread, so it may run after ReceiveParam. In that
-            // case it resets IsVisibleComments, IsEnabledSwitch and HasPredictedValue, and
-            // replaces LineData.
+            // case it resets IsEnabledSwitch and HasPredictedValue, and replaces LineData.
             Device.BeginInvokeOnMainThread(async () =>
             {
                 bool offline = await ConnectionManager.OffLineModeAsync();
@@ -318,7 +317,6 @@ namespace BelroFen.ViewModels
                 // Empty value and next value produce blank real-time texts, with a timestamp,
                 // until real data arrives.
                 AssignRealTime(EndDate.Value, "", "");
-                IsVisibleComments = false;
                 LineData = new CustomObservableCollection<FormattedLineData>();
                 IsEnabledSwitch = false;
                 HasPredictedValue = false;

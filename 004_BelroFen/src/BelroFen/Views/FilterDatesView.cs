@@ -478,7 +478,7 @@ namespace BelroFen.Views
                             CancelButton();
                         }
                     }
-                    pickerInterpolationSeries[i].SelectedIndex = GetPickerInterpolationIndex(_selectedInterpolationSeries[i]);
+                    pickerInterpolationSeries[i].SelectedIndex = _selectedInterpolationSeries[i] ?? 0;
                     if (allSignalsAreSameType)
                     {
                         pickerInterpolationSeries[i].SelectedIndexChanged += PickerInterpolationSeries_SelectedIndexChanged;

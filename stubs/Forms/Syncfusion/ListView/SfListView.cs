@@ -137,12 +137,19 @@ namespace Syncfusion.ListView.XForms
         }
 
         /// <summary>
-        /// Scrolls so that row <paramref name="index"/> is the last one shown (device stand-in), and
-        /// raises the scroll axis' Changed event.
+        /// Scrolls so that row <paramref name="index"/> is the last one shown (device stand-in); as a
+        /// finger's scroll does, it passes each row on the way, raising the scroll axis' Changed event.
         /// </summary>
         public void ScrollToRow(int index)
         {
-            VisualContainer.ScrollRows.SetLastBodyVisibleLineIndex(Math.Max(-1, Math.Min(index, DataSource.Items.Count - 1)), true);
+            var scrollRows = VisualContainer.ScrollRows;
+            index = Math.Max(-1, Math.Min(index, DataSource.Items.Count - 1));
+            int step = Math.Sign(index - scrollRows.LastBodyVisibleLineIndex);
+            do
+            {
+                scrollRows.SetLastBodyVisibleLineIndex(scrollRows.LastBodyVisibleLineIndex + step, true);
+            }
+            while (scrollRows.LastBodyVisibleLineIndex != index);
         }
 
         void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)

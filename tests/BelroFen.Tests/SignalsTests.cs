@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using ActivityThread = Android.App.ActivityThread;
+using Android.Content;
+using BelroFen.Resources;
+using BelroFen.Services.Settings;
+using BelroFen.ViewModels;
+using BelroFen.Views;
+using Newtonsoft.Json.Linq;
+using Syncfusion.ListView.XForms;
+using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
+using Xamarin.Forms;
+using Xunit;
+
+namespace BelroFen.Tests
+{
+    // The favourites' signals of the demo user (FT-101, LT-104) from the server stand-in, with
+    // the app started by the launcher on a stored session.
+    public class SignalsTests : IDisposable
+    {
+        readonly Microsoft.AspNetCore.Builder.WebApplication server;
+        NavigationPage detail;
+
+        public SignalsTests()
+        {
+            var home = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            server = SellaNorServer.Server.Start("http://127.0.0.1:0");
+        }
+
+        public void Dispose() => Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+
+        static IEnumerable<Element> Tree(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        static Task<T> Until<T>(Func<T> probe) where T : class => LoginTests.Until(probe);
+
+        // The Favorites page of a user who has logged in before.
+        async Task<SignalsView> Favorites()
+        {
+            var address = new Uri(SellaNorServer.Server.Address(server));
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["userName"] = "demo", ["password"] = "demo" });
+            var answer = await new HttpClient().PostAsync(new Uri(address, "api/Token"), form);
+            new AppSettings { Server = "http://127.0.0.1", Port = address.Port.ToString(), Token = (string)JObject.Parse(await answer.Content.ReadAsStringAsync())["access_token"] };
+            Forms.Init(null, null);
+            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
+            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            var root = await Until(() => Application.Current?.MainPage as RootView);
+            await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[typeof(SignalsVM)]));
+            var page = await Until(() => (root.Detail as NavigationPage)?.CurrentPage as SignalsView);
+            detail = (NavigationPage)root.Detail;
+            await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
+            return page;
+        }
+
+        [Fact]
+        public async Task ALeftSwipeOpensTheSignalsDetailsWithItsComments()
+        {
+            var list = Tree(await Favorites()).OfType<SfListView>().First();
+
+            await Device.InvokeOnMainThreadAsync(() => list.Swipe(1, SwipeDirection.Left, 120));
+            var vm = await Until(() => (detail.CurrentPage as SignalDetailsView)?.BindingContext as SignalDetailsVM);
+            await Until(() => vm.RealTime != null && !vm.IsRunningActivity && vm.LineData?.Count > 0 ? vm : null);
+
+            Assert.Equal("LT-104", vm.SignalName);
+            Assert.True(vm.IsVisibleComments);
+            Assert.Equal("Ultrasonic", vm.Comentarios);
+        }
+
+        [Fact]
+        public async Task TheChartsConfigurationKeepsEachSeriesInterpolation()
+        {
+            var signals = await Favorites();
+            var list = Tree(signals).OfType<SfListView>().First();
+            await Device.InvokeOnMainThreadAsync(() => { list.RaiseItemTapped(0); list.RaiseItemTapped(1); });
+            await Device.InvokeOnMainThreadAsync(() => ((SignalsVM)signals.BindingContext).ChartCommand.Execute(null));
+            var graphs = await Until(() => detail.CurrentPage as GraphsView);
+            var chart = (GraphsVM)graphs.BindingContext;
+            await Until(() => chart.Line1Info?.StartsWith("LT-104 (") == true ? chart : null);
+
+            // Opens the configuration and waits for its options from the server.
+            async Task<List<Picker>> Configure()
+            {
+                await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)graphs.ToolbarItems[0]).Activate());
+                var filter = await Until(() => detail.CurrentPage as FilterDatesView);
+                return await Until(() =>
+                {
+                    var pickers = Tree(filter).OfType<Picker>().Where(p => p.Items.Contains(AppResources.None)).ToList();
+                    return pickers.Count == 3 && pickers[2].SelectedIndex >= 0 ? pickers : null;
+                });
+            }
+            var interpolations = await Configure();
+            await Device.InvokeOnMainThreadAsync(() => interpolations[1].SelectedIndex = interpolations[1].Items.IndexOf("Linear"));
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)detail.CurrentPage.ToolbarItems[0]).Activate());
+            await Until(() => chart.Line0Info?.Contains("Linear") == true ? chart : null);
+
+            Assert.Equal(new[] { null, "Linear", "None" }, (await Configure()).Select(p => p.SelectedItem));
+        }
+    }
+}
