@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using ActivityThread = Android.App.ActivityThread;
 using Android.Content;
+using BelroFen.Models;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
@@ -40,8 +41,8 @@ namespace BelroFen.Tests
 
         static Task<T> Until<T>(Func<T> probe) where T : class => LoginTests.Until(probe);
 
-        // The Favorites page of a user who has logged in before.
-        async Task<SignalsView> Favorites()
+        // The menu's page of a view model, for a user who has logged in before.
+        async Task<T> Open<T>(Type viewModel) where T : Page
         {
             var address = new Uri(SellaNorServer.Server.Address(server));
             var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["userName"] = "demo", ["password"] = "demo" });
@@ -51,11 +52,17 @@ namespace BelroFen.Tests
             await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
             ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
             var root = await Until(() => Application.Current?.MainPage as RootView);
-            await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[typeof(SignalsVM)]));
-            var page = await Until(() => (root.Detail as NavigationPage)?.CurrentPage as SignalsView);
+            await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[viewModel]));
+            var page = await Until(() => (root.Detail as NavigationPage)?.CurrentPage as T);
             detail = (NavigationPage)root.Detail;
-            await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
             return page;
+        }
+
+        // The Favorites page with its two signals.
+        async Task<SignalsView> Favorites()
+        {
+            var page = await Open<SignalsView>(typeof(SignalsVM));
+            return await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
         }
 
         [Fact]
@@ -100,6 +107,18 @@ namespace BelroFen.Tests
             await Until(() => chart.Line0Info?.Contains("Linear") == true ? chart : null);
 
             Assert.Equal(new[] { null, "Linear", "None" }, (await Configure()).Select(p => p.SelectedItem));
+        }
+
+        [Fact]
+        public async Task EmptyingTheSearchShowsTheRecentSearchesWithTheRowThatClearsThem()
+        {
+            var search = await Open<SearchView>(typeof(SearchVM));
+            var vm = (SearchVM)search.BindingContext;
+
+            await Device.InvokeOnMainThreadAsync(() => { vm.SearchText = "XT-"; SearchVM.SaveSearchRecentsAndDonate("XT-"); vm.SearchText = ""; });
+
+            var recents = Tree(search).OfType<SfListView>().First(l => l.AutomationId == "list_recents").DataSource.DisplayItems.Cast<Recent>();
+            Assert.Equal(new[] { false, true }, recents.Select(r => r.isRemoveRecentsItem));
         }
     }
 }

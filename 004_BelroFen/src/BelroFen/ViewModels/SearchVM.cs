@@ -94,17 +94,21 @@ namespace BelroFen.ViewModels
                         IsVisibleListViewHierarchy = false;
                         IsVisibleListViewSignals = false;
                         IsVisibleInitLabels = false;
-                        SearchResultsHierarchyRecents = XMLHelper.LoadElementsSearchRecentsXML<Recent>();
-                        SearchResultsSignalsRecents = XMLHelper.LoadElementsSearchRecentsXML<Recent>();
-                        if (SearchResultsHierarchyRecents.Count > 0 || SearchResultsSignalsRecents.Count > 0)
+                        var hierarchyRecents = XMLHelper.LoadElementsSearchRecentsXML<Recent>();
+                        var signalsRecents = XMLHelper.LoadElementsSearchRecentsXML<Recent>();
+                        if (hierarchyRecents.Count > 0 || signalsRecents.Count > 0)
                         {
                             // The same sentinel Recent, flagged isRemoveRecentsItem, is appended
                             // to both lists so the list shows a clear-recents row. It is added
                             // only when at least one real recent exists, so an empty history keeps
                             // both lists at Count 0 and the init message shows.
-                            SearchResultsHierarchyRecents.Add(lastElementRemoveRecents);
-                            SearchResultsSignalsRecents.Add(lastElementRemoveRecents);
+                            hierarchyRecents.Add(lastElementRemoveRecents);
+                            signalsRecents.Add(lastElementRemoveRecents);
                         }
+                        // Plain lists: the lists on screen take them whole, as a row added later
+                        // would not show.
+                        SearchResultsHierarchyRecents = hierarchyRecents;
+                        SearchResultsSignalsRecents = signalsRecents;
                         IsVisibleListViewHierarchyRecents = SearchResultsHierarchyRecents.Count > 0 ? true : false;
                         IsVisibleListViewSignalsRecents = SearchResultsSignalsRecents.Count > 0 ? true : false;
                         IsVisibleInitMessage = IsVisibleListViewHierarchyRecents ? false : true;
