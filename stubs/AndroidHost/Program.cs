@@ -2,7 +2,7 @@
 // activity with the launcher intent, or, given a link as argument, the activity that opens it
 // (ACTION_VIEW). After each command read from standard input it shows the screen as text. The
 // commands are the user's touches and the outside world: a QR code in front of the camera, a push
-// message, a link opened elsewhere, time going by. "help" lists them.
+// message, a web page calling the app, a link opened elsewhere, time going by. "help" lists them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +29,7 @@ namespace AndroidHost
   refresh                   pull the list on the screen down to refresh it
   back                      the hardware back key
   answer <button> [text]    answer the open dialog (a prompt takes the text)
+  page <target> <name> [data]  the web page calls the app: Native(name, data)
   scan <text>               hold a QR code with this text in front of the camera
   push <topic> <key=value;...>  a push message sent to a topic
   open [link]               open a link (sellanor://elements?id=..&page=..), or the app's icon
@@ -123,6 +124,17 @@ namespace AndroidHost
                         ?? throw new ArgumentException("answer with one of: " + string.Join(" | ", dialog.Buttons));
                     var typed = rest.Substring(button.Length).Trim();
                     Touch(() => dialog.Answer(button, dialog.HasTextField ? typed : null));
+                    return;
+                case "page":
+                    var web = Find(rest, t => t.Call != null, out var call);
+                    var native = call.Split(new[] { ' ' }, 2);
+                    Touch(() =>
+                    {
+                        if (!web.Call(native[0], native.Length > 1 ? native[1] : null))
+                        {
+                            Console.WriteLine("(the app has no callback " + native[0] + " on this page)");
+                        }
+                    });
                     return;
                 case "scan":
                     var camera = screen.Targets.FirstOrDefault(t => t.Text.StartsWith("(camera ")) ?? throw new InvalidOperationException("no camera is on");

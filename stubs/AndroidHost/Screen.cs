@@ -39,6 +39,7 @@ namespace AndroidHost
         public Action Toggle;
         public Action<string> Pick;
         public Action<bool, double> Swipe;
+        public Func<string, string, bool> Call;
     }
 
     /// <summary>An open dialog: its texts, its buttons and how the user answers it.</summary>
@@ -318,7 +319,7 @@ namespace AndroidHost
                     Line(depth, "(chart, " + chart.Series.Count + " series)");
                     return;
                 case HybridWebView hybrid:
-                    Line(depth, "(web page " + hybrid.Source + ")");
+                    Add(depth, "(web page " + hybrid.Source + ")", new Target { Call = hybrid.InvokeCallback });
                     return;
                 case Image image:
                     if (Tappable(image) && !inTouchable)

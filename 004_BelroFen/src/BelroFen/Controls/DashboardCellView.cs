@@ -404,6 +404,8 @@ namespace BelroFen.Controls
 			if (viewModel.TipoDocumentoEnum == WidgetType.Button) {
 				var dashboardElement = this.ButtonElement ();
 				this.wrapper.Children.Add (dashboardElement);
+				// A button has no page to load, so the grid need not wait for it.
+				viewModel.finishedLoading = true;
 			} else if ((int)viewModel.IdTipoJeraquiaEnum == 575 && viewModel.EsHoja == true) {
 				var dashboardElement = AlarmViewer(viewModel);
 				this.wrapper.Children.Add (dashboardElement);
