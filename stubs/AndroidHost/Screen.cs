@@ -378,8 +378,21 @@ namespace AndroidHost
             {
                 tap.SendTapped(view);
             }
-            (view as MR.Gestures.Image)?.RaiseTapped();
-            (view as MR.Gestures.StackLayout)?.RaiseTapped();
+            Gestures(view);
+        }
+
+        /// <summary>
+        /// MR.Gestures views see a touch that lands inside them, on an inner view too, so a finger
+        /// on a touchable container reaches the gesture views it holds.
+        /// </summary>
+        static void Gestures(Element element)
+        {
+            (element as MR.Gestures.Image)?.RaiseTapped();
+            (element as MR.Gestures.StackLayout)?.RaiseTapped();
+            foreach (var inner in ((IElementController)element).LogicalChildren)
+            {
+                Gestures(inner);
+            }
         }
 
         /// <summary>The texts of the labels inside an element, as one line.</summary>

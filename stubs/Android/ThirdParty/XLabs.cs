@@ -1,6 +1,7 @@
 // Stand-in for the Android parts of XLabs: the device (AndroidDevice, its display as the headless
 // device has it, portrait), the ServiceStack JSON serializer (Json.NET does the work) and the
-// HybridWebViewRenderer with its web view client. No page is loaded here.
+// HybridWebViewRenderer with its web view client, which loads the element's pages into the web view
+// (no page runs) and tells the element each has finished.
 using System;
 using Android.Content;
 using Android.Webkit;
@@ -50,6 +51,28 @@ namespace XLabs.Forms.Controls
                 Control.SetWebViewClient(GetWebViewClient());
             }
             base.OnElementChanged(e);
+            Load(e.NewElement.Source?.AbsoluteUri ?? e.NewElement.Content);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(HybridWebView.Source) || e.PropertyName == nameof(HybridWebView.Content))
+            {
+                Load(e.PropertyName == nameof(HybridWebView.Source) ? Element.Source?.AbsoluteUri : Element.Content);
+            }
+        }
+
+        /// <summary>
+        /// Loads an address or HTML into the web view, which keeps it in its history, and, as the
+        /// client does when the page has finished, tells the element.
+        /// </summary>
+        private void Load(string page)
+        {
+            if (page != null)
+            {
+                Control.LoadUrl(page);
+                Device.BeginInvokeOnMainThread(Element.OnLoadFinished);
+            }
         }
 
         protected virtual Client GetWebViewClient() => GetWebViewClientDelegate?.Invoke(this) ?? new Client(this);

@@ -6,18 +6,22 @@
 // AlertDialogs that wait for the user's answer. Hardware back closes an open flyout menu, else goes
 // to the top modal page, which is closed if it doesn't handle it, else to the main page. A page on the screen and everything in it
 // are platform-enabled, as their renderers would make them, and the page is laid out on the screen.
+// Only the web views get their renderers: these load the pages and keep their history.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Android.App;
 using Android.OS;
 using Xamarin.Forms.Internals;
+using XLabs.Forms.Controls;
 
 namespace Xamarin.Forms.Platform.Android
 {
     public sealed class Platform : IDisposable
     {
         static Platform current;
+        static readonly ConditionalWeakTable<HybridWebView, HybridWebViewRenderer> webRenderers = new ConditionalWeakTable<HybridWebView, HybridWebViewRenderer>();
         readonly Application application;
         IReadOnlyList<Page> shown = new Page[0];
 
@@ -90,6 +94,13 @@ namespace Xamarin.Forms.Platform.Android
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
+            }
+            if (element is HybridWebView web && !webRenderers.TryGetValue(web, out _))
+            {
+                var type = Registrar.Registered.GetHandlerType(web.GetType()) ?? typeof(HybridWebViewRenderer);
+                var renderer = (HybridWebViewRenderer)Activator.CreateInstance(type);
+                webRenderers.Add(web, renderer);
+                renderer.SetElement(web);
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {

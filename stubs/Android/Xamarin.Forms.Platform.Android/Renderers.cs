@@ -2,7 +2,7 @@
 // (VisualElementRenderer, ViewRenderer, the label, entry, picker, date, time, table view, cell and
 // navigation page renderers), ElementChangedEventArgs, ViewInitializedEventArgs and ToAndroid. They
 // keep their element and make their native control, which nothing draws: the headless platform puts
-// pages on the screen without renderers.
+// pages on the screen without renderers, but for the web views'.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -51,6 +51,13 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public TElement Element { get; private set; }
+
+        /// <summary>What the platform does when it makes the renderer of an element.</summary>
+        public void SetElement(TElement element)
+        {
+            OnElementChanged(new ElementChangedEventArgs<TElement>(Element, element));
+            element.PropertyChanged += OnElementPropertyChanged;
+        }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {

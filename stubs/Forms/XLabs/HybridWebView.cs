@@ -1,9 +1,8 @@
-// Stand-in for XLabs.Forms.Controls.HybridWebView (XLabs.Forms 2.x). No page is drawn and no
-// JavaScript runs here: the view keeps its Source, the HTML given to LoadContent, the scripts
-// injected and the functions called, in order, and the callbacks registered by name. A new Source
-// or content is reported loaded (LoadFinished, on the main thread), as the web view's client does
-// when the page has finished; what the page's own scripts send back (Native(name, data)) the
-// device stand-in or a test delivers with InvokeCallback.
+// Stand-in for XLabs.Forms.Controls.HybridWebView (XLabs.Forms 2.x). No page loads and no
+// JavaScript runs here (that is the renderer's and the device's): the view keeps its Source, the
+// HTML given to LoadContent, the scripts injected and the functions called, in order, and the
+// callbacks registered by name, which the device stand-in or a test calls with InvokeCallback and
+// tells a page has loaded with OnLoadFinished.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,8 +15,7 @@ namespace XLabs.Forms.Controls
     public class HybridWebView : View
     {
         public static readonly BindableProperty SourceProperty =
-            BindableProperty.Create(nameof(Source), typeof(Uri), typeof(HybridWebView),
-                propertyChanged: (bindable, oldValue, newValue) => ((HybridWebView)bindable).Loaded(newValue));
+            BindableProperty.Create(nameof(Source), typeof(Uri), typeof(HybridWebView));
 
         private readonly IJsonSerializer jsonSerializer;
         private readonly Dictionary<string, Action<string>> callbacks = new Dictionary<string, Action<string>>();
@@ -83,13 +81,6 @@ namespace XLabs.Forms.Controls
         public void LoadContent(string content)
         {
             Content = content;
-            Loaded(content);
-        }
-
-        private void Loaded(object page)
-        {
-            if (page != null)
-                Device.BeginInvokeOnMainThread(OnLoadFinished);
         }
 
         /// <summary>
@@ -108,7 +99,7 @@ namespace XLabs.Forms.Controls
             return true;
         }
 
-        private void OnLoadFinished()
+        public void OnLoadFinished()
         {
             LoadFinished?.Invoke(this, EventArgs.Empty);
         }
