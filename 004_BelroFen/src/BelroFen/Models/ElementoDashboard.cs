@@ -247,6 +247,7 @@ namespace BelroFen.Models
             hierarchy.IdTipoAgrupacion = Convert.ToInt32(this.Id_Tipo_Jerarquia);
             hierarchy.Id_Padre = this.Id_Padre;
             hierarchy.Leaf = this.EsHoja;
+            hierarchy.isRealHierarchyLeafAsset = this.EsHoja; // an asset leaf opens its asset tree
             hierarchy.Nombre = this.Titulo;
             hierarchy.Icon = base.Icon;
             hierarchy.ChildsOnLocalDB = true; // It's true in order te read in the Dashboard from the localDB
