@@ -65,7 +65,8 @@ namespace SellaNorServer
             static bool? BN(string s) => bool.TryParse(s, out var b) ? b : null;
             static string Version(HttpContext c) => c.Request.Headers["api-version"].ToString();
             bool Leaf(Node n) => !d.Hierarchy.Any(x => x.Padre.ToString() == n.Id);
-            DTOHierarchy H(Node n) => new DTOHierarchy { Id = n.Id, IdAgrupacion = n.Pids != null ? int.Parse(n.Id) : 0, IdTipoAgrupacion = n.Kind, Orden = n.Orden, Nombre = n.Nombre, Leaf = Leaf(n), Id_Padre = n.Padre, IsTransition = false, IsShortcut = false };
+            // Asked for as -1, the root's children carry parent 0.
+            DTOHierarchy H(Node n) => new DTOHierarchy { Id = n.Id, IdAgrupacion = n.Pids != null ? int.Parse(n.Id) : 0, IdTipoAgrupacion = n.Kind, Orden = n.Orden, Nombre = n.Nombre, Leaf = Leaf(n), Id_Padre = Math.Max(n.Padre, 0), IsTransition = false, IsShortcut = false };
             IEnumerable<Node> Below(string id) => d.Hierarchy.Where(x => x.Padre.ToString() == id).SelectMany(x => Below(x.Id).Prepend(x));
             List<Signal> Points(IEnumerable<string> pids, int group) => pids.Select(plant.Signal).Where(s => s != null).Select(s => (Signal)(s with { Id_Agrupacion = group })).ToList();
             object Graph(SignalDef s, (List<object> Points, long Interval) g, Guid session) => new { Datos = g.Points, Intervalo = g.Interval, Unidades = s.unidades, SessionID = session };
