@@ -415,6 +415,7 @@ namespace BelroFen.Models
                 HierarchyManager hierarchyManager = new HierarchyManager();
 
                 iAppSettings.ChargeDashboardInitPage = false;
+                iAppSettings.IsRoot = false; // a page pushed from a tile is no root page
 
                 if (this.IdTipoJeraquiaEnum == NodeType.Signal)
                 {

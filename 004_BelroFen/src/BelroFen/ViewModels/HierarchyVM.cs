@@ -145,6 +145,8 @@ namespace BelroFen.ViewModels
 
         public static async Task LoadLeafHierarchyElement(Hierarchy value, INavigator Navigator, IAppSettings _appSettings, bool offlineMode)
         {
+            // A page pushed from here is no root page: back returns to this list.
+            _appSettings.IsRoot = false;
             if ((int)value.IdTipoAgrupacionEnum == (int)NodeType.Leaf_type_Asset)
             {
                 //Asset
