@@ -319,7 +319,8 @@ namespace AndroidHost
                     Line(depth, "(chart, " + chart.Series.Count + " series)");
                     return;
                 case HybridWebView hybrid:
-                    Add(depth, "(web page " + hybrid.Source + ")", new Target { Call = hybrid.InvokeCallback });
+                    var page = hybrid.Source?.ToString() ?? hybrid.Content ?? "";
+                    Add(depth, "(web page " + (page.Length > 160 ? page.Substring(0, 160) + "..." : page) + ")", new Target { Call = hybrid.InvokeCallback });
                     return;
                 case Image image:
                     if (Tappable(image) && !inTouchable)
@@ -539,7 +540,8 @@ namespace AndroidHost
                 {
                     return;
                 }
-                Add(depth, "row: " + Texts(viewCell.View), new Target { Tap = tap });
+                // A row whose view takes taps itself gets the finger, as on the device.
+                Add(depth, "row: " + Texts(viewCell.View), new Target { Tap = Tappable(viewCell.View) ? () => Tap(viewCell.View) : tap });
                 Walk(viewCell.View, depth + 1, true);
             }
             else if (cell is SwitchCell switchCell)
