@@ -39,6 +39,7 @@ namespace AndroidHost
         public Action Toggle;
         public Action<string> Pick;
         public Action<bool, double> Swipe;
+        public Func<string, string, bool> Call;
     }
 
     /// <summary>An open dialog: its texts, its buttons and how the user answers it.</summary>
@@ -318,7 +319,8 @@ namespace AndroidHost
                     Line(depth, "(chart, " + chart.Series.Count + " series)");
                     return;
                 case HybridWebView hybrid:
-                    Line(depth, "(web page " + hybrid.Source + ")");
+                    var page = hybrid.Source?.ToString() ?? hybrid.Content ?? "";
+                    Add(depth, "(web page " + (page.Length > 160 ? page.Substring(0, 160) + "..." : page) + ")", new Target { Call = hybrid.InvokeCallback });
                     return;
                 case Image image:
                     if (Tappable(image) && !inTouchable)
@@ -377,8 +379,21 @@ namespace AndroidHost
             {
                 tap.SendTapped(view);
             }
-            (view as MR.Gestures.Image)?.RaiseTapped();
-            (view as MR.Gestures.StackLayout)?.RaiseTapped();
+            Gestures(view);
+        }
+
+        /// <summary>
+        /// MR.Gestures views see a touch that lands inside them, on an inner view too, so a finger
+        /// on a touchable container reaches the gesture views it holds.
+        /// </summary>
+        static void Gestures(Element element)
+        {
+            (element as MR.Gestures.Image)?.RaiseTapped();
+            (element as MR.Gestures.StackLayout)?.RaiseTapped();
+            foreach (var inner in ((IElementController)element).LogicalChildren)
+            {
+                Gestures(inner);
+            }
         }
 
         /// <summary>The texts of the labels inside an element, as one line.</summary>
@@ -525,7 +540,8 @@ namespace AndroidHost
                 {
                     return;
                 }
-                Add(depth, "row: " + Texts(viewCell.View), new Target { Tap = tap });
+                // A row whose view takes taps itself gets the finger, as on the device.
+                Add(depth, "row: " + Texts(viewCell.View), new Target { Tap = Tappable(viewCell.View) ? () => Tap(viewCell.View) : tap });
                 Walk(viewCell.View, depth + 1, true);
             }
             else if (cell is SwitchCell switchCell)
