@@ -108,6 +108,14 @@ namespace BelroFen.Views
                                             case PermalinkHelper.PageType.ERROR:
                                                 await SMFramework.Bootstrapping.Bootstrapper.Container.Resolve<SMFramework.Navigation.INavigator>().PushAsync<ErrorVM>();
                                                 break;
+
+                                            case PermalinkHelper.PageType.ALARMS:
+                                                await SMFramework.Bootstrapping.Bootstrapper.Container.Resolve<SMFramework.Navigation.INavigator>().PushAsync<AlarmsVM>();
+                                                break;
+
+                                            case PermalinkHelper.PageType.SIGNALS:
+                                                await SMFramework.Bootstrapping.Bootstrapper.Container.Resolve<SMFramework.Navigation.INavigator>().PushAsync<SignalsVM>();
+                                                break;
                                         }
 
 
