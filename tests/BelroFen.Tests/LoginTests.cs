@@ -27,7 +27,7 @@ namespace BelroFen.Tests
         // The app's process ends with the test, so that the next start is a new one.
         public void Dispose() => Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
 
-        static async Task<T> Until<T>(Func<T> probe) where T : class
+        internal static async Task<T> Until<T>(Func<T> probe) where T : class
         {
             for (int i = 0; i < 300; i++)
             {

@@ -13,6 +13,8 @@ using Xamarin.Forms.Platform.Android;
 
 using Acr.UserDialogs;
 
+using Autofac;
+
 using Syncfusion.Licensing;
 
 using Xamarin.Auth.Presenters.XamarinAndroid;
@@ -146,6 +148,11 @@ namespace BelroFen.Droid.Activities
                                 break;
                             case PermalinkHelper.PageType.ERROR:
                                 MenuOptions.SetDefaultVM<ErrorVM>();
+                                break;
+                            // Alarms and point groups are pushed over the dashboard in OnPostResume.
+                            case PermalinkHelper.PageType.ALARMS:
+                            case PermalinkHelper.PageType.SIGNALS:
+                                MenuOptions.SetDefaultVM<DashboardVM>();
                                 break;
                             default:
                                 break;
@@ -376,12 +383,23 @@ namespace BelroFen.Droid.Activities
                                 appSettings.IsRoot = true;
                                 navigateSingleton.NavigateTo(MenuOptions.OPTIONS[typeof(DashboardVM)]);
 
-                                // Cleared after navigating, unlike DOCUMENT, so the dashboard page
-                                // sees the old value while it starts.
+                                // Cleared after navigating, since RootView.NavigateTo sets it; the
+                                // page starts once this call returns, so it opens the linked dashboard.
                                 appSettings.ChargeDashboardInitPage = false;
                                 break;
                             case PermalinkHelper.PageType.ERROR:
                                 navigateSingleton.NavigateTo(MenuOptions.OPTIONS[typeof(ErrorVM)]);
+                                break;
+                            // Pushed over the main page as a scanned permalink is, keeping the
+                            // flags PermalinkHelper set; like the cases above, nothing opens
+                            // before the main page exists.
+                            case PermalinkHelper.PageType.ALARMS:
+                                navigateSingleton.CloseMenu();
+                                SMFramework.Bootstrapping.Bootstrapper.Container.Resolve<SMFramework.Navigation.INavigator>().PushAsync<AlarmsVM>();
+                                break;
+                            case PermalinkHelper.PageType.SIGNALS:
+                                navigateSingleton.CloseMenu();
+                                SMFramework.Bootstrapping.Bootstrapper.Container.Resolve<SMFramework.Navigation.INavigator>().PushAsync<SignalsVM>();
                                 break;
                             default:
                                 break;

@@ -42,12 +42,14 @@ namespace SMFramework.Views
         }
 
         /// <summary>
-        /// Shows the entry's page in the detail, marks the entry selected and closes the menu.
+        /// Shows the entry's page in the detail, marks the entry selected and closes the menu. The
+        /// view model starts once the caller's work on the main thread is done, before the page
+        /// appears.
         /// </summary>
         public virtual void NavigateTo(MenuOptionItem option)
         {
             Page page = Bootstrapper.Container.Resolve<IViewFactory>().Resolve(option.TargetTipe);
-            ((BaseViewModel)page.BindingContext).Start();
+            Device.BeginInvokeOnMainThread(((BaseViewModel)page.BindingContext).Start);
             foreach (var item in _menuViewModel.Options)
             {
                 item.IsSelected = item == option;

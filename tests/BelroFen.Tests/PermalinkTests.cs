@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using ActivityThread = Android.App.ActivityThread;
+using Android.Content;
+using BelroFen.Services.Settings;
+using BelroFen.ViewModels;
+using BelroFen.Views;
+using SMFramework.ViewModels;
+using Xamarin.Forms;
+using ZXing.Net.Mobile.Forms;
+using Xunit;
+
+namespace BelroFen.Tests
+{
+    // Links and QR permalinks handed to the running app, signed in as demo against the server
+    // stand-in (node 14 is the dashboard "Operations", 15 the alarm node "Plant alarms", 16 the
+    // point group "Pumping station").
+    public class PermalinkTests : IDisposable
+    {
+        readonly Microsoft.AspNetCore.Builder.WebApplication server;
+
+        public PermalinkTests()
+        {
+            var home = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            server = SellaNorServer.Server.Start("http://127.0.0.1:0");
+        }
+
+        public void Dispose()
+        {
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+            server.StopAsync().Wait();
+        }
+
+        // The page on top of the main page's detail once its view model has the title given.
+        static Task<Page> Shown(string title) => LoginTests.Until(() =>
+            ((Application.Current.MainPage as RootView)?.Detail as NavigationPage)?.CurrentPage is Page page
+                && (page.BindingContext as BaseViewModel)?.Title == title ? page : null);
+
+        async Task<RootView> SignIn()
+        {
+            Forms.Init(null, null);
+            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
+            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            var vm = await LoginTests.Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                vm.URL = SellaNorServer.Server.Address(server);
+                vm.Username = "demo";
+                vm.Password = "demo";
+                vm.LoginCommand.Execute(null);
+            });
+            return await LoginTests.Until(() => Application.Current.MainPage as RootView);
+        }
+
+        [Fact]
+        public async Task DeepLinksOpenTheLinkedDashboardAndAlarms()
+        {
+            await SignIn();
+
+            ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("sellanor://elements?id=14&page=dashboards")));
+            Assert.IsType<DashboardView>(await Shown("Operations"));
+
+            ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("sellanor://elements?id=15&page=alarms")));
+            Assert.IsType<AlarmsView>(await Shown("Plant alarms"));
+        }
+
+        [Fact]
+        public async Task ScannedPointGroupPermalinkOpensItsSignals()
+        {
+            var root = await SignIn();
+            await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[typeof(ScanVM)]));
+            var camera = await LoginTests.Until(() => (((NavigationPage)root.Detail).CurrentPage as ScanView)?.Content is Grid grid ? grid.Children.OfType<ZXingScannerView>().FirstOrDefault() : null);
+
+            var id = Convert.ToBase64String(Encoding.UTF8.GetBytes("16|Pumping station")).Replace('+', '-').Replace('/', '_').Replace('=', '~');
+            await Device.InvokeOnMainThreadAsync(() => camera.Deliver(SellaNorServer.Server.Address(server) + "/Permalink?p=pointsgroup&e=" + id));
+
+            Assert.IsType<SignalsView>(await Shown("Pumping station"));
+        }
+    }
+}
