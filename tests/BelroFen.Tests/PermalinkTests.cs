@@ -74,10 +74,11 @@ namespace BelroFen.Tests
         {
             var root = await SignIn();
             await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[typeof(ScanVM)]));
-            var camera = await LoginTests.Until(() => (((NavigationPage)root.Detail).CurrentPage as ScanView)?.Content is Grid grid ? grid.Children.OfType<ZXingScannerView>().FirstOrDefault() : null);
-
             var id = Convert.ToBase64String(Encoding.UTF8.GetBytes("16|Pumping station")).Replace('+', '-').Replace('/', '_').Replace('=', '~');
-            await Device.InvokeOnMainThreadAsync(() => camera.Deliver(SellaNorServer.Server.Address(server) + "/Permalink?p=pointsgroup&e=" + id));
+
+            // Held in front of the camera until the page has appeared and the scanner reads it.
+            await LoginTests.Until(() => (((NavigationPage)root.Detail).CurrentPage as ScanView)?.Content is Grid grid
+                && grid.Children.OfType<ZXingScannerView>().Single().Deliver(SellaNorServer.Server.Address(server) + "/Permalink?p=pointsgroup&e=" + id) ? grid : null);
 
             Assert.IsType<SignalsView>(await Shown("Pumping station"));
         }
