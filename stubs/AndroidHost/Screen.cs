@@ -224,7 +224,7 @@ namespace AndroidHost
                     return;
                 case Entry entry:
                     Add(depth, "entry " + entry.Placeholder + ": " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text),
-                        new Target { Type = value => { entry.Text = value; entry.SendCompleted(); } });
+                        new Target { Type = value => { Focus(entry, true); entry.Text = value; Focus(entry, false); entry.SendCompleted(); } });
                     return;
                 case Editor editor:
                     Add(depth, "editor " + editor.Placeholder + ": " + editor.Text, new Target { Type = value => { editor.Text = value; editor.SendCompleted(); } });
@@ -359,6 +359,9 @@ namespace AndroidHost
             }
             inTouchable &= !touchable;
         }
+
+        /// <summary>The user's finger on an entry focuses it; the keyboard's done key clears the focus.</summary>
+        static void Focus(VisualElement element, bool focused) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         static int Index(IList<string> items, string value)
         {

@@ -43,7 +43,11 @@ namespace BelroFen.ViewModels
         private string _toolBarRechargingIcon;
         private string _startDateFormatted;
         private string _endDateFormatted;
-        private bool loadingMoreNotifications = false;
+        /// <summary>
+        /// True until the first page has loaded, so that polling resumed on appearing waits for
+        /// LastSyncDate.
+        /// </summary>
+        private bool loadingMoreNotifications = true;
         /// <summary>
         /// True when the range ends today; only then does polling insert new notifications at the
         /// top.

@@ -137,12 +137,18 @@ namespace Syncfusion.ListView.XForms
         }
 
         /// <summary>
-        /// Scrolls so that row <paramref name="index"/> is the last one shown (device stand-in), and
-        /// raises the scroll axis' Changed event.
+        /// Scrolls so that row <paramref name="index"/> is the last one shown (device stand-in); the
+        /// scroll axis passes each row on the way, raising Changed at each, as a finger's scroll does.
         /// </summary>
         public void ScrollToRow(int index)
         {
-            VisualContainer.ScrollRows.SetLastBodyVisibleLineIndex(Math.Max(-1, Math.Min(index, DataSource.Items.Count - 1)), true);
+            var scrollRows = VisualContainer.ScrollRows;
+            index = Math.Max(-1, Math.Min(index, DataSource.Items.Count - 1));
+            do
+            {
+                scrollRows.SetLastBodyVisibleLineIndex(scrollRows.LastBodyVisibleLineIndex + Math.Sign(index - scrollRows.LastBodyVisibleLineIndex), true);
+            }
+            while (scrollRows.LastBodyVisibleLineIndex != index);
         }
 
         void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
