@@ -2,8 +2,9 @@
 // availability check, as the device's Play services run them: an initialised app gets an instance
 // token if it has none, whose creation the app's instance-id service hears; the device keeps its topic
 // subscriptions; a message sent to a subscribed topic starts the app's messaging service, which
-// gets it off the main thread. Deleting the instance id drops the token and the subscriptions. The
-// token and the subscriptions stay on the device from one start of the app to the next.
+// gets it off the main thread. Deleting the instance id drops the token and the subscriptions (a
+// later subscription makes a new token). The token and the subscriptions stay on the device from
+// one start of the app to the next.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -143,8 +144,16 @@ namespace Firebase.Messaging
 
         public void SubscribeToTopic(string topic)
         {
-            var token = Iid.FirebaseInstanceId.Instance.Token ?? throw new InvalidOperationException("Default FirebaseApp is not initialized in this process.");
-            lock (this) Save(token, Topics.Union(new[] { topic.StartsWith("/topics/") ? topic.Substring(8) : topic }).OrderBy(t => t));
+            if (FirebaseApp.GetApps(null).Count == 0)
+            {
+                throw new InvalidOperationException("Default FirebaseApp is not initialized in this process.");
+            }
+            // A deleted instance id is made anew when it is needed.
+            if (Iid.FirebaseInstanceId.Instance.Token == null)
+            {
+                Iid.FirebaseInstanceId.Instance.Refresh();
+            }
+            lock (this) Save(Iid.FirebaseInstanceId.Instance.Token, Topics.Union(new[] { topic.StartsWith("/topics/") ? topic.Substring(8) : topic }).OrderBy(t => t));
         }
 
         internal void Save(string token, IEnumerable<string> topics)
