@@ -381,8 +381,15 @@ namespace AndroidHost
                 tap.SendTapped(view);
             }
             (view as MR.Gestures.Image)?.RaiseTapped();
-            (view as MR.Gestures.StackLayout)?.RaiseTapped();
+            // An MR.Gestures layout sees the touches on the views inside it: the finger, in this
+            // container, lands in the first one that has a tap command.
+            Gestures(view)?.RaiseTapped();
         }
+
+        static MR.Gestures.StackLayout Gestures(Element element) =>
+            element is VisualElement visual && !visual.IsVisible ? null
+            : element is MR.Gestures.StackLayout gestures && gestures.GetValue(MR.Gestures.StackLayout.TappedCommandProperty) != null ? gestures
+            : ((IElementController)element).LogicalChildren.Select(Gestures).FirstOrDefault(g => g != null);
 
         /// <summary>The texts of the labels inside an element, as one line.</summary>
         static string Texts(Element element)
