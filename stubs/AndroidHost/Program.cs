@@ -38,7 +38,6 @@ namespace AndroidHost
   quit                      end";
 
         static Screen screen;
-        static string ended;
 
         static int Main(string[] args)
         {
@@ -47,12 +46,17 @@ namespace AndroidHost
             var storage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".belrofen-device");
             Directory.CreateDirectory(Path.Combine(storage, "Documents"));
             Environment.SetEnvironmentVariable("HOME", storage);
-            ActivityThread.Ended += (sender, reason) => ended = reason;
+            ActivityThread.Ended += (sender, reason) =>
+            {
+                // The app's process is gone: the device shows no more of it, even between commands.
+                Console.WriteLine("(" + reason + ")");
+                Environment.Exit(0);
+            };
             Console.WriteLine(Help);
             ActivityThread.StartActivity(args.Length > 0 ? Link(args[0]) : Launcher());
             Show();
             string line;
-            while (ended == null && (line = Console.ReadLine()) != null)
+            while ((line = Console.ReadLine()) != null)
             {
                 line = line.Trim();
                 if (line == "quit")
@@ -69,10 +73,6 @@ namespace AndroidHost
                     Console.WriteLine("! " + (ex.InnerException ?? ex).Message);
                 }
                 Show();
-            }
-            if (ended != null)
-            {
-                Console.WriteLine("(" + ended + ")");
             }
             return 0;
         }
@@ -235,7 +235,7 @@ namespace AndroidHost
         {
             var until = DateTime.UtcNow.AddSeconds(8);
             var quietSince = DateTime.UtcNow;
-            while (ended == null && DateTime.UtcNow < until)
+            while (DateTime.UtcNow < until)
             {
                 Thread.Sleep(100);
                 if (!Looper.MainLooper.IsIdle || OnMainThread(() => Screen.Capture(false)).Loading)
@@ -247,11 +247,8 @@ namespace AndroidHost
                     break;
                 }
             }
-            if (ended == null)
-            {
-                screen = OnMainThread(() => Screen.Capture(true));
-                Console.WriteLine(screen);
-            }
+            screen = OnMainThread(() => Screen.Capture(true));
+            Console.WriteLine(screen);
         }
     }
 }

@@ -58,6 +58,8 @@ namespace AndroidHost
         readonly List<Target> targets = new List<Target>();
         readonly StringBuilder text = new StringBuilder();
         bool inTouchable;
+        static bool watchingToasts;
+        static readonly List<object> newToasts = new List<object>();
 
         public IReadOnlyList<Target> Targets => targets;
 
@@ -141,9 +143,19 @@ namespace AndroidHost
             }
             lock (dialogs.Toasts)
             {
-                foreach (var toast in dialogs.Toasts)
+                if (!watchingToasts)
+                {
+                    // A toast that came and went since the last screen is shown too.
+                    watchingToasts = true;
+                    dialogs.Toasts.CollectionChanged += (sender, e) => newToasts.AddRange(e.NewItems?.Cast<object>() ?? new object[0]);
+                }
+                foreach (var toast in newToasts.Union(dialogs.Toasts))
                 {
                     Line(0, "(toast) " + toast);
+                }
+                if (show)
+                {
+                    newToasts.Clear();
                 }
             }
             foreach (var posted in NotificationManager.Posted)
@@ -171,7 +183,9 @@ namespace AndroidHost
             var flyout = pages.OfType<FlyoutPage>().LastOrDefault();
             if (flyout != null)
             {
-                Add(0, "(menu " + (flyout.IsPresented ? "open" : "closed") + ")", new Target { Tap = () => flyout.IsPresented = !flyout.IsPresented });
+                // A drawer locked closed (IsGestureEnabled false) does not open from its button.
+                Add(0, "(menu " + (flyout.IsPresented ? "open" : flyout.IsGestureEnabled ? "closed" : "locked") + ")",
+                    new Target { Tap = () => flyout.IsPresented = !flyout.IsPresented && flyout.IsGestureEnabled });
             }
             foreach (var item in pages.SelectMany(p => p.ToolbarItems).Distinct())
             {
@@ -263,6 +277,11 @@ namespace AndroidHost
                     Line(depth, "(web page " + ((web.Source as UrlWebViewSource)?.Url ?? "") + ")");
                     return;
                 case ZXingScannerView scanner:
+                    if (Android.App.Application.Context.CheckSelfPermission(Android.Manifest.Permission.Camera) != Android.Content.PM.Permission.Granted)
+                    {
+                        Line(depth, "(camera: no permission)");
+                        return;
+                    }
                     Add(depth, "(camera " + (scanner.IsScanning && scanner.IsAnalyzing ? "scanning" : "paused") + ")", new Target { Type = text => scanner.Deliver(text) });
                     return;
                 case SfListView sfList:
@@ -549,11 +568,13 @@ namespace AndroidHost
             }
             else if (cell is SwitchCell switchCell)
             {
-                Add(depth, "row: " + switchCell.Text + ": " + (switchCell.On ? "on" : "off"), new Target { Tap = tap, Toggle = () => switchCell.On = !switchCell.On });
+                Add(depth, "row: " + switchCell.Text + ": " + (switchCell.On ? "on" : "off") + (cell.IsEnabled ? "" : " (disabled)"),
+                    cell.IsEnabled ? new Target { Tap = tap, Toggle = () => switchCell.On = !switchCell.On } : new Target());
             }
             else if (cell is EntryCell entryCell)
             {
-                Add(depth, "row: " + entryCell.Label + ": " + entryCell.Text, new Target { Tap = tap, Type = value => { entryCell.Text = value; entryCell.SendCompleted(); } });
+                Add(depth, "row: " + entryCell.Label + ": " + entryCell.Text + (cell.IsEnabled ? "" : " (disabled)"),
+                    cell.IsEnabled ? new Target { Tap = tap, Type = value => { entryCell.Text = value; entryCell.SendCompleted(); } } : new Target());
             }
             else if (cell is TextCell textCell)
             {

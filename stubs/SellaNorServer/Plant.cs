@@ -161,6 +161,33 @@ namespace SellaNorServer
                 a.CountSignals = a.Pids.Count;
                 a.Properties ??= new Dictionary<string, string>();
             }
+            foreach (var line in File.Exists(TokensFile) ? File.ReadAllLines(TokensFile) : new string[0])
+            {
+                var f = line.Split(' ');
+                var u = D.Users.FirstOrDefault(x => x.Id_Usuario.ToString() == f[2]);
+                if (u != null && f[0] == "B")
+                    Tokens[f[1]] = (u, new DateTime(long.Parse(f[3]), DateTimeKind.Utc));
+                else if (u != null)
+                    WebTokens[f[1]] = u;
+            }
+        }
+
+        // The tokens issued are kept in a file beside the data, so that sessions outlive a restart
+        // as they do on the real server.
+        string TokensFile => Path.Combine(Folder, "tokens.txt");
+
+        public void Issue(string token, User u, DateTime expires)
+        {
+            Tokens[token] = (u, expires);
+            lock (Tokens)
+                File.AppendAllLines(TokensFile, new[] { "B " + token + " " + u.Id_Usuario + " " + expires.Ticks });
+        }
+
+        public void IssueWeb(string token, User u)
+        {
+            WebTokens[token] = u;
+            lock (Tokens)
+                File.AppendAllLines(TokensFile, new[] { "W " + token + " " + u.Id_Usuario });
         }
 
         public static Guid IdOf(string text) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(text)));

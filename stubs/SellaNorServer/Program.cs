@@ -104,13 +104,13 @@ namespace SellaNorServer
                 if (u == null)
                     return Results.Json(new { error = "invalid_grant", error_description = "The user name or password is incorrect." }, statusCode: 400);
                 var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).Replace('+', '-').Replace('/', '_');
-                plant.Tokens[token] = (u, DateTime.UtcNow.AddSeconds(d.TokenLifetimeSeconds));
+                plant.Issue(token, u, DateTime.UtcNow.AddSeconds(d.TokenLifetimeSeconds));
                 return Results.Json(new { access_token = token, token_type = "bearer", expires_in = d.TokenLifetimeSeconds });
             });
             app.MapGet("/api/Authorization/Token", (HttpContext c) =>
             {
                 var web = Guid.NewGuid().ToString("N");
-                plant.WebTokens[web] = U(c);
+                plant.IssueWeb(web, U(c));
                 return Results.Json(web);
             });
             app.MapGet("/api/Authorization/RememberUser", (HttpContext c) => U(c).RememberUser);

@@ -6,7 +6,8 @@
 // AlertDialogs that wait for the user's answer. Hardware back closes an open flyout menu, else goes
 // to the top modal page, which is closed if it doesn't handle it, else to the main page. A page on the screen and everything in it
 // are platform-enabled, as their renderers would make them, and the page is laid out on the screen.
-// Only the web views get their renderers: these load the pages and keep their history.
+// Only the web views get their renderers: these load the pages and keep their history. A QR
+// scanner's renderer asks for the camera permission when it isn't granted yet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +23,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         static Platform current;
         static readonly ConditionalWeakTable<HybridWebView, HybridWebViewRenderer> webRenderers = new ConditionalWeakTable<HybridWebView, HybridWebViewRenderer>();
+        static readonly ConditionalWeakTable<ZXing.Net.Mobile.Forms.ZXingScannerView, object> scanners = new ConditionalWeakTable<ZXing.Net.Mobile.Forms.ZXingScannerView, object>();
         readonly Application application;
         IReadOnlyList<Page> shown = new Page[0];
 
@@ -101,6 +103,12 @@ namespace Xamarin.Forms.Platform.Android
                 var renderer = (HybridWebViewRenderer)Activator.CreateInstance(type);
                 webRenderers.Add(web, renderer);
                 renderer.SetElement(web);
+            }
+            if (element is ZXing.Net.Mobile.Forms.ZXingScannerView scanner && !scanners.TryGetValue(scanner, out _) && ActivityThread.Current != null
+                && ActivityThread.CheckPermission(global::Android.Manifest.Permission.Camera) != global::Android.Content.PM.Permission.Granted)
+            {
+                scanners.Add(scanner, null);
+                ActivityThread.RequestPermissions(ActivityThread.Current, new[] { global::Android.Manifest.Permission.Camera }, 0);
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
