@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
-using ActivityThread = Android.App.ActivityThread;
-using Android.Content;
 using BelroFen.Models;
 using BelroFen.Resources;
-using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using BelroFen.Views;
-using Newtonsoft.Json.Linq;
 using Syncfusion.ListView.XForms;
 using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
 using Xamarin.Forms;
@@ -21,39 +15,15 @@ namespace BelroFen.Tests
 {
     // The favourites' signals of the demo user (FT-101, LT-104) from the server stand-in, with
     // the app started by the launcher on a stored session.
-    public class SignalsTests : IDisposable
+    public class SignalsTests : TestApp
     {
-        readonly Microsoft.AspNetCore.Builder.WebApplication server;
         NavigationPage detail;
-
-        public SignalsTests()
-        {
-            var home = Directory.CreateTempSubdirectory().FullName;
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            server = SellaNorServer.Server.Start("http://127.0.0.1:0");
-        }
-
-        public void Dispose() => Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
-
-        static IEnumerable<Element> Tree(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
-        static Task<T> Until<T>(Func<T> probe) where T : class => LoginTests.Until(probe);
 
         // The menu's page of a view model, for a user who has logged in before.
         async Task<T> Open<T>(Type viewModel) where T : Page
         {
-            var address = new Uri(SellaNorServer.Server.Address(server));
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["userName"] = "demo", ["password"] = "demo" });
-            var answer = await new HttpClient().PostAsync(new Uri(address, "api/Token"), form);
-            new AppSettings { Server = "http://127.0.0.1", Port = address.Port.ToString(), Token = (string)JObject.Parse(await answer.Content.ReadAsStringAsync())["access_token"] };
-            Forms.Init(null, null);
-            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
-            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-            var root = await Until(() => Application.Current?.MainPage as RootView);
-            await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[viewModel]));
-            var page = await Until(() => (root.Detail as NavigationPage)?.CurrentPage as T);
+            var root = await SignedIn();
+            var page = await Open<T>(root, viewModel);
             detail = (NavigationPage)root.Detail;
             return page;
         }
