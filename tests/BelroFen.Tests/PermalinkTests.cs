@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -18,24 +17,8 @@ namespace BelroFen.Tests
     // Links and QR permalinks handed to the running app, signed in as demo against the server
     // stand-in (node 14 is the dashboard "Operations", 15 the alarm node "Plant alarms", 16 the
     // point group "Pumping station").
-    public class PermalinkTests : IDisposable
+    public class PermalinkTests : TestApp
     {
-        readonly Microsoft.AspNetCore.Builder.WebApplication server;
-
-        public PermalinkTests()
-        {
-            var home = Directory.CreateTempSubdirectory().FullName;
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            server = SellaNorServer.Server.Start("http://127.0.0.1:0");
-        }
-
-        public void Dispose()
-        {
-            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
-            server.StopAsync().Wait();
-        }
-
         // The page on top of the main page's detail once its view model has the title given.
         static Task<Page> Shown(string title) => LoginTests.Until(() =>
             ((Application.Current.MainPage as RootView)?.Detail as NavigationPage)?.CurrentPage is Page page
