@@ -64,7 +64,7 @@ namespace BelroFen.ViewModels
                 var documentManager = new DocumentManager();
                 documentManager.DeleteRecords();
 
-                var dashboardManager = new DashboardManager();
+                var dashboardManager = new DashboardManager27();
                 dashboardManager.DeleteRecords();
 
                 var alarmManager = new AlarmManager();
