@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Autofac;
+using ActivityThread = Android.App.ActivityThread;
+using BelroFen.Controls;
+using BelroFen.Resources;
+using BelroFen.Services.Settings;
+using BelroFen.ViewModels;
+using BelroFen.Views;
+using SMFramework.Bootstrapping;
+using SMFramework.Database;
+using Xamarin.Forms;
+using Xunit;
+
+namespace BelroFen.Tests
+{
+    // The session's shell (menu, logout, offline bar, back), the settings page and the local
+    // data, in the app started by the launcher against the server stand-in.
+    public class SessionTests : TestApp
+    {
+        readonly List<string> toasts = new List<string>();
+
+        public SessionTests()
+        {
+            UserDialogs.Instance.Toasts.CollectionChanged += (s, e) =>
+            {
+                lock (toasts)
+                {
+                    toasts.AddRange(e.NewItems?.OfType<Toast>().Select(t => t.Message) ?? new string[0]);
+                }
+            };
+        }
+
+        Task<string> Toasted(string message) => Until(() => { lock (toasts) return toasts.FirstOrDefault(t => t == message); });
+
+        static int Rows(string table) =>
+            Bootstrapper.Container.Resolve<ISQLiteDatabase>().GetConnection(AppResources.DatabaseName).ExecuteScalar<int>("SELECT COUNT(*) FROM " + table);
+
+        // The cells of a settings page's table, in screen order.
+        static IEnumerable<Cell> Cells(Page page) => Tree(page).OfType<TableView>().Single().Root.SelectMany(s => s);
+
+        // The Favorites page once its signals are shown (and so stored).
+        async Task Favorites(RootView root)
+        {
+            var page = await Open<SignalsView>(root, typeof(SignalsVM));
+            await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
+        }
+
+        [Fact]
+        public async Task ForTheViewerTheMenuIsOffAndTheHomePageOffersLogout()
+        {
+            Forms.Init(null, null);
+            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
+            ActivityThread.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
+            var login = await Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                login.URL = SellaNorServer.Server.Address(server);
+                login.Username = login.Password = "viewer";
+                login.LoginCommand.Execute(null);
+            });
+            var root = await Until(() => Application.Current.MainPage as RootView);
+
+            await Until(() => (root.Detail as NavigationPage)?.CurrentPage is DashboardView page
+                && page.ToolbarItems.Any(i => i.Text == AppResources.MenuLogout) ? page : null);
+            Assert.False(root.IsGestureEnabled);
+            Assert.False(root.ShouldShowToolbarButton());
+        }
+
+        [Fact]
+        public async Task LoggingOutFromSettingsDeletesTheTokenAndLocalDataAndShowsTheLogin()
+        {
+            var root = await SignedIn();
+            await Favorites(root);
+            Assert.NotEqual(0, Rows("Signal"));
+            var settings = await Open<ExternalSettingsView>(root, typeof(ExternalSettingsVM));
+            var before = UserDialogs.Instance.Dialogs.ToList();
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)settings.ToolbarItems.Single(i => i.AutomationId == "logoutBTN")).Activate());
+            var confirm = await Until(() => UserDialogs.Instance.Dialogs.Except(before).FirstOrDefault());
+            await Device.InvokeOnMainThreadAsync(() => confirm.Answer(true));
+
+            await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as LoginView);
+            Assert.Empty(new AppSettings().Token);
+            Assert.Equal(new[] { 0, 0 }, new[] { Rows("Signal"), Rows("Hierarchy") });
+        }
+
+        [Fact]
+        public async Task WithTheServerStoppedTheFavoritesShowTheOfflineBarAndTheStoredSignals()
+        {
+            var root = await SignedIn();
+            await Favorites(root);
+            await server.StopAsync();
+
+            var page = await Open<SignalsView>(root, typeof(SignalsVM));
+
+            var vm = await Until(() => page.BindingContext is SignalsVM signals && signals.NetworkStatusOffline ? signals : null);
+            Assert.True(page.networkStatusWrapper.IsVisible);
+            Assert.Equal(2, (await Until(() => vm.Signals.Count == 2 ? vm.Signals : null)).Count);
+        }
+
+        [Fact]
+        public async Task SettingsSaveThePreferencesButRejectANegativeRefresh()
+        {
+            var root = await SignedIn();
+            var settings = await Open<ExternalSettingsView>(root, typeof(ExternalSettingsVM));
+            var cells = Cells(settings).ToList();
+            var seconds = cells.OfType<EntryCell>().Single(c => c.Label == AppResources.RealTimeRechargeParameter);
+            var days = cells.OfType<EntryCell>().Single(c => c.Label == AppResources.NumDaysLastNotifications);
+
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                cells.OfType<SwitchCell>().Single(c => c.Text == AppResources.DescriptionInsteadOfTag).On = true;
+                days.Text = "5";
+                seconds.Text = "20";
+                seconds.Text = "-5";
+            });
+            await Toasted(AppResources.RealTimeParameterLessThanZero);
+            Assert.Equal("20", seconds.Text);
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)settings.ToolbarItems.Single(i => i.AutomationId == "saveBTN")).Activate());
+
+            await Toasted(AppResources.CorrectSave);
+            var saved = new AppSettings();
+            Assert.Equal((true, 5, 20), (saved.DescriptionInsteadOfTag, saved.NumDaysLastNotifications, saved.RechargingSecondsRealTime));
+        }
+
+        [Fact]
+        public async Task DeletingSignalsAndDocumentsEmptiesTheirTablesAndTheHierarchyLeftWithout()
+        {
+            var root = await SignedIn();
+            await Favorites(root);
+            var settings = await Open<ExternalSettingsView>(root, typeof(ExternalSettingsVM));
+            await Device.InvokeOnMainThreadAsync(() => Cells(settings).OfType<AutomationArrowCell>().Single().Command.Execute(null));
+            var delete = await Until(() => (root.Detail as NavigationPage)?.CurrentPage as DeleteDataView);
+
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                var rows = Cells(delete).Select(c => Tree(((ViewCell)c).View).OfType<Label>().First().Text).ToList();
+                var model = ((ITableViewController)Tree(delete).OfType<TableView>().Single()).Model;
+                model.RowSelected(0, rows.IndexOf(AppResources.MenuSignals));
+                model.RowSelected(0, rows.IndexOf(AppResources.Documents));
+                Tree(delete).OfType<Button>().Single().SendClicked();
+            });
+
+            await Toasted(AppResources.DeleteDataSuccess);
+            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new[] { "Signal", "RealTimeValue", "ElementoDashboard", "DTODashboardTransition", "Hierarchy" }.Select(Rows));
+        }
+
+        [Fact]
+        public async Task DenyingTheCameraOnTheScanPageGoesBackHome()
+        {
+            var root = await SignedIn();
+            var before = Android.App.AlertDialog.Showing;
+
+            await Open<ScanView>(root, typeof(ScanVM));
+            var ask = await Until(() => Android.App.AlertDialog.Showing.Except(before).FirstOrDefault());
+            await Device.InvokeOnMainThreadAsync(() => ask.Answer("Deny"));
+
+            await Toasted(AppResources.ShouldGrantCameraPermission);
+            await Until(() => (root.Detail as NavigationPage)?.CurrentPage as DashboardView);
+        }
+
+        [Fact]
+        public async Task BackOnTheHomePageMinimizesTheAppAndOnScanGoesToTheMainPage()
+        {
+            var root = await SignedIn();
+            await Open<ScanView>(root, typeof(ScanVM));
+
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await Until(() => ((Application.Current.MainPage as RootView)?.Detail as NavigationPage)?.CurrentPage as DashboardView);
+            Assert.False(ActivityThread.InBackground);
+
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await Until(() => ActivityThread.InBackground ? root : null);
+        }
+    }
+}
