@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using ActivityThread = Android.App.ActivityThread;
 using Android.Content;
-using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using BelroFen.Views;
 using SMFramework.ViewModels;
@@ -24,26 +23,10 @@ namespace BelroFen.Tests
             ((Application.Current.MainPage as RootView)?.Detail as NavigationPage)?.CurrentPage is Page page
                 && (page.BindingContext as BaseViewModel)?.Title == title ? page : null);
 
-        async Task<RootView> SignIn()
-        {
-            Forms.Init(null, null);
-            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
-            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-            var vm = await LoginTests.Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
-            await Device.InvokeOnMainThreadAsync(() =>
-            {
-                vm.URL = SellaNorServer.Server.Address(server);
-                vm.Username = "demo";
-                vm.Password = "demo";
-                vm.LoginCommand.Execute(null);
-            });
-            return await LoginTests.Until(() => Application.Current.MainPage as RootView);
-        }
-
         [Fact]
         public async Task DeepLinksOpenTheLinkedDashboardAndAlarms()
         {
-            await SignIn();
+            await LoggedIn("demo");
 
             ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("sellanor://elements?id=14&page=dashboards")));
             Assert.IsType<DashboardView>(await Shown("Operations"));
@@ -55,7 +38,7 @@ namespace BelroFen.Tests
         [Fact]
         public async Task ScannedPointGroupPermalinkOpensItsSignals()
         {
-            var root = await SignIn();
+            var root = await LoggedIn("demo");
             await Device.InvokeOnMainThreadAsync(() => root.NavigateTo(MenuOptions.OPTIONS[typeof(ScanVM)]));
             var id = Convert.ToBase64String(Encoding.UTF8.GetBytes("16|Pumping station")).Replace('+', '-').Replace('/', '_').Replace('=', '~');
 

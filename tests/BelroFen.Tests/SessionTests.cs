@@ -52,17 +52,7 @@ namespace BelroFen.Tests
         [Fact]
         public async Task ForTheViewerTheMenuIsOffAndTheHomePageOffersLogout()
         {
-            Forms.Init(null, null);
-            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
-            ActivityThread.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
-            var login = await Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
-            await Device.InvokeOnMainThreadAsync(() =>
-            {
-                login.URL = SellaNorServer.Server.Address(server);
-                login.Username = login.Password = "viewer";
-                login.LoginCommand.Execute(null);
-            });
-            var root = await Until(() => Application.Current.MainPage as RootView);
+            var root = await LoggedIn("viewer");
 
             await Until(() => (root.Detail as NavigationPage)?.CurrentPage is DashboardView page
                 && page.ToolbarItems.Any(i => i.Text == AppResources.MenuLogout) ? page : null);
@@ -75,6 +65,7 @@ namespace BelroFen.Tests
         {
             var root = await SignedIn();
             await Favorites(root);
+            await Until(() => Rows("DTODashboardTransition") > 0 ? "" : null);
             Assert.NotEqual(0, Rows("Signal"));
             var settings = await Open<ExternalSettingsView>(root, typeof(ExternalSettingsVM));
             var before = UserDialogs.Instance.Dialogs.ToList();
@@ -85,7 +76,7 @@ namespace BelroFen.Tests
 
             await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as LoginView);
             Assert.Empty(new AppSettings().Token);
-            Assert.Equal(new[] { 0, 0 }, new[] { Rows("Signal"), Rows("Hierarchy") });
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { Rows("Signal"), Rows("Hierarchy"), Rows("DTODashboardTransition") });
         }
 
         [Fact]

@@ -54,6 +54,22 @@ namespace BelroFen.Tests
             return await Until(() => Application.Current?.MainPage as RootView);
         }
 
+        // The app started by the launcher and logged in on its login page.
+        protected async Task<RootView> LoggedIn(string user)
+        {
+            Forms.Init(null, null);
+            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
+            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            var login = await Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                login.URL = SellaNorServer.Server.Address(server);
+                login.Username = login.Password = user;
+                login.LoginCommand.Execute(null);
+            });
+            return await Until(() => Application.Current.MainPage as RootView);
+        }
+
         // The menu's page of a view model.
         protected static async Task<T> Open<T>(RootView root, Type viewModel) where T : Page
         {
