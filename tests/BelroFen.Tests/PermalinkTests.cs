@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using ActivityThread = Android.App.ActivityThread;
 using Android.Content;
-using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using BelroFen.Views;
 using SMFramework.ViewModels;
@@ -24,21 +23,7 @@ namespace BelroFen.Tests
             ((Application.Current.MainPage as RootView)?.Detail as NavigationPage)?.CurrentPage is Page page
                 && (page.BindingContext as BaseViewModel)?.Title == title ? page : null);
 
-        async Task<RootView> SignIn()
-        {
-            Forms.Init(null, null);
-            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
-            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-            var vm = await LoginTests.Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
-            await Device.InvokeOnMainThreadAsync(() =>
-            {
-                vm.URL = SellaNorServer.Server.Address(server);
-                vm.Username = "demo";
-                vm.Password = "demo";
-                vm.LoginCommand.Execute(null);
-            });
-            return await LoginTests.Until(() => Application.Current.MainPage as RootView);
-        }
+        Task<RootView> SignIn() => LoggedIn();
 
         [Fact]
         public async Task DeepLinksOpenTheLinkedDashboardAndAlarms()

@@ -54,6 +54,23 @@ namespace BelroFen.Tests
             return await Until(() => Application.Current?.MainPage as RootView);
         }
 
+        // The app started by the launcher and logged into from its login page.
+        protected async Task<RootView> LoggedIn(string user = "demo")
+        {
+            Forms.Init(null, null);
+            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
+            ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            var vm = await Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                vm.URL = SellaNorServer.Server.Address(server);
+                vm.Username = user;
+                vm.Password = user;
+                vm.LoginCommand.Execute(null);
+            });
+            return await Until(() => Application.Current.MainPage as RootView);
+        }
+
         // The menu's page of a view model.
         protected static async Task<T> Open<T>(RootView root, Type viewModel) where T : Page
         {
