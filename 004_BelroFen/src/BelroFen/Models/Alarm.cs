@@ -73,9 +73,9 @@ namespace BelroFen.Models
 
                 string text = "";
 
-                // The icon is the action still to take: not acknowledged shows "recognized",
-                // acknowledged shows "recognize".
-                if (_ack)
+                // The icon is the action still to take: not acknowledged shows "recognize",
+                // acknowledged shows "recognized".
+                if (!_ack)
                 {
                     text = AppResources.NotifStatusRecognizeAction;
                     this.imageAction = "ic_recognize_action";
