@@ -50,6 +50,25 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task RowsAreStillSelectedOnceTheFirstSignalsPageIsCollected()
+        {
+            var root = await SignedIn();
+            async Task<SignalsView> Favorites(RootView root)
+            {
+                var page = await Open<SignalsView>(root, typeof(SignalsVM));
+                return await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
+            }
+            await Favorites(root);
+            await Open<SearchView>(root, typeof(SearchVM));
+            var list = Tree(await Favorites(root)).OfType<SfListView>().First();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            await Device.InvokeOnMainThreadAsync(() => list.RaiseItemTapped(0));
+            Assert.Equal(1, SignalWithRealTime.SignalsSelectedCount);
+        }
+
+        [Fact]
         public async Task TheChartsConfigurationKeepsEachSeriesInterpolation()
         {
             var signals = await Favorites();

@@ -208,12 +208,13 @@ namespace BelroFen.ViewModels
                 ToolBarGraphIcon = "graph_blanco";
                 Task.Run(SignalManager.InitializeStates);
 
-                // The flag is static, so only the first instance ever subscribes and the handler
-                // stays bound to that instance. The handler touches only the static
-                // SignalsSelected, so later instances still share the same selection.
+                // The flag is static, so only the first instance ever subscribes; the subscriber
+                // is the static locker, as MessagingCenter drops a subscription once its
+                // subscriber is collected. The handler touches only the static SignalsSelected,
+                // so later instances still share the same selection.
                 if (subscribeJustOnce)
                 {
-                    MessagingCenter.Subscribe<SignalWithRealTime, Signal>(this, AppResources.SignalsMessage, (sender, arg) =>
+                    MessagingCenter.Subscribe<SignalWithRealTime, Signal>(locker, AppResources.SignalsMessage, (sender, arg) =>
                     {
                         // Sending a signal that is already selected removes it. An addition is
                         // refused at the limit or when TipoPunto is not 0, 1 or 2.
