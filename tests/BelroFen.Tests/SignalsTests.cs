@@ -6,7 +6,11 @@ using BelroFen.Models;
 using BelroFen.Resources;
 using BelroFen.ViewModels;
 using BelroFen.Views;
+using Acr.UserDialogs;
+using BelroFen.Services.Settings;
+using SMFramework.Styles;
 using Syncfusion.ListView.XForms;
+using Syncfusion.SfCalendar.XForms;
 using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
 using Xamarin.Forms;
 using Xunit;
@@ -33,6 +37,179 @@ namespace BelroFen.Tests
         {
             var page = await Open<SignalsView>(typeof(SignalsVM));
             return await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
+        }
+
+        // The messages the app toasts from now on.
+        static List<string> Toasts()
+        {
+            var toasts = new List<string>();
+            UserDialogs.Instance.Toasts.CollectionChanged += (s, e) => toasts.AddRange(e.NewItems?.OfType<Toast>().Select(t => t.Message) ?? new string[0]);
+            return toasts;
+        }
+
+        // Taps the rows of a signals list and then its chart toolbar item; the chart once its
+        // series have their points.
+        async Task<GraphsVM> Chart(Page page, params int[] rows)
+        {
+            var list = Tree(page).OfType<SfListView>().First(l => l.AutomationId != "list_recents");
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                foreach (var row in rows)
+                {
+                    list.RaiseItemTapped(row);
+                }
+                ((IMenuItemController)page.ToolbarItems.Last()).Activate();
+            });
+            var chart = await Until(() => (detail.CurrentPage as GraphsView)?.BindingContext as GraphsVM);
+            return await Until(() => chart.Line0Data?.Count > 0 ? chart : null);
+        }
+
+        [Fact]
+        public async Task ASignalGroupNodeListsItsSignalsWithTheServersValuesAndUnits()
+        {
+            await Open<Page>(typeof(HierarchyVM));
+            async Task Tap(string name)
+            {
+                var vm = await Until(() => detail.CurrentPage.BindingContext as HierarchyVM);
+                var node = await Until(() => vm.Hierarchies?.FirstOrDefault(h => h.Nombre == name));
+                await Device.InvokeOnMainThreadAsync(() => Tree(detail.CurrentPage).OfType<SfListView>().First().RaiseItemTapped(vm.Hierarchies.IndexOf(node)));
+            }
+            await Tap("Plant");
+            await Tap("Pumping station");
+
+            var signals = await Until(() => (detail.CurrentPage as SignalsView)?.BindingContext as SignalsVM);
+            var rows = await Until(() => signals.Signals.Count == 3 && !signals.IsRunningActivity ? signals.Signals.ToList() : null);
+            Assert.Equal(new[] { "FT-101", "PS-103", "PT-105" }, rows.Select(r => r.signal.PID));
+            Assert.Matches(@"^\d+\.\d\d m3/h$", rows[0].ValueWithFormat);
+            Assert.Matches(@"^(Running|Stopped)$", rows[1].ValueWithFormat);
+            Assert.Matches(@"^\d+\.\d\d bar$", rows[2].ValueWithFormat);
+        }
+
+        [Fact]
+        public async Task ThePlayButtonRefreshesTheValuesUntilThePauseButtonStopsIt()
+        {
+            new AppSettings().RechargingSecondsRealTime = 1;
+            var page = await Favorites();
+            var vm = (SignalsVM)page.BindingContext;
+            var play = page.ToolbarItems[0];
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)play).Activate());
+            var first = vm.Signals[0].realTimeValue;
+            await Until(() => vm.Signals[0].realTimeValue != first ? vm : null);
+            Assert.Equal("ic_pause", ((FileImageSource)play.IconImageSource).File);
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)play).Activate());
+            await Task.Delay(500);
+            var paused = vm.Signals[0].realTimeValue;
+            await Task.Delay(2500);
+            Assert.Same(paused, vm.Signals[0].realTimeValue);
+            Assert.Equal("ic_play", ((FileImageSource)play.IconImageSource).File);
+        }
+
+        [Fact]
+        public async Task TappedRowsAreSelectedUpToTheLimitAndOnlyAnalogUntilTappedAgain()
+        {
+            var page = await Favorites();
+            var list = Tree(page).OfType<SfListView>().First();
+            var rows = ((SignalsVM)page.BindingContext).Signals;
+            var toasts = Toasts();
+            var limit = SignalsVM.MAXIMUM_SIGNALS;
+            try
+            {
+                // Lowered, so that the second favourite is one too many.
+                SignalsVM.MAXIMUM_SIGNALS = 1;
+                await Device.InvokeOnMainThreadAsync(() => { list.RaiseItemTapped(0); list.RaiseItemTapped(1); });
+                Assert.Equal(string.Format(AppResources.CannotSelectMoreSignals, 1), await Until(() => toasts.FirstOrDefault()));
+                Assert.Equal(Colors.noSelectedColor, rows[1].SelectionColor);
+            }
+            finally
+            {
+                SignalsVM.MAXIMUM_SIGNALS = limit;
+            }
+
+            // A point of another type (as a folder point would come from the server).
+            rows[1].signal.TipoPunto = 3;
+            await Device.InvokeOnMainThreadAsync(() => list.RaiseItemTapped(1));
+            Assert.Equal(AppResources.OnlyAnalog, await Until(() => toasts.Skip(1).FirstOrDefault()));
+            Assert.Equal(new[] { Colors.MainColor, Colors.noSelectedColor }, rows.Select(r => r.SelectionColor));
+
+            await Device.InvokeOnMainThreadAsync(() => list.RaiseItemTapped(0));
+            Assert.Equal(0, SignalWithRealTime.SignalsSelectedCount);
+        }
+
+        [Fact]
+        public async Task TheChartHasOneSeriesWithTheServersPointsPerSelectedSignal()
+        {
+            var chart = await Chart(await Favorites(), 0, 1);
+
+            await Until(() => chart.Line1Data?.Count > 0 ? chart : null);
+            Assert.StartsWith("FT-101 (", chart.Line0Info);
+            Assert.StartsWith("LT-104 (", chart.Line1Info);
+            Assert.Empty(chart.Line2Data ?? new List<FormattedLineData>());
+            Assert.All(chart.Line1Data, p => Assert.InRange(p.YValue, 30, 90));
+        }
+
+        [Fact]
+        public async Task OfflineTheChartIsRefused()
+        {
+            var page = await Favorites();
+            var toasts = Toasts();
+            await server.StopAsync();
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)page.ToolbarItems.Last()).Activate());
+
+            Assert.Equal(AppResources.OfflineMessageGraphUse, await Until(() => toasts.FirstOrDefault()));
+            Assert.IsType<SignalsView>(detail.CurrentPage);
+        }
+
+        [Fact]
+        public async Task ARangePickedInTheCalendarReloadsTheChartForThoseDays()
+        {
+            var chart = await Chart(await Favorites(), 0);
+            var from = chart.VisibleRangeEndDate.Date.AddDays(-10);
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)detail.CurrentPage.ToolbarItems[0]).Activate());
+            var filter = await Until(() => detail.CurrentPage is FilterDatesView f && Tree(f).OfType<Picker>().Any(p => p.SelectedIndex >= 0) ? f : null);
+            var range = Tree(filter).OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "ic_date_range_white");
+            await Device.InvokeOnMainThreadAsync(() => range.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(range));
+            var calendar = await Until(() => detail.CurrentPage as CalendarView);
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                Tree(calendar).OfType<SfCalendar>().Single().SelectedRange = new SelectionRange(from, from.AddDays(2));
+                ((IMenuItemController)calendar.ToolbarItems[0]).Activate();
+            });
+            await Until(() => detail.CurrentPage == filter ? filter : null);
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)filter.ToolbarItems[0]).Activate());
+
+            await Until(() => chart.Line0Data.Last().XValue < from.AddDays(4) ? chart : null);
+            Assert.Equal(from, chart.VisibleRangeStartDate.Date);
+            Assert.Equal(from.AddDays(2), chart.VisibleRangeEndDate.Date);
+        }
+
+        [Fact]
+        public async Task SearchedSignalsShowTheirValuesAndChartTheLastSevenDaysOnALaterSearchPage()
+        {
+            // A second Search page, the first one collected.
+            var root = await SignedIn();
+            await Open<SearchView>(root, typeof(SearchVM));
+            await Open<SignalsView>(root, typeof(SignalsVM));
+            var search = await Open<SearchView>(root, typeof(SearchVM));
+            detail = (NavigationPage)root.Detail;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            var vm = (SearchVM)search.BindingContext;
+
+            await Device.InvokeOnMainThreadAsync(() => vm.SearchText = "flow");
+            var rows = await Until(() => vm.SearchResultsSignals.Count > 0 ? vm.SearchResultsSignals.ToList() : null);
+            Assert.Equal("FT-101", Assert.Single(rows).signal.PID);
+            Assert.EndsWith(" m3/h", rows[0].ValueWithFormat);
+
+            var chart = await Chart(search.Children[0], 0);
+            Assert.Equal(TimeSpan.FromDays(7), chart.VisibleRangeEndDate - chart.VisibleRangeStartDate);
+            Assert.InRange(chart.VisibleRangeEndDate, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(5));
+            // Points over twice the visible span, ending now.
+            Assert.Equal(TimeSpan.FromDays(14), chart.EndDate - chart.StartDate);
+            Assert.InRange(chart.Line0Data.First().XValue, chart.StartDate, chart.StartDate.AddHours(4));
         }
 
         [Fact]

@@ -53,7 +53,6 @@ namespace BelroFen.ViewModels
 
         public static string SearchParameter = "";
 
-        private static bool subscribeJustOnce = true;
         private Models.Signal _selectedSearchResultSignals;
         public static object locker = new object();
         public static bool shouldCountAsRecent = true;
@@ -434,12 +433,13 @@ namespace BelroFen.ViewModels
             // states to load.
             Task.Run(() => SignalManager.InitializeStates());
 
-            // subscribeJustOnce is static, so only the first SearchVM ever constructed subscribes.
-            // The handler captures that first instance's SearchText, while the selection list it
-            // edits is static and shared.
-            if (subscribeJustOnce)
+            // Each new SearchVM takes the subscription over (subscriber: the static locker), as
+            // MessagingCenter drops a subscription whose handler's instance is collected; the
+            // handler reads this instance's SearchText, while the selection list it edits is
+            // static and shared.
+            MessagingCenter.Unsubscribe<SignalWithRealTime, Signal>(locker, AppResources.SignalsMessageSearchScreen);
             {
-                MessagingCenter.Subscribe<SignalWithRealTime, Signal>(this,
+                MessagingCenter.Subscribe<SignalWithRealTime, Signal>(locker,
                     AppResources.SignalsMessageSearchScreen,
                     (sender, arg) =>
                     {
@@ -516,7 +516,6 @@ namespace BelroFen.ViewModels
                         // add, remove or refusal.
                         SignalWithRealTime.SignalsSelectedCount = SignalsSelected.Count;
                     }, null);
-                subscribeJustOnce = false;
             }
 
             // A pending static search request, for example from a shortcut, is applied once and
