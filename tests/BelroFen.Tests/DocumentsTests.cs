@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using ActivityThread = Android.App.ActivityThread;
+using BelroFen.Controls;
+using BelroFen.Managers;
+using BelroFen.Services.Settings;
+using BelroFen.ViewModels;
+using BelroFen.Views;
+using FFImageLoading.Forms;
+using Syncfusion.ListView.XForms;
+using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
+using Xamarin.Forms;
+using Xunit;
+
+namespace BelroFen.Tests
+{
+    // The plant hierarchy, its documents, assets and reports, with the app started by the
+    // launcher on demo's stored session against the server stand-in in-process (root nodes
+    // Plant 10, Operations 14, Plant alarms 15, Equipment 17; under Plant the drawing "Process
+    // overview" 11 and the report "Daily report" 13).
+    public class DocumentsTests : TestApp
+    {
+        RootView root;
+
+        Page Current => ((NavigationPage)root.Detail).CurrentPage;
+
+        // The menu's Explore page, once its nodes have come (HierarchyView is internal: its
+        // pages are known by their view model).
+        async Task<Page> Explore()
+        {
+            root ??= await SignedIn();
+            await Open<Page>(root, typeof(HierarchyVM));
+            return await Loaded();
+        }
+
+        // The hierarchy page on top, once its nodes have come.
+        Task<Page> Loaded() =>
+            Until(() => Current.BindingContext is HierarchyVM vm && vm.Hierarchies != null && !vm.IsRunningActivity ? Current : null);
+
+        static string[] Names(Page page) => ((HierarchyVM)page.BindingContext).Hierarchies.Select(h => h.Nombre).ToArray();
+
+        static SfListView List(Page page) => Tree(page).OfType<SfListView>().First();
+
+        static int Row(Page page, string name) => Array.IndexOf(Names(page), name);
+
+        // Taps the named row of the hierarchy page on top and returns the page it opens.
+        async Task<T> Tap<T>(string name) where T : Page
+        {
+            var page = Current;
+            await Device.InvokeOnMainThreadAsync(() => List(page).RaiseItemTapped(Row(page, name)));
+            return await Until(() => Current != page ? Current as T : null);
+        }
+
+        // Opens the named folder or asset of the hierarchy page on top.
+        async Task<Page> Folder(string name)
+        {
+            await Tap<Page>(name);
+            return await Loaded();
+        }
+
+        // Plant → Process overview, once its page is loaded in the web view.
+        async Task<DocumentView> ProcessOverview()
+        {
+            await Explore();
+            await Folder("Plant");
+            var page = await Tap<DocumentView>("Process overview");
+            return await Until(() => page.BindingContext is DocumentVM vm && vm.DocumentUrl != null && !vm.IsRunningActivity ? page : null);
+        }
+
+        static CachedHybridWebView Web(Page page) => Tree(page).OfType<CachedHybridWebView>().Single();
+
+        // The page's script calling the app (its callbacks are registered once the app has
+        // checked the server).
+        static Task<CachedHybridWebView> Native(Page page, string name, string data) =>
+            Until(() => Web(page).InvokeCallback(name, data) ? Web(page) : null);
+
+        [Fact]
+        public async Task ExploreListsTheRootNodesAndBackGoesToTheMainPage()
+        {
+            var page = await Explore();
+
+            Assert.Equal(new[] { "Plant", "Operations", "Plant alarms", "Equipment" }, Names(page));
+            Assert.Equal(4, List(page).DataSource.DisplayItems.Count);
+
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            Assert.IsType<RootView>(await Until(() => Application.Current.MainPage != root ? Application.Current.MainPage : null));
+        }
+
+        [Fact]
+        public async Task TheToolbarTogglesThumbnailsThatShowTheServersPreviewOfAGraph()
+        {
+            await Explore();
+            var plant = await Folder("Plant");
+            var vm = (HierarchyVM)plant.BindingContext;
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)plant.ToolbarItems[0]).Activate());
+
+            Assert.True(new AppSettings().ThumbnailModeOn);
+            Assert.Equal((false, true, "modoLista"), (vm.IsVisibleListModeView, vm.IsVisibleThumbnailModeView, vm.ChangeViewModeIcon));
+            var thumbnails = await Until(() =>
+            {
+                var images = Tree(plant).OfType<ExtendedGrid>().Single().Children.SelectMany(Tree).OfType<CachedImage>().ToList();
+                return images.Count == 5 ? images.Select(i => (i.Source as UriImageSource)?.Uri.AbsolutePath).ToList() : null;
+            });
+            Assert.Equal("/Content/DOCUMENTOS/Graphs/Temp/12_320.png", thumbnails[Row(plant, "Flow trend")]);
+
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)plant.ToolbarItems[0]).Activate());
+            Assert.Equal((true, false), (vm.IsVisibleListModeView, vm.IsVisibleThumbnailModeView));
+        }
+
+        [Fact]
+        public async Task AnAssetsTreeOpensLevelByLevelAndASwipeShowsAnAssetsSignals()
+        {
+            await Explore();
+            Assert.Equal(new[] { "Pump P-1", "Tank T-1" }, Names(await Folder("Equipment")));
+            var parts = await Folder("Pump P-1");
+            Assert.Equal(new[] { "Motor M-1" }, Names(parts));
+
+            await Device.InvokeOnMainThreadAsync(() => List(parts).Swipe(0, SwipeDirection.Left, 120));
+            var signals = await Until(() => (Current as SignalsView)?.BindingContext as SignalsVM);
+
+            Assert.Equal("TT-102", (await Until(() => signals.Signals.FirstOrDefault())).signal.PID);
+            Assert.Single(signals.Signals);
+        }
+
+        [Fact]
+        public async Task ADocumentLoadsItsViewerWithAFreshWebToken()
+        {
+            var page = await ProcessOverview();
+            var url = ((DocumentVM)page.BindingContext).DocumentUrl;
+
+            Assert.StartsWith(SellaNorServer.Server.Address(server) + "/Synoptic/Viewer/Index?Id=11&st=", url);
+            Assert.Equal(new Uri(url), Web(page).Source);
+            Assert.Equal(HttpStatusCode.OK, (await new HttpClient().GetAsync(url)).StatusCode);
+            Assert.Equal("Process overview", page.Title);
+        }
+
+        [Fact]
+        public async Task ALinkToAGraphChangesTheTitleAndALinkToAReportOpensIt()
+        {
+            var page = await ProcessOverview();
+
+            await Native(page, "getDocumentMobileCallback", "{\"Id\":12,\"Name\":\"Flow trend\",\"TypeId\":571,\"Leaf\":true}");
+            await Until(() => page.Title == "Flow trend" ? page : null);
+            Assert.Same(page, Current);
+
+            await Native(page, "getDocumentMobileCallback", "{\"Id\":13,\"Name\":\"Daily report\",\"TypeId\":578,\"Leaf\":true}");
+            var report = await Until(() => Current as ReportsView);
+            Assert.Equal("Daily report", ((ReportsVM)report.BindingContext).Title);
+        }
+
+        [Fact]
+        public async Task ASavedDrawingIsShownOffline()
+        {
+            const string svg = "<svg width=\"100\" height=\"50\"><text>FT-101</text></svg>";
+            var page = await ProcessOverview();
+
+            // The page reports it has loaded; the app then asks it for its drawing.
+            var web = await Native(page, "isLoadedFunctionCallback", "true");
+            await Until(() => web.Scripts.Contains("saveDocumentMobile();") ? web : null);
+            await Native(page, "saveDocumentMobileCallback", svg);
+            var stored = new DocumentManager();
+            for (int i = 0; i < 300 && await stored.GetDocumentAsync("11") == null; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            await server.StopAsync();
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await Loaded();
+            var offline = await Tap<DocumentView>("Process overview");
+
+            Assert.Contains("<text>FT-101</text>", await Until(() => Web(offline).Content));
+            Assert.True(((DocumentVM)offline.BindingContext).NetworkStatusOffline);
+        }
+
+        [Fact]
+        public async Task AReportIsDownloadedAndPagedInThePdfViewer()
+        {
+            root = await SignedIn();
+            // A stored session keeps the web token its login was given.
+            var client = new HttpClient();
+            client.DefaultRequestHeaders.Add("Authorization", "Bearer " + new AppSettings().Token);
+            new AppSettings { TokenWeb = (await client.GetStringAsync(SellaNorServer.Server.Address(server) + "/api/Authorization/Token")).Trim('"') };
+            await Explore();
+            await Folder("Plant");
+
+            var report = await Tap<ReportsView>("Daily report");
+            await Until(() => report.pdfViewer.PageCount == 2 ? report : null);
+
+            Assert.True(File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Report13.pdf")));
+            // The header: page entry, "/", page count, previous, next.
+            var header = Tree(report).OfType<StackLayout>().Single(l => l.Children.FirstOrDefault() is Entry).Children;
+            var (shown, total, next) = ((Entry)header[0], (Label)header[2], (Button)header[4]);
+            Assert.Equal(("1", "2"), (shown.Text, total.Text));
+            await Device.InvokeOnMainThreadAsync(() => next.SendClicked());
+            Assert.Equal("2", shown.Text);
+        }
+
+        [Fact]
+        public async Task SearchingDocumentsListsTheMatchingNodesThatOpenOnTap()
+        {
+            root = await SignedIn();
+            var search = await Open<SearchView>(root, typeof(SearchVM));
+            var documents = search.Children[1];
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                search.CurrentPage = documents;
+                Tree(documents).OfType<SearchBar>().Single().Text = "pump";
+            });
+
+            var results = Tree(documents).OfType<Xamarin.Forms.ListView>().Single();
+            var found = await Until(() => ((SearchVM)search.BindingContext).SearchResultsHierarchy?.Count > 0 ? ((SearchVM)search.BindingContext).SearchResultsHierarchy : null);
+            Assert.Equal(new[] { "Pumping station", "Pumping overview" }, found.Select(h => h.Nombre));
+            Assert.True(results.IsVisible);
+
+            await Device.InvokeOnMainThreadAsync(() => results.SelectedItem = found[0]);
+            Assert.Equal("Pumping station", (await Until(() => Current as SignalsView)).Title);
+        }
+    }
+}
