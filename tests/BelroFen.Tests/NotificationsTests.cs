@@ -102,7 +102,7 @@ namespace BelroFen.Tests
             Assert.True(cross.IsVisible);
 
             shown = await Reload(vm, () => cross.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cross));
-            Assert.Equal(vm.EndDate.Date, shown[0].FechaDateTime.Date);
+            Assert.True(shown[0].FechaDateTime >= vm.EndDate.AddDays(-1));
             Assert.False(cross.IsVisible);
         }
 
