@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using ActivityThread = Android.App.ActivityThread;
 using BelroFen.Controls;
 using BelroFen.Managers;
@@ -11,7 +12,11 @@ using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using BelroFen.Views;
 using FFImageLoading.Forms;
+using BelroFen.Models;
+using Newtonsoft.Json.Linq;
 using Syncfusion.ListView.XForms;
+using Syncfusion.SfPicker.XForms;
+using Syncfusion.SfPullToRefresh.XForms;
 using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
 using Xamarin.Forms;
 using Xunit;
@@ -78,6 +83,23 @@ namespace BelroFen.Tests
         static Task<CachedHybridWebView> Native(Page page, string name, string data) =>
             Until(() => Web(page).InvokeCallback(name, data) ? Web(page) : null);
 
+        // Waits until a document has been stored for offline use.
+        static async Task Stored(string id)
+        {
+            for (int i = 0; i < 300 && await new DocumentManager().GetDocumentAsync(id) == null; i++)
+            {
+                await Task.Delay(100);
+            }
+        }
+
+        static Task<PendingDialog> Asked() => Until(() => UserDialogs.Instance.Dialogs.LastOrDefault());
+
+        static Task Activate(ToolbarItem item) => Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)item).Activate());
+
+        // Once the page has been told to run a script.
+        static Task<CachedHybridWebView> Ran(CachedHybridWebView web, string script) =>
+            Until(() => web.Scripts.Contains(script) ? web : null);
+
         [Fact]
         public async Task ExploreListsTheRootNodesAndBackGoesToTheMainPage()
         {
@@ -97,7 +119,7 @@ namespace BelroFen.Tests
             var plant = await Folder("Plant");
             var vm = (HierarchyVM)plant.BindingContext;
 
-            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)plant.ToolbarItems[0]).Activate());
+            await Activate(plant.ToolbarItems[0]);
 
             Assert.True(new AppSettings().ThumbnailModeOn);
             Assert.Equal((false, true, "modoLista"), (vm.IsVisibleListModeView, vm.IsVisibleThumbnailModeView, vm.ChangeViewModeIcon));
@@ -108,7 +130,7 @@ namespace BelroFen.Tests
             });
             Assert.Equal("/Content/DOCUMENTOS/Graphs/Temp/12_320.png", thumbnails[Row(plant, "Flow trend")]);
 
-            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)plant.ToolbarItems[0]).Activate());
+            await Activate(plant.ToolbarItems[0]);
             Assert.Equal((true, false), (vm.IsVisibleListModeView, vm.IsVisibleThumbnailModeView));
         }
 
@@ -161,13 +183,9 @@ namespace BelroFen.Tests
 
             // The page reports it has loaded; the app then asks it for its drawing.
             var web = await Native(page, "isLoadedFunctionCallback", "true");
-            await Until(() => web.Scripts.Contains("saveDocumentMobile();") ? web : null);
+            await Ran(web, "saveDocumentMobile();");
             await Native(page, "saveDocumentMobileCallback", svg);
-            var stored = new DocumentManager();
-            for (int i = 0; i < 300 && await stored.GetDocumentAsync("11") == null; i++)
-            {
-                await Task.Delay(100);
-            }
+            await Stored("11");
 
             await server.StopAsync();
             await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
@@ -220,6 +238,90 @@ namespace BelroFen.Tests
 
             await Device.InvokeOnMainThreadAsync(() => results.SelectedItem = found[0]);
             Assert.Equal("Pumping station", (await Until(() => Current as SignalsView)).Title);
+        }
+
+        [Fact]
+        public async Task PullingTheHierarchyReloadsItsNodes()
+        {
+            var page = await Explore();
+            var vm = (HierarchyVM)page.BindingContext;
+            var (before, pull) = (vm.Hierarchies, Tree(page).OfType<SfPullToRefresh>().Single());
+
+            Assert.True(await Device.InvokeOnMainThreadAsync(pull.Pull));
+
+            await Until(() => vm.Hierarchies != before && !pull.IsRefreshing ? vm : null);
+            Assert.Equal(Names(page), before.Select(h => h.Nombre));
+        }
+
+        [Fact]
+        public async Task AWebPartsParametersAreTypedOrPickedAndSentToThePage()
+        {
+            var page = await ProcessOverview();
+            var web = await Native(page, "sendParametersMobileCallback", "[{'ID':'tag','Type':1,'isRequired':true},{'ID':'limit','Type':0}]");
+            var form = await Until(() => Current as ParamsWebPartView);
+            var sections = Tree(form).OfType<TableView>().Single().Root;
+            Task TapRow(int section) => Device.InvokeOnMainThreadAsync(() =>
+            {
+                var row = ((ViewCell)sections[section][0]).View;
+                row.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(row);
+            });
+
+            await TapRow(1);
+            var prompt = await Asked();
+            await Device.InvokeOnMainThreadAsync(() => prompt.Answer(true, "80"));
+            await TapRow(0);
+            var search = await Until(() => Current as SignalsSearchView);
+            await Device.InvokeOnMainThreadAsync(() => ((SearchVM)search.BindingContext).SearchText = "LT-104");
+            var found = await Until(() => Tree(search).OfType<SfListView>().FirstOrDefault(l => l.AutomationId == "list" && l.DataSource.DisplayItems.Count == 1));
+            await Device.InvokeOnMainThreadAsync(() => found.RaiseItemTapped(0));
+            await Activate(search.ToolbarItems[0]);
+            await Until(() => Current == form ? form : null);
+            await Activate(form.ToolbarItems[0]);
+
+            var call = await Until(() => web.Scripts.LastOrDefault(s => s.StartsWith("replace_params_JSON(")));
+            Assert.Equal(new[] { "LT-104", "80" }, JArray.Parse((string)JToken.Parse(call[20..^2])).Select(p => (string)p["Value"]));
+            // Saving the drawing for offline use starts again.
+            await Ran(web, "saveDocumentMobile();");
+        }
+
+        [Fact]
+        public async Task AnOperationButtonSendsATypedNumberOrTheChosenKey()
+        {
+            var page = await ProcessOverview();
+
+            var web = await Native(page, "openOperationButtonCallback", "{'Type':0,'valueKeyboard':'5'}");
+            var prompt = await Asked();
+            Assert.Equal(InputType.Number, prompt.InputType);
+            await Device.InvokeOnMainThreadAsync(() => prompt.Answer(true, "7.5"));
+            await Ran(web, "sendOperationButtonResult(\"7.5\");");
+
+            await Native(page, "openOperationButtonCallback", "{'Type':1,'valueCombobox':{'1':'Open','0':'Closed'}}");
+            var combo = await Until(() => Tree(page).OfType<SfPicker>().SingleOrDefault(p => p.IsOpen));
+            Assert.Equal(new[] { "Open", "Closed" }, combo.ItemsSource.Cast<string>());
+            await Device.InvokeOnMainThreadAsync(() => combo.Pick("Closed"));
+            await Ran(web, "sendOperationButtonResult(\"0\");");
+        }
+
+        [Fact]
+        public async Task AHomeDrawingTileLoadsItsViewerAndIsKeptForOffline()
+        {
+            root = await LoggedIn("demo");
+            // The drawing "Process overview" (11) is a tile of the home page.
+            var web = await Until(() => Tree(Current).OfType<CachedHybridWebView>().LastOrDefault(w => (w.BindingContext as ElementoDashboard)?.Id_Elemento_Jerarquia == "11"));
+            var url = await Until(() => web.Source?.AbsoluteUri);
+            Assert.StartsWith(SellaNorServer.Server.Address(server) + "/Synoptic/Viewer/Index?Id=11&st=", url);
+            Assert.Equal(HttpStatusCode.OK, (await new HttpClient().GetAsync(url)).StatusCode);
+
+            await Until(() => web.InvokeCallback("isLoadedFunctionCallback", "true") ? web : null);
+            await Ran(web, "saveDocumentMobile();");
+            web.InvokeCallback("saveDocumentMobileCallback", "<svg><text>LT-104</text></svg>");
+            await Stored("11");
+
+            // Offline, the home page shows the kept drawing.
+            await server.StopAsync();
+            await Open<DashboardView>(root, typeof(DashboardVM));
+            var offline = await Until(() => Tree(Current).OfType<CachedHybridWebView>().LastOrDefault(w => w != web && w.Content != null));
+            Assert.Contains("<text>LT-104</text>", offline.Content);
         }
     }
 }
