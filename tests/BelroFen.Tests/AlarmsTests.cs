@@ -200,9 +200,8 @@ namespace BelroFen.Tests
         public async Task TheAlarmToolbarOfTheFavoritesListsTheAlarmsOfTheSelectedSignals()
         {
             root = await SignedIn();
-            var signals = await Open<SignalsView>(root, typeof(SignalsVM));
-            var list = await Until(() => List(signals).DataSource.DisplayItems.Count == 2 ? List(signals) : null);
-            await Device.InvokeOnMainThreadAsync(() => list.RaiseItemTapped(1));
+            var signals = await Favorites(root);
+            await Device.InvokeOnMainThreadAsync(() => List(signals).RaiseItemTapped(1));
             await Device.InvokeOnMainThreadAsync(() => ((SignalsVM)signals.BindingContext).AlarmCommand.Execute(null));
             var alarms = await Until(() => Detail.CurrentPage as AlarmsView);
             var vm = await Until(() => alarms.BindingContext is AlarmsVM a && !a.IsRunningActivity && a.AlarmFilter != null ? a : null);

@@ -42,13 +42,6 @@ namespace BelroFen.Tests
         // The cells of a settings page's table, in screen order.
         static IEnumerable<Cell> Cells(Page page) => Tree(page).OfType<TableView>().Single().Root.SelectMany(s => s);
 
-        // The Favorites page once its signals are shown (and so stored).
-        async Task Favorites(RootView root)
-        {
-            var page = await Open<SignalsView>(root, typeof(SignalsVM));
-            await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
-        }
-
         [Fact]
         public async Task ForTheViewerTheMenuIsOffAndTheHomePageOffersLogout()
         {

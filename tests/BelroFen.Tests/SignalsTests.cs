@@ -35,8 +35,10 @@ namespace BelroFen.Tests
         // The Favorites page with its two signals.
         async Task<SignalsView> Favorites()
         {
-            var page = await Open<SignalsView>(typeof(SignalsVM));
-            return await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
+            var root = await SignedIn();
+            var page = await Favorites(root);
+            detail = (NavigationPage)root.Detail;
+            return page;
         }
 
         // The messages the app toasts from now on.
@@ -230,11 +232,6 @@ namespace BelroFen.Tests
         public async Task RowsAreStillSelectedOnceTheFirstSignalsPageIsCollected()
         {
             var root = await SignedIn();
-            async Task<SignalsView> Favorites(RootView root)
-            {
-                var page = await Open<SignalsView>(root, typeof(SignalsVM));
-                return await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
-            }
             await Favorites(root);
             await Open<SearchView>(root, typeof(SearchVM));
             var list = Tree(await Favorites(root)).OfType<SfListView>().First();

@@ -70,6 +70,13 @@ namespace BelroFen.Tests
             return await Until(() => Application.Current.MainPage as RootView);
         }
 
+        // The Favorites page once its two signals are shown (and so stored).
+        protected static async Task<SignalsView> Favorites(RootView root)
+        {
+            var page = await Open<SignalsView>(root, typeof(SignalsVM));
+            return await Until(() => ((SignalsVM)page.BindingContext).Signals.Count == 2 ? page : null);
+        }
+
         // The menu's page of a view model.
         protected static async Task<T> Open<T>(RootView root, Type viewModel) where T : Page
         {
