@@ -179,15 +179,19 @@ namespace SellaNorServer
         public void Issue(string token, User u, DateTime expires)
         {
             Tokens[token] = (u, expires);
-            lock (Tokens)
-                File.AppendAllLines(TokensFile, new[] { "B " + token + " " + u.Id_Usuario + " " + expires.Ticks });
+            Keep("B " + token + " " + u.Id_Usuario + " " + expires.Ticks);
         }
 
         public void IssueWeb(string token, User u)
         {
             WebTokens[token] = u;
+            Keep("W " + token + " " + u.Id_Usuario);
+        }
+
+        void Keep(string line)
+        {
             lock (Tokens)
-                File.AppendAllLines(TokensFile, new[] { "W " + token + " " + u.Id_Usuario });
+                File.AppendAllLines(TokensFile, new[] { line });
         }
 
         public static Guid IdOf(string text) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(text)));
