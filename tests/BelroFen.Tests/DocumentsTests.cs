@@ -189,7 +189,9 @@ namespace BelroFen.Tests
 
             await server.StopAsync();
             await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
-            await Loaded();
+            var plant = (HierarchyVM)(await Loaded()).BindingContext;
+            // Once the page has found itself offline, it marks the stored drawing as one to enter.
+            await Until(() => plant.NetworkStatusOffline ? plant.Hierarchies.FirstOrDefault(h => h.Nombre == "Process overview" && h.ChildsOnLocalDB) : null);
             var offline = await Tap<DocumentView>("Process overview");
 
             Assert.Contains("<text>FT-101</text>", await Until(() => Web(offline).Content));

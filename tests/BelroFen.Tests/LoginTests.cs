@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ActivityThread = Android.App.ActivityThread;
@@ -22,7 +23,14 @@ namespace BelroFen.Tests
         // As on the device, the app's Android part is loaded before Forms starts (in any test) and
         // registers its [assembly: Dependency] services.
         [ModuleInitializer]
-        internal static void LoadTheApp() => Assembly.Load("BelroFen.Droid");
+        internal static void LoadTheApp()
+        {
+            Assembly.Load("BelroFen.Droid");
+            // The server stand-in runs in this process and shares its thread pool with the app,
+            // whose calls that wait on a request (GetWebInfo, the offline check) would starve it
+            // on a machine with few cores; on the phone the server is another machine.
+            ThreadPool.SetMinThreads(64, 64);
+        }
 
         // The app's process ends with the test, so that the next start is a new one.
         public void Dispose() => Android.OS.Process.KillProcess(Android.OS.Process.MyPid());

@@ -112,7 +112,7 @@ namespace BelroFen.Tests
         }
 
         [Fact]
-        public async Task DeletingSignalsAndDocumentsEmptiesTheirTablesAndTheHierarchyLeftWithout()
+        public async Task DeletingSignalsDocumentsAndAlarmsEmptiesTheirTablesAndTheHierarchyLeftWithout()
         {
             var root = await SignedIn();
             await Favorites(root);
@@ -126,11 +126,12 @@ namespace BelroFen.Tests
                 var model = ((ITableViewController)Tree(delete).OfType<TableView>().Single()).Model;
                 model.RowSelected(0, rows.IndexOf(AppResources.MenuSignals));
                 model.RowSelected(0, rows.IndexOf(AppResources.Documents));
+                model.RowSelected(0, rows.IndexOf(AppResources.Alarms));
                 Tree(delete).OfType<Button>().Single().SendClicked();
             });
 
             await Toasted(AppResources.DeleteDataSuccess);
-            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new[] { "Signal", "RealTimeValue", "ElementoDashboard", "DTODashboardTransition", "Hierarchy" }.Select(Rows));
+            Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, new[] { "Signal", "RealTimeValue", "ElementoDashboard", "DTODashboardTransition", "Alarm", "Hierarchy" }.Select(Rows));
         }
 
         [Fact]

@@ -51,7 +51,11 @@ namespace BelroFen.Tests
             Forms.Init(null, null);
             await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
             ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-            return await Until(() => Application.Current?.MainPage as RootView);
+            var root = await Until(() => Application.Current?.MainPage as RootView);
+            // Once the home page has its dashboards and its alarm tile (on the second screen) its
+            // alarms, they are stored, as a user would see them before going on.
+            await Until(() => ((root.Detail as NavigationPage)?.CurrentPage?.BindingContext as DashboardVM)?.Elements2?.FirstOrDefault(e => e.ViewModelAlarms?.Alarms?.Count > 0));
+            return root;
         }
 
         // The app started by the launcher and logged in on its login page.

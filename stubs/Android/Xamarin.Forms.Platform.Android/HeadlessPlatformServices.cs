@@ -1,5 +1,5 @@
 // Stand-in for the Android platform services of Xamarin.Forms: the main thread is the main Looper,
-// timers really tick, the isolated store is the personal folder, named sizes are Android's.
+// timers really tick until their process ends, the isolated store is the personal folder, named sizes are Android's.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -84,9 +84,11 @@ namespace Xamarin.Forms.Platform.Android
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
+            var process = Looper.MainLooper.Process;
             timer = new Timer(_ => BeginInvokeOnMainThread(() =>
             {
-                if (!callback())
+                // A timer ends with its process.
+                if (Looper.MainLooper.Process != process || !callback())
                 {
                     timer.Dispose();
                 }

@@ -57,6 +57,7 @@ namespace Android.App
         {
             activities.Clear();
             InBackground = false;
+            Looper.MainLooper.EndProcess();
             Ended?.Invoke(null, reason);
         }
 
