@@ -29,14 +29,13 @@ namespace BelroFen.Tests
             Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)page.ToolbarItems[item]).Activate());
 
         // The alarms page of the menu once it has loaded, opened from the home page once its
-        // tiles are built: the alarm node's tile clears the stored "alarms from the menu" flag
-        // that the menu's list reads on each load.
+        // tiles are built (as a signed-in start waits for): the alarm node's tile clears the
+        // stored "alarms from the menu" flag that the menu's list reads on each load.
         async Task<AlarmsView> MenuAlarms()
         {
             if (root == null)
             {
                 root = await SignedIn();
-                await Until(() => (Detail.CurrentPage.BindingContext as DashboardVM)?.Elements2?.FirstOrDefault(e => e.ViewModelAlarms != null));
             }
             var page = await Open<AlarmsView>(root, typeof(AlarmsVM));
             await Until(() => page.BindingContext is AlarmsVM vm && !vm.IsRunningActivity && vm.AlarmFilter != null ? vm : null);

@@ -58,7 +58,7 @@ namespace BelroFen.Tests
         {
             var root = await SignedIn();
             await Favorites(root);
-            await Until(() => Rows("DTODashboardTransition") > 0 ? "" : null);
+            Assert.NotEqual(0, Rows("DTODashboardTransition"));
             Assert.NotEqual(0, Rows("Signal"));
             var settings = await Open<ExternalSettingsView>(root, typeof(ExternalSettingsVM));
             var before = UserDialogs.Instance.Dialogs.ToList();
