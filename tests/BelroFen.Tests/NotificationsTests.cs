@@ -59,7 +59,7 @@ namespace BelroFen.Tests
         }
 
         [Fact]
-        public async Task TheInboxListsTheLastDayNewestFirstAndScrollingLoadsTheOlderOnes()
+        public async Task TheInboxListsTheLastDaysNewestFirstAndScrollingLoadsTheOlderOnes()
         {
             root = await SignedIn();
             var page = await Inbox();
@@ -77,7 +77,7 @@ namespace BelroFen.Tests
         }
 
         [Fact]
-        public async Task FilteringByPastDatesListsOnlyThatWindowUntilTheCrossRestoresTheLastDay()
+        public async Task FilteringByPastDatesListsOnlyThatWindowUntilTheCrossRestoresTheLastDays()
         {
             root = await SignedIn();
             var page = await Inbox();
@@ -189,20 +189,58 @@ namespace BelroFen.Tests
         }
 
         [Fact]
-        public async Task LoggingOutUnsubscribesFromPushAndClearsThePostedNotification()
+        public async Task OpeningTheInboxFromTheMenuTakesThePostedNotificationAway()
+        {
+            root = await LoggedIn("demo");
+            await Push("c1", Guid.NewGuid().ToString(), "Pump stopped");
+
+            await Inbox();
+
+            await Until(() => NotificationManager.Posted.Count == 0 ? root : null);
+        }
+
+        // demo logged in, a push to demo posted, then logged out from Settings.
+        async Task LoggedOutWithAPushPending()
         {
             root = await LoggedIn("demo");
             await Push("u1", Guid.NewGuid().ToString(), "Tank level low");
             var settings = await Open<ExternalSettingsView>(root, typeof(ExternalSettingsVM));
-
             await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)settings.ToolbarItems.Single(t => t.AutomationId == "logoutBTN")).Activate());
             var confirm = await Until(() => UserDialogs.Instance.Dialogs.LastOrDefault(d => d.Title == AppResources.CloseSessionQuestion));
             await Device.InvokeOnMainThreadAsync(() => confirm.Answer(true));
-
             await Until(() => (Application.Current.MainPage as NavigationPage)?.CurrentPage as LoginView);
-            await Until(() => FirebaseMessaging.Instance.Topics.Count == 0 ? settings : null);
+        }
+
+        [Fact]
+        public async Task LoggingOutUnsubscribesFromPushAndClearsThePostedNotification()
+        {
+            await LoggedOutWithAPushPending();
+
+            await Until(() => FirebaseMessaging.Instance.Topics.Count == 0 ? root : null);
             Assert.Empty(NotificationManager.Posted);
             Assert.False(FirebaseMessaging.Send("u1", new Dictionary<string, string>()));
+        }
+
+        [Fact]
+        public async Task LoggingInAgainAfterALogoutWithAPushPendingShowsNoBadge()
+        {
+            await LoggedOutWithAPushPending();
+
+            await LogIn("demo");
+
+            Assert.Equal(0, BaseMenuViewModel.NotificationsMenuOption.NumberOfNotifications);
+        }
+
+        [Fact]
+        public async Task TheDaysOfNotificationsSettingIsTheInboxDefaultWindow()
+        {
+            new AppSettings().NumDaysLastNotifications = 5;
+            root = await SignedIn();
+
+            var vm = Vm(await Inbox());
+
+            Assert.Equal(TimeSpan.FromDays(5), vm.defaultEndDate - vm.defaultInitDate);
+            Assert.Equal(vm.defaultInitDate, vm.StartDate);
         }
     }
 }

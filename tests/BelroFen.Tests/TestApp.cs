@@ -64,6 +64,12 @@ namespace BelroFen.Tests
             Forms.Init(null, null);
             await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
             ActivityThread.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            return await LogIn(user);
+        }
+
+        // The login page's form filled in for a user and sent.
+        protected async Task<RootView> LogIn(string user)
+        {
             var login = await Until(() => ((Application.Current?.MainPage as NavigationPage)?.CurrentPage as LoginView)?.BindingContext as LoginVM);
             await Device.InvokeOnMainThreadAsync(() =>
             {

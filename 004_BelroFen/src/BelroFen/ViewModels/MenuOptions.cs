@@ -23,8 +23,7 @@ namespace BelroFen.ViewModels
             OPTIONS.Add(typeof(SearchVM), MenuOptionItem.Init<SearchVM>(BelroFen.Resources.AppResources.MenuSearch, ImageSource.FromFile("lupa_color")));
             OPTIONS.Add(typeof(HierarchyVM), MenuOptionItem.Init<HierarchyVM>(BelroFen.Resources.AppResources.MenuHierarchy, ImageSource.FromFile("ic_explorar_red_24dp")));
 
-            // The pending notification count is read once, when this static constructor runs, so
-            // later changes are not reflected here.
+            // The pending notification count is read here and again by each new MenuVM.
             var option = MenuOptionItem.Init<NotificationsVM>(BelroFen.Resources.AppResources.MenuNotifications, ImageSource.FromFile("ic_notificacion_red_24dp"));
             option.NumberOfNotifications = new AppSettings().NumberOfPendingNotifs;
             OPTIONS.Add(typeof(NotificationsVM), option);

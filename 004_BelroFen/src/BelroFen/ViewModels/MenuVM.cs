@@ -24,6 +24,7 @@ namespace BelroFen.ViewModels
             // The dashboard entry is titled with the stored user name rather than a resource
             // string.
             MenuOptions.OPTIONS[typeof(DashboardVM)].Title = appSettings.Usuario;
+            MenuOptions.OPTIONS[typeof(NotificationsVM)].NumberOfNotifications = appSettings.NumberOfPendingNotifs;
             GoToSettingsPageCommand = new Command(GoToSettingsPage);
         }
 

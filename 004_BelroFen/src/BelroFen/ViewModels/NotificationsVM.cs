@@ -223,15 +223,15 @@ namespace BelroFen.ViewModels
             Notifications = new CustomObservableCollection<Notification>();
             ToolBarRechargingIcon = "ic_play";
             rechargingModeOn = false;
-            // Default range is the last 24 hours ending at the server time, for example now 10:00
-            // gives yesterday 10:00 to today 10:00.
+            // Default range is the last days of the setting ending at the server time, for example
+            // 2 days at 10:00 gives the day before yesterday 10:00 to today 10:00.
             Task.Run(async () =>
             {
                 bool offLineMode = await ConnectionManager.OffLineModeAsync();
                 await DatesHelper.UpdateDateTimeNowServer(offLineMode);
 
                 var now = await DatesHelper.GetDateTimeNowAsync(offLineMode);
-                StartDate = now.AddDays(-1);
+                StartDate = now.AddDays(-NotificationManager.notificationDaysAgo);
                 EndDate = now;
                                 
                 defaultInitDate = StartDate;
@@ -311,14 +311,14 @@ namespace BelroFen.ViewModels
                 Notifications.Clear();
                 _skip = 0;
                 _nextRegister = 0;
-                // The platform call is posted to the main thread.
+                // The platform call is posted to the main thread; the count is zeroed after it, as
+                // the platform cancels its notification only while the count is above zero.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     DependencyService.Get<IPlatformFeatures>().DeleteNotifications();
+                    _appSettings.NumberOfPendingNotifs = 0;
+                    BaseMenuViewModel.NotificationsMenuOption.NumberOfNotifications = _appSettings.NumberOfPendingNotifs;
                 });
-
-                _appSettings.NumberOfPendingNotifs = 0;
-                BaseMenuViewModel.NotificationsMenuOption.NumberOfNotifications = _appSettings.NumberOfPendingNotifs;
 
                 loadMore = true;
                 // If the range reaches today, the end is moved to now so new notifications fall
