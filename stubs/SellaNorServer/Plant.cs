@@ -112,6 +112,7 @@ namespace SellaNorServer
         public int DurationLimitSeconds { get; set; }
         public DTOFCMClient Fcm { get; set; }
         public List<User> Users { get; set; }
+        public string OAuthUser { get; set; }
         public List<Client> Clients { get; set; }
         public List<string> Images { get; set; }
         public List<StatusPoint> States { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for the SellaNor WebAPI server (version 2.7): the API routes the app calls, its document
-// viewer pages, report PDF, thumbnails and logos, all computed from data.json (see Plant.cs).
+// viewer pages, report PDF, thumbnails and logos, all computed from data.json (see Plant.cs); and a
+// plain stand-in of the AD FS sign-in (OAuth) that the app's OAuth login opens.
 // dotnet run --project stubs/SellaNorServer -- --urls http://127.0.0.1:5080
 using System.Globalization;
 using System.Security.Cryptography;
@@ -95,6 +96,12 @@ namespace SellaNorServer
             }
 
             // ---- authorization ----
+            string NewToken(User u)
+            {
+                var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).Replace('+', '-').Replace('/', '_');
+                plant.Issue(token, u, DateTime.UtcNow.AddSeconds(d.TokenLifetimeSeconds));
+                return token;
+            }
             app.MapPost("/api/Token", async (HttpContext c) =>
             {
                 var f = c.Request.HasFormContentType ? await c.Request.ReadFormAsync() : null;
@@ -103,9 +110,7 @@ namespace SellaNorServer
                 var u = d.Users.FirstOrDefault(x => x.Usuario.Equals(f["userName"], StringComparison.OrdinalIgnoreCase) && x.Password == f["password"]);
                 if (u == null)
                     return Results.Json(new { error = "invalid_grant", error_description = "The user name or password is incorrect." }, statusCode: 400);
-                var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).Replace('+', '-').Replace('/', '_');
-                plant.Issue(token, u, DateTime.UtcNow.AddSeconds(d.TokenLifetimeSeconds));
-                return Results.Json(new { access_token = token, token_type = "bearer", expires_in = d.TokenLifetimeSeconds });
+                return Results.Json(new { access_token = NewToken(u), token_type = "bearer", expires_in = d.TokenLifetimeSeconds });
             });
             app.MapGet("/api/Authorization/Token", (HttpContext c) =>
             {
@@ -117,6 +122,13 @@ namespace SellaNorServer
             app.MapGet("/api/Authorization/ValidToken", () => Results.Ok());
             app.MapGet("/api/Authorization/ExistsConnection", () => true);
             app.MapGet("/api/Authorization/AllowRecognize", (HttpContext c) => U(c).AllowRecognize);
+
+            // ---- AD FS sign-in, a plain stand-in: the implicit grant signs in data.json's oauthUser at
+            // once (no sign-in form) and sends its token back in the redirect's fragment ----
+            app.MapGet("/adfs/oauth2/authorize/", (string redirect_uri) =>
+                Results.Redirect(redirect_uri + "#access_token=" + Uri.EscapeDataString(NewToken(d.Users.First(x => x.Usuario == d.OAuthUser)))
+                    + "&token_type=bearer&expires_in=" + d.TokenLifetimeSeconds + "&id_token=" + Guid.NewGuid().ToString("N")));
+            app.MapGet("/adfs/oauth2/logout", () => Results.Ok());
 
             // ---- server info, user, clients ----
             app.MapGet("/api/InfoRequest/VersionInfo", (int clientMajor, int clientMinor) =>

@@ -92,4 +92,18 @@ namespace BelroFen.Tests
             }
         }
     }
+
+    public class OAuthLoginTests : TestApp
+    {
+        // With the OAuth switch on and the OAuth server filled, LOG IN signs in on the server's
+        // sign-in page (its OAuth user, demo), whose redirect to the app reaches the home page.
+        [Fact]
+        public async Task OAuthLoginOpensTheHomePageOfTheSignedInUser()
+        {
+            new AppSettings { OAuthEnabled = true, OAuthServer = SellaNorServer.Server.Address(server) };
+            var root = await LoggedIn(null);
+            await Until(() => (root.Detail as NavigationPage)?.CurrentPage as DashboardView);
+            Assert.Equal("demo", new AppSettings().Usuario);
+        }
+    }
 }

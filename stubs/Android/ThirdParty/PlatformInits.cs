@@ -1,8 +1,14 @@
 // Stand-in for the Android parts of the app's Forms packages that only set themselves up: Xamarin.Auth's
 // Android presenters and custom tabs, FFImageLoading's and Refractored PullToRefresh's renderers, ZXing.Net.Mobile's
 // Android platform and permission handler, and MR.Gestures' Android licence setting. Their Forms
-// sides need nothing more from Android here; the camera asks for no permission of its own.
+// sides need nothing more from Android here, but for Xamarin.Auth's presenter, which opens the
+// sign-in page in the device's browser (Custom Tabs): it follows the server's redirects and opens
+// the last one, to the app's own scheme, as a link. The camera asks for no permission of its own.
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Util;
@@ -21,6 +27,31 @@ namespace Xamarin.Auth.Presenters.XamarinAndroid
     {
         public static void Init(Activity activity, Bundle bundle)
         {
+            OAuthLoginPresenter.PlatformLogin = authenticator => Task.Run(async () =>
+            {
+                var url = await authenticator.GetInitialUrlAsync();
+                try
+                {
+                    using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                    {
+                        while (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps)
+                        {
+                            var answer = await browser.GetAsync(url);
+                            if (answer.Headers.Location == null)
+                            {
+                                Log.WriteLine(LogPriority.Info, "Browser", "shows " + url + " (" + (int)answer.StatusCode + ")");
+                                return;
+                            }
+                            url = new Uri(url, answer.Headers.Location);
+                        }
+                    }
+                    ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.AbsoluteUri)).AddCategory(Intent.CategoryBrowsable));
+                }
+                catch (HttpRequestException ex)
+                {
+                    Log.WriteLine(LogPriority.Warn, "Browser", "can't reach " + url + ": " + ex.Message);
+                }
+            });
         }
     }
 }

@@ -1,11 +1,14 @@
 // Stand-in for Xamarin.Auth 1.x (OAuth2Authenticator, Account, AccountStore, WebAuthenticator, the
-// event args, and Presenters.OAuthLoginPresenter): a sign-in service, not rebuilt. Login opens no
-// browser; OnPageLoading takes the redirect the device hands back: an access_token in it completes
-// the sign-in with an Account holding the redirect's parameters, an error raises Error, anything
-// else completes unauthenticated.
+// event args, and Presenters.OAuthLoginPresenter): a sign-in service, not rebuilt. The presenter
+// hands the authenticator to the platform's (set by its AuthenticationConfiguration.Init), which
+// opens the initial URL (an implicit grant: client_id, redirect_uri, response_type=token) in the
+// device's browser; OnPageLoading takes the redirect the device hands back: an access_token in it
+// completes the sign-in with an Account holding the redirect's parameters, an error raises Error,
+// anything else completes unauthenticated.
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Threading.Tasks;
 
 namespace Xamarin.Auth
 {
@@ -74,6 +77,10 @@ namespace Xamarin.Auth
         public bool ShowErrors { get; set; }
         public bool ClearCookiesBeforeLogin { get; set; }
 
+        /// <summary>The sign-in page's URL, asking for the token in the redirect.</summary>
+        public Task<Uri> GetInitialUrlAsync() => Task.FromResult(new Uri(AuthorizeUrl.AbsoluteUri + "?client_id=" + Uri.EscapeDataString(ClientId)
+            + "&redirect_uri=" + Uri.EscapeDataString(RedirectUrl.AbsoluteUri) + "&response_type=token"));
+
         public void OnPageLoading(Uri url)
         {
             var parameters = new Dictionary<string, string>();
@@ -95,12 +102,12 @@ namespace Xamarin.Auth.Presenters
 {
     public class OAuthLoginPresenter
     {
-        /// <summary>The authenticator whose sign-in page would show now.</summary>
-        public static Xamarin.Auth.OAuth2Authenticator Presented { get; private set; }
+        /// <summary>The platform's presenter, which shows the sign-in page.</summary>
+        public static Action<Xamarin.Auth.OAuth2Authenticator> PlatformLogin;
 
         public void Login(Xamarin.Auth.OAuth2Authenticator authenticator)
         {
-            Presented = authenticator;
+            PlatformLogin(authenticator);
         }
     }
 }

@@ -30,10 +30,10 @@ namespace BelroFen.Helpers
 
         /// <summary>
         /// Redirect URIs use a custom scheme and must match the value the server accepts for the
-        /// client.
+        /// client. Android's is the one CustomUrlSchemeInterceptorActivity catches.
         /// </summary>
         public static string iOSRedirectUrl = "YOUR_CLIENT_ID:/oauth2redirect";
-        public static string AndroidRedirectUrl = "YOUR_CLIENT_ID:/oauth2redirect";
+        public static string AndroidRedirectUrl = "your-oauth-client-id:/oauth2redirect";
     }
 
 }
