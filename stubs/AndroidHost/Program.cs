@@ -30,6 +30,7 @@ namespace AndroidHost
   back                      the hardware back key
   answer <button> [text]    answer the open dialog (a prompt takes the text)
   page <target> <name> [data]  the web page calls the app: Native(name, data)
+  page <target> load <url>  the web page goes to an address (a link followed in it)
   scan <text>               hold a QR code with this text in front of the camera
   push <topic> <key=value;...>  a push message sent to a topic
   open [link]               open a link (sellanor://elements?id=..&page=..), or the app's icon
@@ -130,7 +131,11 @@ namespace AndroidHost
                     var native = call.Split(new[] { ' ' }, 2);
                     Touch(() =>
                     {
-                        if (!web.Call(native[0], native.Length > 1 ? native[1] : null))
+                        if (native[0] == "load")
+                        {
+                            web.Load(native[1]);
+                        }
+                        else if (!web.Call(native[0], native.Length > 1 ? native[1] : null))
                         {
                             Console.WriteLine("(the app has no callback " + native[0] + " on this page)");
                         }

@@ -1,8 +1,8 @@
 // The device's screen, as text: the app's pages (title, toolbar, the visible views' texts, entries,
 // switches, pickers, list rows), the open dialogs (Android's and Acr.UserDialogs'), toasts, the
 // loading overlay and the status bar's notifications. What the user can touch is numbered; each
-// number keeps the touches that the element takes, through the controls' own calls or the
-// stand-ins' device calls (RaiseItemTapped, Swipe, Pull, Deliver...).
+// number keeps the touches that the element takes (none when it is disabled), through the
+// controls' own calls or the stand-ins' device calls (RaiseItemTapped, Swipe, Pull, Deliver...).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,6 +40,7 @@ namespace AndroidHost
         public Action<string> Pick;
         public Action<bool, double> Swipe;
         public Func<string, string, bool> Call;
+        public Action<string> Load;
     }
 
     /// <summary>An open dialog: its texts, its buttons and how the user answers it.</summary>
@@ -58,6 +59,7 @@ namespace AndroidHost
         readonly List<Target> targets = new List<Target>();
         readonly StringBuilder text = new StringBuilder();
         bool inTouchable;
+        bool disabled;
         static bool watchingToasts;
         static readonly List<object> newToasts = new List<object>();
 
@@ -82,6 +84,12 @@ namespace AndroidHost
 
         Target Add(int depth, string line, Target target)
         {
+            if (disabled)
+            {
+                // No touch reaches it; a web page's own calls and loads are not touches.
+                target = new Target { Call = target.Call, Load = target.Load };
+                line += " (disabled)";
+            }
             targets.Add(target);
             target.Text = line;
             Line(depth, "[" + targets.Count + "] " + line);
@@ -213,6 +221,15 @@ namespace AndroidHost
             {
                 return;
             }
+            if (element is VisualElement control && !control.IsEnabled && !disabled)
+            {
+                // A disabled view and all inside it take no input (Android's renderer keeps the
+                // finger from them), as the disabled settings cells don't.
+                disabled = true;
+                Walk(element, depth, quiet);
+                disabled = false;
+                return;
+            }
             switch (element)
             {
                 case ContentPage contentPage:
@@ -232,14 +249,14 @@ namespace AndroidHost
                     }
                     return;
                 case Button button:
-                    Add(depth, "[" + (button.Text ?? button.ImageSource?.ToString()) + "]" + (button.IsEnabled ? "" : " (disabled)"), new Target { Tap = button.SendClicked });
+                    Add(depth, "[" + (button.Text ?? button.ImageSource?.ToString()) + "]", new Target { Tap = button.SendClicked });
                     return;
                 case ImageButton imageButton:
                     Add(depth, "[" + Name(imageButton) + "]", new Target { Tap = imageButton.SendClicked });
                     return;
                 case Entry entry:
                     Add(depth, "entry " + entry.Placeholder + ": " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text),
-                        new Target { Type = value => { Focus(entry, true); entry.Text = value; Focus(entry, false); entry.SendCompleted(); } });
+                        new Target { Type = value => { Focus(entry, true); entry.Text = value; Focus(entry, false); DoneKey(entry); } });
                     return;
                 case Editor editor:
                     Add(depth, "editor " + editor.Placeholder + ": " + editor.Text, new Target { Type = value => { editor.Text = value; editor.SendCompleted(); } });
@@ -338,8 +355,10 @@ namespace AndroidHost
                     Line(depth, "(chart, " + chart.Series.Count + " series)");
                     return;
                 case HybridWebView hybrid:
-                    var page = hybrid.Source?.ToString() ?? hybrid.Content ?? "";
-                    Add(depth, "(web page " + (page.Length > 160 ? page.Substring(0, 160) + "..." : page) + ")", new Target { Call = hybrid.InvokeCallback });
+                    // The address the web view is on, once its renderer has loaded it.
+                    var native = (Platform.GetRenderer(hybrid) as HybridWebViewRenderer)?.Control;
+                    var page = native?.Url ?? hybrid.Source?.ToString() ?? hybrid.Content ?? "";
+                    Add(depth, "(web page " + (page.Length > 160 ? page.Substring(0, 160) + "..." : page) + ")", new Target { Call = hybrid.InvokeCallback, Load = native == null ? null : (Action<string>)native.LoadUrl });
                     return;
                 case Image image:
                     if (Tappable(image) && !inTouchable)
@@ -383,6 +402,23 @@ namespace AndroidHost
 
         /// <summary>The user's finger on an entry focuses it; the keyboard's done key clears the focus.</summary>
         static void Focus(VisualElement element, bool focused) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+
+        /// <summary>
+        /// The keyboard's done key: an entry with a renderer of the app's (SMEntry) gets it as its
+        /// native control's editor action, which that renderer listens to; another completes, as
+        /// Forms' own entry renderer makes it.
+        /// </summary>
+        static void DoneKey(Entry entry)
+        {
+            if (Platform.GetRenderer(entry) is EntryRenderer renderer)
+            {
+                renderer.Control.OnEditorAction(renderer.Control.ImeOptions);
+            }
+            else
+            {
+                entry.SendCompleted();
+            }
+        }
 
         static int Index(IList<string> items, string value)
         {

@@ -1,7 +1,7 @@
 // Stand-in for the Android parts of XLabs: the device (AndroidDevice, its display as the headless
 // device has it, portrait), the ServiceStack JSON serializer (Json.NET does the work) and the
 // HybridWebViewRenderer with its web view client, which loads the element's pages into the web view
-// (no page runs) and tells the element each has finished.
+// (no page runs) and tells the element each page the web view has finished.
 using System;
 using Android.Content;
 using Android.Webkit;
@@ -62,16 +62,12 @@ namespace XLabs.Forms.Controls
             }
         }
 
-        /// <summary>
-        /// Loads an address or HTML into the web view, which keeps it in its history, and, as the
-        /// client does when the page has finished, tells the element.
-        /// </summary>
+        /// <summary>Loads an address or HTML into the web view, which keeps it in its history.</summary>
         private void Load(string page)
         {
             if (page != null)
             {
                 Control.LoadUrl(page);
-                Device.BeginInvokeOnMainThread(Element.OnLoadFinished);
             }
         }
 
@@ -85,6 +81,8 @@ namespace XLabs.Forms.Controls
             }
 
             protected HybridWebViewRenderer Renderer { get; }
+
+            public override void OnPageFinished(global::Android.Webkit.WebView view, string url) => Renderer.Element?.OnLoadFinished();
         }
     }
 }

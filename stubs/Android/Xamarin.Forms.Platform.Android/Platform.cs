@@ -6,7 +6,8 @@
 // AlertDialogs that wait for the user's answer. Hardware back closes an open flyout menu, else goes
 // to the top modal page, which is closed if it doesn't handle it, else to the main page. A page on the screen and everything in it
 // are platform-enabled, as their renderers would make them, and the page is laid out on the screen.
-// Only the web views get their renderers: these load the pages and keep their history. A QR
+// Only the web views (their renderers load the pages and keep their history) and the entries with a
+// renderer of the app's (SMEntry's, which listens to the keyboard's action key) get renderers. A QR
 // scanner's renderer asks for the camera permission when it isn't granted yet.
 using System;
 using System.Collections.Generic;
@@ -22,7 +23,7 @@ namespace Xamarin.Forms.Platform.Android
     public sealed class Platform : IDisposable
     {
         static Platform current;
-        static readonly ConditionalWeakTable<HybridWebView, HybridWebViewRenderer> webRenderers = new ConditionalWeakTable<HybridWebView, HybridWebViewRenderer>();
+        static readonly ConditionalWeakTable<VisualElement, object> renderers = new ConditionalWeakTable<VisualElement, object>();
         static readonly ConditionalWeakTable<ZXing.Net.Mobile.Forms.ZXingScannerView, object> scanners = new ConditionalWeakTable<ZXing.Net.Mobile.Forms.ZXingScannerView, object>();
         readonly Application application;
         IReadOnlyList<Page> shown = new Page[0];
@@ -44,6 +45,9 @@ namespace Xamarin.Forms.Platform.Android
                     (button, text) => args.SetResult(button == args.Accept ? text : null), true, args.InitialValue).Show());
             Looper.MainLooper.Idle += Update;
         }
+
+        /// <summary>The renderer made for an element (a web view or an entry, as above), else null.</summary>
+        public static object GetRenderer(VisualElement element) => renderers.TryGetValue(element, out var renderer) ? renderer : null;
 
         /// <summary>The pages on the screen, from the top page down to the innermost current one.</summary>
         public static IReadOnlyList<Page> OnScreen(Application application)
@@ -97,12 +101,18 @@ namespace Xamarin.Forms.Platform.Android
             {
                 visual.IsPlatformEnabled = true;
             }
-            if (element is HybridWebView web && !webRenderers.TryGetValue(web, out _))
+            if (element is HybridWebView web && !renderers.TryGetValue(web, out _))
             {
                 var type = Registrar.Registered.GetHandlerType(web.GetType()) ?? typeof(HybridWebViewRenderer);
                 var renderer = (HybridWebViewRenderer)Activator.CreateInstance(type);
-                webRenderers.Add(web, renderer);
+                renderers.Add(web, renderer);
                 renderer.SetElement(web);
+            }
+            if (element is Entry entry && Registrar.Registered.GetHandlerType(entry.GetType()) is Type entryType && !renderers.TryGetValue(entry, out _))
+            {
+                var renderer = (EntryRenderer)Activator.CreateInstance(entryType, Forms.Context);
+                renderers.Add(entry, renderer);
+                renderer.SetElement(entry);
             }
             if (element is ZXing.Net.Mobile.Forms.ZXingScannerView scanner && !scanners.TryGetValue(scanner, out _) && ActivityThread.Current != null
                 && ActivityThread.CheckPermission(global::Android.Manifest.Permission.Camera) != global::Android.Content.PM.Permission.Granted)

@@ -1,8 +1,10 @@
 // Stand-in for Android.Webkit (WebView, WebViewClient, WebSettings, CookieManager, SslErrorHandler):
-// the native web view behind the app's web pages. No page is loaded or run here; it keeps the
-// address it was given and its settings.
+// the native web view behind the app's web pages. No page is fetched or run here; it keeps the
+// addresses it was given (its history) and its settings, and tells its client, on the main thread,
+// when the page it loads or goes back to has finished.
 using System.Collections.Generic;
 using Android.Content;
+using Android.OS;
 using Android.Views;
 
 namespace Android.Webkit
@@ -39,6 +41,10 @@ namespace Android.Webkit
 
     public class WebViewClient
     {
+        public virtual void OnPageFinished(WebView view, string url)
+        {
+        }
+
         public virtual void OnReceivedSslError(WebView view, SslErrorHandler handler, Android.Net.Http.SslError error) => handler.Cancel();
     }
 
@@ -52,6 +58,7 @@ namespace Android.Webkit
     public class WebView : ViewGroup
     {
         readonly List<string> history = new List<string>();
+        WebViewClient client;
 
         public WebView(Context context) : base(context)
         {
@@ -59,15 +66,29 @@ namespace Android.Webkit
 
         public WebSettings Settings { get; } = new WebSettings();
 
-        public void SetWebViewClient(WebViewClient client)
-        {
-        }
+        public string Url => history.Count > 0 ? history[history.Count - 1] : null;
 
-        public void LoadUrl(string url) => history.Add(url);
+        public void SetWebViewClient(WebViewClient client) => this.client = client;
+
+        public void LoadUrl(string url)
+        {
+            history.Add(url);
+            Finished();
+        }
 
         public bool CanGoBack() => history.Count > 1;
 
-        public void GoBack() => history.RemoveAt(history.Count - 1);
+        public void GoBack()
+        {
+            history.RemoveAt(history.Count - 1);
+            Finished();
+        }
+
+        void Finished()
+        {
+            var url = Url;
+            new Handler(Looper.MainLooper).Post(() => client?.OnPageFinished(this, url));
+        }
 
         public void ClearCache(bool includeDiskFiles)
         {

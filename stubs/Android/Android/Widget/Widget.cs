@@ -1,5 +1,6 @@
 // Stand-in for Android.Widget (TextView, EditText, ListView, Toast) and Android.Text.InputTypes: the
-// text views renderers style, and toasts, which the screen shows until it has been read.
+// text views renderers style, whose editor action (the keyboard's action key, which the device
+// presses) reaches their listeners, and toasts, which the screen shows until it has been read.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -41,6 +42,9 @@ namespace Android.Widget
         public void SetHintTextColor(Color color)
         {
         }
+
+        /// <summary>The input method's action key: the editor action listeners are told.</summary>
+        public virtual void OnEditorAction(ImeAction actionCode) => EditorAction?.Invoke(this, new EditorActionEventArgs());
 
         public class EditorActionEventArgs : EventArgs
         {
