@@ -3,6 +3,7 @@
 // (ACTION_VIEW). After each command read from standard input it shows the screen as text. The
 // commands are the user's touches and the outside world: a QR code in front of the camera, a push
 // message, a web page calling the app, a link opened elsewhere, time going by. "help" lists them.
+// Given "notification [id]" instead, the app starts from a notification kept in the status bar.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Firebase.Messaging;
+using Plugin.Connectivity;
 
 namespace AndroidHost
 {
@@ -34,6 +36,7 @@ namespace AndroidHost
   push <topic> <key=value;...>  a push message sent to a topic
   open [link]               open a link (sellanor://elements?id=..&page=..), or the app's icon
   notification [id]         tap the notification in the status bar
+  wifi on|off               switch the device's Wi-Fi (off: mobile data)
   wait <seconds>            let time go by
   quit                      end";
 
@@ -53,7 +56,19 @@ namespace AndroidHost
                 Environment.Exit(0);
             };
             Console.WriteLine(Help);
-            ActivityThread.StartActivity(args.Length > 0 ? Link(args[0]) : Launcher());
+            if (args.Length > 0 && args[0] == "notification")
+            {
+                // The user taps a notification kept in the status bar from an earlier run; with
+                // none there, the device shows its home screen.
+                if (NotificationManager.Posted.Count > 0)
+                {
+                    Run(string.Join(" ", args));
+                }
+            }
+            else
+            {
+                ActivityThread.StartActivity(args.Length > 0 ? Link(args[0]) : Launcher());
+            }
             Show();
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -156,6 +171,9 @@ namespace AndroidHost
                     var posted = NotificationManager.Posted;
                     var id = rest.Length > 0 ? int.Parse(rest) : posted.Count > 0 ? posted[0].Key : throw new InvalidOperationException("no notification");
                     NotificationManager.Tap(id);
+                    return;
+                case "wifi":
+                    Touch(() => ((InterfaceConnectivity)CrossConnectivity.Current).WiFi = rest == "on");
                     return;
                 case "wait":
                     Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest)));

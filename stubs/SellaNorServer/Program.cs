@@ -49,6 +49,12 @@ namespace SellaNorServer
                 if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) && !path.TrimEnd('/').Equals("/api/token", StringComparison.OrdinalIgnoreCase))
                 {
                     var h = c.Request.Headers.Authorization.ToString();
+                    // A log call sent before login carries an empty bearer; it is taken with no user.
+                    if (path.TrimEnd('/').Equals("/api/Log/SetLog", StringComparison.OrdinalIgnoreCase) && h.Trim() == "Bearer")
+                    {
+                        await next();
+                        return;
+                    }
                     if (!h.StartsWith("Bearer ") || !plant.Tokens.TryGetValue(h.Substring(7).Trim(), out var t) || t.Expires < DateTime.UtcNow)
                     {
                         c.Response.StatusCode = 401;
@@ -280,7 +286,7 @@ namespace SellaNorServer
             // ---- remote log ----
             app.MapPost("/api/Log/SetLog", (HttpContext c, string message) =>
             {
-                app.Logger.LogInformation("app log ({User}): {Message}", U(c).Usuario, message);
+                app.Logger.LogInformation("app log ({User}): {Message}", U(c)?.Usuario, message);
                 return Results.Ok();
             });
 

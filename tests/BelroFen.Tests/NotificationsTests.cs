@@ -189,6 +189,23 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task ANotificationKeptAfterTheProcessEndedStartsTheAppOnTheHomePage()
+        {
+            root = await LoggedIn("demo");
+            await Push("c1", Guid.NewGuid().ToString(), "Pump stopped");
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+            Forms.Init(null, null);
+            await Device.InvokeOnMainThreadAsync(() => new AppInitializer(new AppSettings()));
+
+            NotificationManager.Tap(NotificationManager.Posted.Single().Key);
+
+            root = await Until(() => Application.Current.MainPage is RootView started && started != root ? started : null);
+            Assert.True(ActivityThread.Current.Intent.Extras.GetBoolean("Notificacion"));
+            await Until(() => Detail.CurrentPage as DashboardView);
+            Assert.Empty(NotificationManager.Posted);
+        }
+
+        [Fact]
         public async Task LoggingOutUnsubscribesFromPushAndClearsThePostedNotification()
         {
             root = await LoggedIn("demo");

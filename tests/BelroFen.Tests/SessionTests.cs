@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -10,6 +11,8 @@ using BelroFen.Resources;
 using BelroFen.Services.Settings;
 using BelroFen.ViewModels;
 using BelroFen.Views;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using SMFramework.Bootstrapping;
 using SMFramework.Database;
 using Xamarin.Forms;
@@ -160,6 +163,35 @@ namespace BelroFen.Tests
 
             await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
             await Until(() => ActivityThread.InBackground ? root : null);
+        }
+
+        // The server's log as its console shows it.
+        sealed class ServerLog : ILoggerProvider, ILogger
+        {
+            public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+
+            public ILogger CreateLogger(string category) => this;
+
+            public IDisposable BeginScope<TState>(TState state) => null;
+
+            public bool IsEnabled(LogLevel level) => true;
+
+            public void Log<TState>(LogLevel level, EventId id, TState state, Exception ex, Func<TState, Exception, string> format) => Lines.Enqueue(format(state, ex));
+
+            public void Dispose()
+            {
+            }
+        }
+
+        [Fact]
+        public async Task OnWiFiTheAppShipsItsLogToTheServer()
+        {
+            var log = new ServerLog();
+            server.Services.GetRequiredService<ILoggerFactory>().AddProvider(log);
+
+            await SignedIn();
+
+            await Until(() => log.Lines.FirstOrDefault(l => l.StartsWith("app log (demo): MAIN-ACTIVITY")));
         }
     }
 }

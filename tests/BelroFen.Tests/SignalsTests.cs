@@ -80,8 +80,8 @@ namespace BelroFen.Tests
             await Tap("Pumping station");
 
             var signals = await Until(() => (detail.CurrentPage as SignalsView)?.BindingContext as SignalsVM);
-            var rows = await Until(() => signals.Signals.Count == 3 && !signals.IsRunningActivity ? signals.Signals.ToList() : null);
-            Assert.Equal(new[] { "FT-101", "PS-103", "PT-105" }, rows.Select(r => r.signal.PID));
+            var rows = await Until(() => signals.Signals.Count == 5 && !signals.IsRunningActivity ? signals.Signals.ToList() : null);
+            Assert.Equal(new[] { "FT-101", "PS-103", "PT-105", "TT-106", "XV-107" }, rows.Select(r => r.signal.PID));
             Assert.Matches(@"^\d+\.\d\d m3/h$", rows[0].ValueWithFormat);
             Assert.Matches(@"^(Running|Stopped)$", rows[1].ValueWithFormat);
             Assert.Matches(@"^\d+\.\d\d bar$", rows[2].ValueWithFormat);

@@ -1,5 +1,7 @@
 // Stand-in for Xam.Plugin.Connectivity 3.x (Plugin.Connectivity.CrossConnectivity, IConnectivity):
-// asks this machine's network interfaces, which are the device's network here.
+// the device's network is up while this machine's network interfaces are; the device reaches it
+// over Wi-Fi, as a phone does, until its Wi-Fi is switched off (the device's wifi command), and then
+// over mobile data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,15 +46,29 @@ namespace Plugin.Connectivity
     {
         public InterfaceConnectivity()
         {
-            NetworkChange.NetworkAddressChanged += (s, e) => ConnectivityTypeChanged?.Invoke(this,
-                new ConnectivityTypeChangedEventArgs { IsConnected = IsConnected, ConnectionTypes = ConnectionTypes });
+            NetworkChange.NetworkAddressChanged += (s, e) => Changed();
         }
 
         public event EventHandler<ConnectivityTypeChangedEventArgs> ConnectivityTypeChanged;
 
+        bool wiFi = true;
+
+        /// <summary>The device's Wi-Fi: switched, the app is told of the change as Android's broadcast does.</summary>
+        public bool WiFi
+        {
+            get { return wiFi; }
+            set
+            {
+                wiFi = value;
+                Changed();
+            }
+        }
+
+        void Changed() => ConnectivityTypeChanged?.Invoke(this, new ConnectivityTypeChangedEventArgs { IsConnected = IsConnected, ConnectionTypes = ConnectionTypes });
+
         public bool IsConnected => Active().Count > 0;
 
-        public IList<ConnectionType> ConnectionTypes => Active().Select(KindOf).Distinct().ToList();
+        public IList<ConnectionType> ConnectionTypes => IsConnected ? new List<ConnectionType> { wiFi ? ConnectionType.WiFi : ConnectionType.Cellular } : new List<ConnectionType>();
 
         /// <summary>
         /// The interfaces that are up, the loopback left out; on a machine whose only network is
@@ -63,25 +79,6 @@ namespace Plugin.Connectivity
             var up = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up).ToList();
             var outside = up.Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToList();
             return outside.Count > 0 ? outside : up;
-        }
-
-        private static ConnectionType KindOf(NetworkInterface n)
-        {
-            switch (n.NetworkInterfaceType)
-            {
-                case NetworkInterfaceType.Wireless80211:
-                    return ConnectionType.WiFi;
-                case NetworkInterfaceType.Ppp:
-                case NetworkInterfaceType.Wwanpp:
-                case NetworkInterfaceType.Wwanpp2:
-                    return ConnectionType.Cellular;
-                case NetworkInterfaceType.Ethernet:
-                case NetworkInterfaceType.GigabitEthernet:
-                case NetworkInterfaceType.FastEthernetT:
-                    return ConnectionType.Desktop;
-                default:
-                    return ConnectionType.Other;
-            }
         }
     }
 }

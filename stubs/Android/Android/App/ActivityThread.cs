@@ -175,7 +175,7 @@ namespace Android.App
         }
 
         /// <summary>The classes of the installed package: the app's assemblies in its folder.</summary>
-        static IReadOnlyList<Type> Components
+        internal static IReadOnlyList<Type> Components
         {
             get
             {

@@ -1,8 +1,12 @@
 // Stand-in for Android.App.Notification, NotificationChannel, NotificationManager and PendingIntent:
-// posted notifications stay in the status bar until cancelled; tapping one sends its PendingIntent,
-// and an auto-cancel notification goes away.
+// posted notifications stay in the status bar until cancelled, after the app's process has ended too
+// (the device keeps them in its storage); tapping one sends its PendingIntent, and an auto-cancel
+// notification goes away.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using Android.Content;
 using Android.OS;
 
@@ -31,6 +35,8 @@ namespace Android.App
         }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+
+        internal Intent Intent => intent;
 
         public void Send() => ActivityThread.StartActivity(intent);
     }
@@ -114,43 +120,98 @@ namespace Android.App
     public class NotificationManager
     {
         internal static readonly NotificationManager Instance = new NotificationManager();
-        static readonly SortedDictionary<int, Notification> posted = new SortedDictionary<int, Notification>();
+        static readonly object statusBar = new object();
         readonly HashSet<string> channels = new HashSet<string>();
+
+        /// <summary>Where the device keeps the status bar's notifications.</summary>
+        static string StoreFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".android_notifications");
 
         /// <summary>The notifications in the status bar, by id.</summary>
         public static IReadOnlyList<KeyValuePair<int, Notification>> Posted
         {
-            get { lock (posted) return posted.ToList(); }
+            get { lock (statusBar) return Read().Select(p => new KeyValuePair<int, Notification>(p.Key, p.Value.ToNotification())).ToList(); }
         }
 
         /// <summary>The user taps a notification: its intent is sent, and an auto-cancel one goes away.</summary>
         public static void Tap(int id)
         {
-            Notification notification;
-            lock (posted)
+            Kept notification = null;
+            Change(posted =>
             {
-                if (!posted.TryGetValue(id, out notification))
-                {
-                    return;
-                }
-                if (notification.AutoCancel)
+                if (posted.TryGetValue(id, out notification) && notification.AutoCancel)
                 {
                     posted.Remove(id);
                 }
-            }
-            notification.ContentIntent?.Send();
+            });
+            notification?.ToNotification().ContentIntent?.Send();
         }
 
         public void CreateNotificationChannel(NotificationChannel channel) => channels.Add(channel.Id);
 
-        public void Notify(int id, Notification notification)
+        public void Notify(int id, Notification notification) => Change(posted => posted[id] = Kept.Of(notification));
+
+        public void Cancel(int id) => Change(posted => posted.Remove(id));
+
+        static SortedDictionary<int, Kept> Read() =>
+            File.Exists(StoreFile) ? JsonSerializer.Deserialize<SortedDictionary<int, Kept>>(File.ReadAllText(StoreFile)) : new SortedDictionary<int, Kept>();
+
+        static void Change(Action<SortedDictionary<int, Kept>> change)
         {
-            lock (posted) posted[id] = notification;
+            lock (statusBar)
+            {
+                var posted = Read();
+                change(posted);
+                File.WriteAllText(StoreFile, JsonSerializer.Serialize(posted));
+            }
         }
 
-        public void Cancel(int id)
+        /// <summary>A notification as the device keeps it, with the intent its tap sends; extras hold booleans and strings.</summary>
+        sealed record Kept(string Title, string Text, int Number, Dictionary<string, object> Extras, bool AutoCancel, bool Ongoing, int SmallIcon,
+            string Action, string Data, string[] Categories, ActivityFlags Flags, string Component, Dictionary<string, object> IntentExtras)
         {
-            lock (posted) posted.Remove(id);
+            public static Kept Of(Notification n)
+            {
+                var i = n.ContentIntent?.Intent;
+                return new Kept(n.Title, n.Text, n.Number, Values(n.Extras), n.AutoCancel, n.Ongoing, n.SmallIcon,
+                    i?.Action, i?.DataString, i?.Categories.ToArray(), i?.Flags ?? 0, i?.Component?.FullName, Values(i?.Extras));
+            }
+
+            public Notification ToNotification()
+            {
+                var intent = new Intent(Action, Data == null ? null : Android.Net.Uri.Parse(Data)) { Extras = Restore(IntentExtras) };
+                intent.Component = ActivityThread.Components.FirstOrDefault(t => t.FullName == Component);
+                foreach (var category in Categories ?? new string[0])
+                {
+                    intent.AddCategory(category);
+                }
+                return new Notification.Builder(null).SetContentTitle(Title).SetContentText(Text).SetNumber(Number).SetExtras(Restore(Extras))
+                    .SetAutoCancel(AutoCancel).SetOngoing(Ongoing).SetSmallIcon(SmallIcon)
+                    .SetContentIntent(Action == null && Component == null ? null : PendingIntent.GetActivity(null, 0, intent.SetFlags(Flags), 0)).Build();
+            }
+
+            static Dictionary<string, object> Values(Bundle bundle) => bundle?.KeySet().ToDictionary(k => k, k => bundle.GetString(k) ?? (object)bundle.GetBoolean(k));
+
+            static Bundle Restore(Dictionary<string, object> values)
+            {
+                if (values == null)
+                {
+                    return null;
+                }
+                var bundle = new Bundle();
+                foreach (var value in values)
+                {
+                    var json = (JsonElement)value.Value;
+                    if (json.ValueKind == JsonValueKind.String)
+                    {
+                        bundle.PutString(value.Key, json.GetString());
+                    }
+                    else
+                    {
+                        bundle.PutBoolean(value.Key, json.GetBoolean());
+                    }
+                }
+                return bundle;
+            }
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; private set; }
 
-        public Bundle Extras { get; private set; }
+        public Bundle Extras { get; internal set; }
 
         public Intent AddCategory(string category)
         {
