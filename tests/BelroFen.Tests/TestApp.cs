@@ -32,6 +32,8 @@ namespace BelroFen.Tests
         public void Dispose()
         {
             Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+            // The process's end takes the token of a login not remembered with it.
+            BelroFen.Helpers.ApiHelper.Token = string.Empty;
             server.StopAsync().Wait();
         }
 
