@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using ActivityThread = Android.App.ActivityThread;
 using BelroFen.Models;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;
@@ -104,6 +105,16 @@ namespace BelroFen.Tests
             Assert.Equal(("Inlet flow high", 3), (flow.Description, flow.Severity));
             Assert.EndsWith(" m3/h", flow.ValueWithFormat);
             Assert.NotNull(flow.ImgSeverity);
+        }
+
+        [Fact]
+        public async Task BackOnTheMenusAlarmsGoesToTheHomePage()
+        {
+            await MenuAlarms();
+
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+
+            await Until(() => ((Application.Current.MainPage as RootView)?.Detail as NavigationPage)?.CurrentPage as DashboardView);
         }
 
         [Fact]

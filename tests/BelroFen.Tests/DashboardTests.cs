@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using ActivityThread = Android.App.ActivityThread;
 using BelroFen.Controls;
 using BelroFen.Models;
 using BelroFen.Services.Settings;
@@ -15,6 +16,22 @@ namespace BelroFen.Tests
     // stand-in in-process.
     public class DashboardTests : TestApp
     {
+        [Fact]
+        public async Task BackOnADashboardOpenedFromATileGoesBackAndOnTheMenusHomePageMinimizesTheApp()
+        {
+            var root = await SignedIn();
+            var home = ((NavigationPage)root.Detail).CurrentPage;
+            await Device.InvokeOnMainThreadAsync(() => ((DashboardVM)home.BindingContext).Elements.First(e => e.Titulo == "Operations").TapCommand.Execute(null));
+            await Until(() => ((NavigationPage)root.Detail).CurrentPage != home ? root : null);
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await Until(() => ((NavigationPage)root.Detail).CurrentPage == home ? root : null);
+
+            await Open<DashboardView>(root, typeof(DashboardVM));
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+
+            await Until(() => ActivityThread.InBackground ? root : null);
+        }
+
         [Fact]
         public async Task AButtonTileIsLoadedAtOnceAndAnAssetTileOpensItsAssetTreeAsAPushedPage()
         {

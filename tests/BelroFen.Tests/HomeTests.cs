@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ActivityThread = Android.App.ActivityThread;
 using Android.Content;
+using BelroFen.Controls;
 using BelroFen.Models;
 using BelroFen.Resources;
 using BelroFen.Services.Settings;
@@ -57,6 +58,16 @@ namespace BelroFen.Tests
             Assert.Equal(new[] { "14", "16", "19", "17", "11" }, Ids(home.Elements));
             Assert.Equal(new[] { "Operations", "Pumping station" }, home.Elements.Take(2).Select(e => e.Titulo));
             Assert.False(home.IsVisibleLabelEmpty);
+        }
+
+        [Fact]
+        public async Task TheHomePagesFirstScreenShowsEachTileOnce()
+        {
+            var root = await SignedIn();
+            var home = await Home(root);
+
+            var grid = Tree(Shown(root)).OfType<ExtendedGridDashboards>().First();
+            Assert.Equal(Ids(home.Elements), Ids(grid.Children.Select(c => (ElementoDashboard)c.BindingContext)));
         }
 
         [Fact]
@@ -113,6 +124,24 @@ namespace BelroFen.Tests
             var pids = tile.ViewModelAlarms.Alarms.Select(a => a.Pid).Distinct().ToList();
             Assert.Subset(new HashSet<string> { "FT-101", "LT-104", "PS-103" }, pids.ToHashSet());
             Assert.True(tile.ViewModelAlarms.Alarms.All(a => a.Date > DateTime.UtcNow.AddHours(-73)));
+        }
+
+        [Fact]
+        public async Task TheAlarmNodeTileGoesOnUpdatingAfterItsAlarmsPageWasOpened()
+        {
+            var root = await SignedIn();
+            var tile = (await Home(root)).Elements2.First(e => e.ViewModelAlarms != null);
+            await Device.InvokeOnMainThreadAsync(() => tile.TapCommand.Execute(null));
+            await Until(() => Shown(root) as AlarmsView);
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await Until(() => Shown(root) as DashboardView);
+
+            var alarm = tile.ViewModelAlarms.Alarms.First(a => !a.Ack);
+            var client = new HttpClient { BaseAddress = new Uri(SellaNorServer.Server.Address(server)) };
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", new AppSettings().Token);
+            (await client.PutAsync("api/Alarms/Recognize?guid=" + alarm.Id, null)).EnsureSuccessStatusCode();
+
+            await Until(() => alarm.Ack ? alarm : null);
         }
 
         [Fact]

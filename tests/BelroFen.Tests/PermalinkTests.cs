@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ActivityThread = Android.App.ActivityThread;
 using Android.Content;
+using BelroFen.Resources;
 using BelroFen.ViewModels;
 using BelroFen.Views;
 using SMFramework.ViewModels;
@@ -33,6 +34,18 @@ namespace BelroFen.Tests
 
             ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("sellanor://elements?id=15&page=alarms")));
             Assert.IsType<AlarmsView>(await Shown("Plant alarms"));
+        }
+
+        [Fact]
+        public async Task AfterADashboardLinkTheMenusFavoritesKeepTheirTitle()
+        {
+            var root = await LoggedIn("demo");
+            ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("sellanor://elements?id=14&page=dashboards")));
+            await Shown("Operations");
+
+            var favorites = await Favorites(root);
+
+            Assert.Equal(AppResources.Favorites, ((SignalsVM)favorites.BindingContext).Title);
         }
 
         [Fact]

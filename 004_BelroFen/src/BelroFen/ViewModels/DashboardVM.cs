@@ -279,6 +279,8 @@ namespace BelroFen.ViewModels
 			// always takes precedence over a permalink.
 			if (!_appSettings.ChargeDashboardInitPage && !string.IsNullOrEmpty(parId))
 			{
+				// Cleared once read, as the other pages do, so the next page's OnStart does not take it.
+				_appSettings.PermalinkParameterID = string.Empty;
 				IsRunningActivity = true;
 				try
 				{
@@ -798,9 +800,10 @@ namespace BelroFen.ViewModels
 
                     if ((Elements != null && Elements.Count > 0) || (Elements2 != null && Elements2.Count > 0))
                     {
-                        // Alarms reload only if recharging was on when the screen last
-                        // disappeared, as recorded in OnDisappearing.
-                        if (AlarmsVM.rechargingModeOnWhenEntersScreen)
+                        // The alarm widgets update while the screen shows, so they restart unless
+                        // something updates them already. rechargingModeOnWhenEntersScreen is the
+                        // alarms page's own, which an alarms page opened meanwhile sets false.
+                        if (!AlarmsVM.rechargingModeOn)
                         {
                             AlarmsVM.rechargingModeOn = true;
 
@@ -847,10 +850,9 @@ namespace BelroFen.ViewModels
 		/// <returns>Empty Task</returns>
 		public override Task OnDisappearing()
 		{
-			// Stops the next timer tick from scheduling another one. It also stores the alarm
-			// recharge state and turns recharging off while the screen is hidden.
+			// Stops the next timer tick from scheduling another one. It also turns the alarm
+			// widgets' recharging off while the screen is hidden.
 			ShouldContinueTransitions = false;
-			AlarmsVM.rechargingModeOnWhenEntersScreen = AlarmsVM.rechargingModeOn;
 			AlarmsVM.rechargingModeOn = false;
 			return base.OnDisappearing();
 		}
@@ -868,7 +870,10 @@ namespace BelroFen.ViewModels
 				Device.BeginInvokeOnMainThread(() =>
 				{
 					// Replaces the pull-to-refresh wrapper's children with only the scroll view,
-					// which removes the refresh control.
+					// which removes the refresh control. The scroll view holds this view model
+					// itself, so the move does not clear and restore its inherited context, which
+					// would set the grids' ItemsSource again while they still add their tiles.
+					scrollView.BindingContext = this;
 					wrapperRefresh.Children.Clear();
 					wrapperRefresh.Children.Add(scrollView);
 				});

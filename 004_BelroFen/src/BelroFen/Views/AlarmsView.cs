@@ -126,9 +126,16 @@ namespace BelroFen.Views
 
         protected override bool OnBackButtonPressed()
         {
-            // Returning true stops the default back handling; the page pops itself without
-            // waiting.
-            Navigation.PopAsync();
+            // Returning true stops the default back handling; a pushed page pops itself without
+            // waiting, the menu's page goes to the main page.
+            if ((Navigation.NavigationStack.Count) > 1)
+            {
+                Navigation.PopAsync();
+            }
+            else
+            {
+                SMFramework.BaseApplicationWithLogin<LoginVM, RootVM>.GoToMainPage();
+            }
             return true;
         }
 

@@ -390,10 +390,8 @@ namespace BelroFen.Views
 
         protected override bool OnBackButtonPressed()
         {
-            DashboardVM vm = this.BindingContext as DashboardVM;
-            // vm is not null-checked here, unlike the other handlers, so this needs a DashboardVM
-            // binding context.
-            if (vm._isRoot)
+            // A page alone on its stack (the home page, a linked dashboard) is a root page.
+            if ((Navigation.NavigationStack.Count) == 1)
             {
                 DependencyService.Get<IPlatformFeatures>().MinimizeApp();
             }
