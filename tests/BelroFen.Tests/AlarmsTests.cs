@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ActivityThread = Android.App.ActivityThread;
@@ -124,9 +122,7 @@ namespace BelroFen.Tests
             var alarm = ((AlarmsVM)page.BindingContext).Alarms[3];
             await Tap(page, 0);
 
-            var client = new HttpClient { BaseAddress = new Uri(SellaNorServer.Server.Address(server)) };
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", new AppSettings().Token);
-            (await client.PutAsync("api/Alarms/Recognize?guid=" + alarm.Id, null)).EnsureSuccessStatusCode();
+            await PutElsewhere("api/Alarms/Recognize?guid=" + alarm.Id);
 
             await Until(() => alarm.Ack ? alarm : null);
             Assert.Equal("demo", alarm.AckUser);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ActivityThread = Android.App.ActivityThread;
@@ -137,9 +135,7 @@ namespace BelroFen.Tests
             await Until(() => Shown(root) as DashboardView);
 
             var alarm = tile.ViewModelAlarms.Alarms.First(a => !a.Ack);
-            var client = new HttpClient { BaseAddress = new Uri(SellaNorServer.Server.Address(server)) };
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", new AppSettings().Token);
-            (await client.PutAsync("api/Alarms/Recognize?guid=" + alarm.Id, null)).EnsureSuccessStatusCode();
+            await PutElsewhere("api/Alarms/Recognize?guid=" + alarm.Id);
 
             await Until(() => alarm.Ack ? alarm : null);
         }
@@ -154,9 +150,7 @@ namespace BelroFen.Tests
 
             await Activate(page.ToolbarItems.Single(i => i.Text == AppResources.RechargeRealTime));
             Assert.Equal("ic_pause", vm.ToolBarRechargingIcon);
-            var client = new HttpClient { BaseAddress = new Uri(SellaNorServer.Server.Address(server)) };
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", new AppSettings().Token);
-            (await client.PutAsync("api/Notification/Acknowledge?GUID=" + sent.Identificador, null)).EnsureSuccessStatusCode();
+            await PutElsewhere("api/Notification/Acknowledge?GUID=" + sent.Identificador);
 
             await Until(() => sent.Status == 3 ? sent : null);
             Assert.Same(sent, vm.Notifications.Single(n => n.Identificador == sent.Identificador));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using ActivityThread = Android.App.ActivityThread;
 using Android.Content;
@@ -41,6 +42,14 @@ namespace BelroFen.Tests
 
         protected static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        // A change made on the server elsewhere by the signed-in user (with the app's stored token).
+        protected async Task PutElsewhere(string call)
+        {
+            var client = new HttpClient { BaseAddress = new Uri(SellaNorServer.Server.Address(server)) };
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", new AppSettings().Token);
+            (await client.PutAsync(call, null)).EnsureSuccessStatusCode();
+        }
 
         // The app started by the launcher for a user who has logged in before (the token asked
         // of the server, as the login page does).
