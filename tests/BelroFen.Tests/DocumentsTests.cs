@@ -325,5 +325,20 @@ namespace BelroFen.Tests
             var offline = await Until(() => Tree(Current).OfType<CachedHybridWebView>().LastOrDefault(w => w != web && w.Content != null));
             Assert.Contains("<text>LT-104</text>", offline.Content);
         }
+
+        [Fact]
+        public async Task AHomeDrawingPageWithNoSvgIsNoLongerAskedForIt()
+        {
+            root = await LoggedIn("demo");
+            var web = await Until(() => Tree(Current).OfType<CachedHybridWebView>().LastOrDefault(w => (w.BindingContext as ElementoDashboard)?.Id_Elemento_Jerarquia == "11"));
+            await Until(() => web.InvokeCallback("isLoadedFunctionCallback", "true") ? web : null);
+            await Ran(web, "saveDocumentMobile();");
+            // The page has no svg element, so its script answers with an empty text.
+            web.InvokeCallback("saveDocumentMobileCallback", "");
+            await Task.Delay(2000);
+            var asked = web.Scripts.Count(s => s == "saveDocumentMobile();");
+            await Task.Delay(3500);
+            Assert.Equal(asked, web.Scripts.Count(s => s == "saveDocumentMobile();"));
+        }
     }
 }

@@ -164,7 +164,7 @@ namespace BelroFen.Controls
 
 			var titleLabel = GetTitleLabel ();
 
-			titleLabel.SetBinding (MR.Gestures.ViewCell.TappedCommandProperty, "TapCommand");
+			titleLabel.SetBinding (MR.Gestures.StackLayout.TappedCommandProperty, "TapCommand");
 
 			var box13 = new BoxView {
 				VerticalOptions = LayoutOptions.FillAndExpand,
@@ -231,11 +231,14 @@ namespace BelroFen.Controls
 			// The web view takes no input. The tile's TapCommand is bound on the enclosing layout.
 			webView.IsEnabled = false;
 			webView.SizeChanged += WebView_SizeChanged;
-			// An empty argument, a missing binding context or a non-SVG type means nothing is
-			// saved. Exceptions are logged, not rethrown. In every such case SavingDocument stays
-			// true, so the polling loop calls again.
+			// An empty argument means the page has no svg element, so SavingDocument is cleared.
+			// A missing binding context or a non-SVG type means nothing is saved. Exceptions are
+			// logged, not rethrown, and SavingDocument then stays true, so the polling loop calls again.
 			webView.RegisterCallbackAsync ("saveDocumentMobileCallback", async (string _args) => {
 				try {
+					if (string.IsNullOrEmpty (_args) && BindingContext != null) {
+						((ElementoDashboard)BindingContext).SavingDocument = false;
+					}
 					if (!string.IsNullOrEmpty (_args)) {
 						string _svg = _args;
 						var viewModel = (ElementoDashboard)BindingContext;
@@ -276,7 +279,7 @@ namespace BelroFen.Controls
 			noDataImage.SetBinding (VisualElement.IsVisibleProperty, "IsVisibleNoDataStack");
 			// The converter makes the web view and the no-data image mutually exclusive.
 			webView.SetBinding (VisualElement.IsVisibleProperty, "IsVisibleNoDataStack", converter : new BoolToOppositeBoolConverter ());
-			layout.SetBinding (MR.Gestures.ViewCell.TappedCommandProperty, "TapCommand");
+			layout.SetBinding (MR.Gestures.StackLayout.TappedCommandProperty, "TapCommand");
 			layout.SetBinding (VisualElement.HeightRequestProperty, "Height");
 			noDataImage.SetBinding (VisualElement.HeightRequestProperty, "HeightWithoutTitle");
 			return layout;
@@ -307,13 +310,14 @@ namespace BelroFen.Controls
 							webView.CallJsFunction ("svgUtils.DisableLinks");
 
 							// The injected saveDocumentMobile sends the outerHTML of the page's
-							// first svg element to saveDocumentMobileCallback.
-							var script = string.Format (@"function {0}(){{Native('{1}', document.getElementsByTagName(""svg"")[0].outerHTML);}}", "saveDocumentMobile", "saveDocumentMobileCallback");
+							// first svg element, or an empty string when there is none, to
+							// saveDocumentMobileCallback.
+							var script = string.Format (@"function {0}(){{var e=document.getElementsByTagName(""svg"")[0];Native('{1}', e ? e.outerHTML : '');}}", "saveDocumentMobile", "saveDocumentMobileCallback");
 							webView.InjectJavaScript (script);
-							viewModel.SavingDocument = true;
-							// SavingDocument is cleared only by saveDocumentMobileCallback after
-							// the SVG is stored. The script is called every 1500 ms until a save
-							// succeeds.
+							viewModel.SavingDocument = WebPartHelper.IsDocumentSvg (viewModel.IdTipoJeraquiaEnum);
+							// SavingDocument is set only for SVG documents and is cleared by
+							// saveDocumentMobileCallback after the SVG is stored or when the page
+							// has no svg element. The script is called every 1500 ms until then.
 							while (viewModel.SavingDocument) {
 								await Task.Delay (1500);
 								webView.CallJsFunction ("saveDocumentMobile");
