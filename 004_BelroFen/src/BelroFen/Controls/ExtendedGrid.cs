@@ -21,7 +21,7 @@ namespace BelroFen.Controls
 		/// </summary>
 		readonly ICommand _selectedCommand;
         /// <summary>
-        /// Incremented once per created view and passed as the tap's command parameter.
+        /// Incremented once per created view and passed to GetItemView as its index.
         /// </summary>
         int counter = 0;
 
@@ -283,8 +283,8 @@ namespace BelroFen.Controls
 
                 (content as ViewCell).BindingContext = item;
 
-                // The parameter is the running counter, not the item.
-                var itemGesture = new TapGestureRecognizer { Command = _selectedCommand, CommandParameter = index };
+                // The parameter is the item, so selection can match it against ItemsSource.
+                var itemGesture = new TapGestureRecognizer { Command = _selectedCommand, CommandParameter = item };
 
                 AddGesture(view, itemGesture);
 
