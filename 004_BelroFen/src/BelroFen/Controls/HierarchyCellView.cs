@@ -109,6 +109,10 @@ namespace BelroFen.Controls
             {
                 imageShortcut.IsVisible = true;
             }
+            else
+            {
+                imageShortcut.IsVisible = false;
+            }
 
             base.OnBindingContextChanged();
         }
