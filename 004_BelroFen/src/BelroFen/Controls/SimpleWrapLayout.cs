@@ -39,17 +39,17 @@ namespace BelroFen.Controls
                 // tall.
                 height = Math.Max(height, sizeRequest.Request.Height);
 
-                // Adds Spacing after each item, so three items 50 wide in a 160 limit wrap on the
-                // third, since 60 plus 60 plus 60 exceeds 160.
+                // Adds Spacing after each item but not to the fit test, so three items 50 wide in a
+                // 160 limit wrap on the third, since 60 plus 60 plus 50 exceeds 160.
                 var myWidth = width + sizeRequest.Request.Width + Spacing;
-                if (myWidth > internalWidth)
+                if (myWidth - Spacing > internalWidth)
                 {
                     rowCount++;
 
                     // new row, more height needed
 
                     currentRowHeight = Math.Max(width, currentRowHeight);
-                    width = sizeRequest.Request.Width;
+                    width = sizeRequest.Request.Width + Spacing;
 
 
                 }
@@ -85,21 +85,22 @@ namespace BelroFen.Controls
                 var reqWidth = childSizeRequest.Request.Width;
                 var reqHeight = childSizeRequest.Request.Height;
 
-                // max height per row for child
-                currentRowHeight = Math.Max(currentRowHeight, reqHeight);
-                // Only the x offset is compared with the width, which fits because x is normally 0
-                // for the layout's own padding origin.
-                if (xPos + reqWidth > width)
+                // The offset from x is compared with the width, since x is the layout's own
+                // padding origin.
+                if (xPos - x + reqWidth > width)
                 {
                     // new row!
 
                     xPos = x;
-                    // The row height is updated before this check, so the wrapping child's height
-                    // also counts toward the row it leaves.
+                    // The row height is updated after this check, so the wrapping child's height
+                    // counts toward its own row.
                     yPos += currentRowHeight + Spacing;
                     currentRowHeight = 0;
                     
                 }
+
+                // max height per row for child
+                currentRowHeight = Math.Max(currentRowHeight, reqHeight);
 
                 var rect = new Rectangle(xPos, yPos, reqWidth, reqHeight);
                 LayoutChildIntoBoundingRegion(child, rect);
