@@ -34,6 +34,11 @@ namespace BelroFen.Helpers
         /// </summary>
         private static DateTime _dateTimeUtcNowServer = DateTime.UtcNow;
 
+        /// <summary>
+        /// True when the last server time request did not complete.
+        /// </summary>
+        private static bool _serverTimeRequestFailed = false;
+
         public static async Task UpdateDateTimeNowServer(bool offlineMode)
         {
             // The names are inverted: these flags are true when the version checks return false.
@@ -52,10 +57,18 @@ namespace BelroFen.Helpers
 					// against the phone clock. Example: a server 1500 ms ahead gives an offset of
 					// +1500.
 					await DatesHelper.GetDateTimeNowAsync (offlineMode);
-                    DateTime utcnow = DateTime.UtcNow;
-                    var offsetTimeBetweenServerAndPhone = Convert.ToInt32((_dateTimeUtcNowServer - utcnow).TotalMilliseconds);
-                    MilisecondsServerOffset = offsetTimeBetweenServerAndPhone;
-                    appSettings.MilisecondsServerOffset = MilisecondsServerOffset;
+                    if (_serverTimeRequestFailed)
+                    {
+                        // No server time was received, so the last saved offset is kept.
+                        MilisecondsServerOffset = appSettings.MilisecondsServerOffset;
+                    }
+                    else
+                    {
+                        DateTime utcnow = DateTime.UtcNow;
+                        var offsetTimeBetweenServerAndPhone = Convert.ToInt32((_dateTimeUtcNowServer - utcnow).TotalMilliseconds);
+                        MilisecondsServerOffset = offsetTimeBetweenServerAndPhone;
+                        appSettings.MilisecondsServerOffset = MilisecondsServerOffset;
+                    }
 			    }
                 else
                 {
@@ -84,6 +97,7 @@ namespace BelroFen.Helpers
         {
             try
             {
+                _serverTimeRequestFailed = false;
                 var isVersion23 = await VersionManager.IsVersion23();
                 // Only checked when the version is not 23. On either version the phone clock is
                 // used as server time.
@@ -111,6 +125,7 @@ namespace BelroFen.Helpers
             }
             catch (Exception ex)
             {
+                _serverTimeRequestFailed = true;
                 return await DatesHelper.ConvertToLocalTimeAsync(System.DateTime.UtcNow);
             }
         }
