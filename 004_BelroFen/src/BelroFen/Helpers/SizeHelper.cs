@@ -34,13 +34,13 @@ namespace BelroFen.Helpers
             {
                 if (Device.Idiom == TargetIdiom.Tablet)
                 {
-                    // Scale is truncated to an int before dividing. With 1920 pixels and scale
-                    // 2.625 the divisor is 2, which gives 960.
-                    height = Math.Min(device.Display.Height, device.Display.Width) / (int)device.Display.Scale;
+                    // Pixels are divided by the full scale and the result truncated. With 1920
+                    // pixels and scale 2.625 this gives 731.
+                    height = (int)(Math.Min(device.Display.Height, device.Display.Width) / device.Display.Scale);
                 }
                 else
                 {
-                    height = Math.Max(device.Display.Height, device.Display.Width) / (int)device.Display.Scale;
+                    height = (int)(Math.Max(device.Display.Height, device.Display.Width) / device.Display.Scale);
                 }
             }
             return height;
@@ -68,11 +68,11 @@ namespace BelroFen.Helpers
             {
                 if (Device.Idiom == TargetIdiom.Tablet)
                 {
-                    width = Math.Max(device.Display.Height, device.Display.Width) / (int)device.Display.Scale;
+                    width = (int)(Math.Max(device.Display.Height, device.Display.Width) / device.Display.Scale);
                 }
                 else
                 {
-                    width = Math.Min(device.Display.Height, device.Display.Width) / (int)device.Display.Scale;
+                    width = (int)(Math.Min(device.Display.Height, device.Display.Width) / device.Display.Scale);
                 }
             }
             return width;

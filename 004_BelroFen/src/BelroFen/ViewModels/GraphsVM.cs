@@ -753,7 +753,7 @@ namespace BelroFen.ViewModels
             try
             {
                 IDevice device = XLabs.Ioc.Resolver.Resolve<IDevice>();
-                numMuestras = (((Device.RuntimePlatform == Device.iOS) ? DependencyService.Get<IPlatformFeatures>().GetScreenWidth() : device.Display.Width / (int)device.Display.Scale) / 2);
+                numMuestras = (((Device.RuntimePlatform == Device.iOS) ? DependencyService.Get<IPlatformFeatures>().GetScreenWidth() : (int)(device.Display.Width / device.Display.Scale)) / 2);
             }
             catch(Exception e)
             {
