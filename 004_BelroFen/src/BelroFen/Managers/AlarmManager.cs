@@ -579,7 +579,6 @@ namespace BelroFen.Managers
             {
                 DependencyService.Get<IPlatformFeatures>().WriteLogException(ex, CustomLogPriority.Error);
                 // On failure DurationMaximum keeps its previous value.
-                SeveritiesInfo = new Dictionary<int, Severity>();
             }
         }
 
