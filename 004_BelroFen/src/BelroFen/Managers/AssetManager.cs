@@ -130,9 +130,9 @@ namespace BelroFen.Managers
                 res = await GetSignalsPaginatedFromWebAPI(idHierarchy, idAsset, top, skip);
 
                 // Saves the page when it has rows, or when the first page is empty. A later empty
-                // page (skip > 0, total 0) is never saved. A null response would throw here,
+                // page (skip > 0, total 0) is never saved. A null response is not saved,
                 // because GetSignalsPaginatedFromWebAPI returns null on failure.
-                if (res.TotalPuntos > 0 || (res.TotalPuntos == 0 && skip == 0))
+                if (res != null && (res.TotalPuntos > 0 || (res.TotalPuntos == 0 && skip == 0)))
                 {
                     foreach (var item in res.Puntos)
                     {
@@ -189,7 +189,7 @@ namespace BelroFen.Managers
             }
             catch (Exception e)
             {
-                // On failure res stays null, and GetAssetSignalsPaginated does not check for null.
+                // On failure res stays null, and GetAssetSignalsPaginated skips saving on null.
                 DependencyService.Get<IPlatformFeatures>().WriteLogException(e, CustomLogPriority.Error);
             }
 
