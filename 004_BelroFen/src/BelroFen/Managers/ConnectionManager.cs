@@ -176,8 +176,8 @@ namespace BelroFen.Managers
         }
 
         /// <summary>
-        /// Runs from the timer and from network change events; with no token it leaves both the
-        /// flag and the timer untouched.
+        /// Runs from the timer and from network change events; with no token it leaves the flag
+        /// untouched and stops the timer, so the next synchronous check rearms it.
         /// </summary>
         static async Task CouldHaveChangedConnectionAsync()
         {
@@ -196,6 +196,10 @@ namespace BelroFen.Managers
                     // Another failure schedules the next attempt 30 seconds later.
                     ArmTimer();
                 }
+            }
+            else
+            {
+                DisarmTimer();
             }
         }
 
