@@ -55,6 +55,7 @@ namespace BelroFen.Managers
                     response = await GetFromWebAPI(id, chargeInitPage);
                     if (response != null && response.Count > 0)
                     {
+                        bool clearOld = false;
                         for (int i = 0; i < response.Count; i++)
                         {
                             List<ElementoDashboard> elements = null;
@@ -107,9 +108,9 @@ namespace BelroFen.Managers
                                      // Every widget on the screen is re-keyed to this id, so
                                      // clearing the old rows for the same parent before saving
                                      // keeps widgets that were dropped on the server from staying
-                                     // in the local copy. This runs only when the filtered list
-                                     // still has widgets.
-                                     await DeleteRecordsOfFather(id);
+                                     // in the local copy. This runs once, after every screen is
+                                     // read, only when a filtered list still has widgets.
+                                     clearOld = true;
                                 }
                             }
                             catch (Exception ex)
@@ -118,6 +119,10 @@ namespace BelroFen.Managers
                                 // still processed and saved.
                                 DependencyService.Get<IPlatformFeatures>().WriteLogException(ex, CustomLogPriority.Error);
                             }
+                        }
+                        if (clearOld)
+                        {
+                            await DeleteRecordsOfFather(id);
                         }
                         // Ordering by Order before saving means the online result comes back in
                         // the same display order as the offline branch.
@@ -306,10 +311,8 @@ namespace BelroFen.Managers
                         await _iTransitionDashboardRepository.InsertWithChildrenAsync(dash[i]);
                     }
                     List<Hierarchy> hierarchies = new List<Hierarchy>();
-                    // This loop reads DashboardElements without a null check. A screen that has no
-                    // element list throws here, and that exception is caught and logged below,
-                    // which stops saving for the rest of the screens.
-                    for (int j = 0; j < elements.Count; j++)
+                    // A screen that has no element list adds no hierarchy entries.
+                    for (int j = 0; elements != null && j < elements.Count; j++)
                     {
                         if (await hierarchyManager.GeHierarchyFromDatabaseByIDAsync(elements[j].Id_Elemento_Jerarquia) == null)
                         {
