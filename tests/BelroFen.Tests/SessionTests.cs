@@ -90,6 +90,22 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task OfflineAStoredValueStaysWithItsSignalAfterOneThatWasNotStored()
+        {
+            var root = await SignedIn();
+            await Favorites(root);
+            Bootstrapper.Container.Resolve<ISQLiteDatabase>().GetConnection(AppResources.DatabaseName).Execute("DELETE FROM RealTimeValue WHERE TAG = ?", "FT-101");
+            await server.StopAsync();
+
+            var page = await Open<SignalsView>(root, typeof(SignalsVM));
+
+            var vm = await Until(() => page.BindingContext is SignalsVM signals && signals.NetworkStatusOffline && !signals.IsRunningActivity && signals.Signals.Count > 0 ? signals : null);
+            Assert.Equal(new[] { "FT-101", "LT-104" }, vm.Signals.Select(s => s.signal.PID));
+            Assert.Equal(new[] { false, true }, vm.Signals.Select(s => s.IsVisibleRealTime));
+            Assert.Equal("LT-104", vm.Signals[1].realTimeValue.TAG);
+        }
+
+        [Fact]
         public async Task SettingsSaveThePreferencesButRejectANegativeRefresh()
         {
             var root = await SignedIn();

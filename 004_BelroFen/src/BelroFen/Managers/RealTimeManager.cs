@@ -122,8 +122,8 @@ namespace BelroFen.Managers
             if (OfflineMode)
             {
                 realTimeResult = new RealTimeResult();
-                // Signals with no cached row are skipped, so this list can be shorter than
-                // signals. Values after a gap then shift onto the wrong signal.
+                // Signals with no cached row get a null entry, so this list keeps the same
+                // length and order as signals.
                 realTimeResult.realTimeValues = await GetFromDatabaseAsync(signals);
                 return realTimeResult;
             }
@@ -189,11 +189,12 @@ namespace BelroFen.Managers
                         // The cache is keyed by signal PID here, but SaveToDB looks rows up by
                         // TAG, so both must hold the same key.
                         RealTimeValue realTimeValue = await _iRealTimeRepository.FindAsync(signal.PID);
-                        if (realTimeValue != null) list.Add(realTimeValue);
+                        list.Add(realTimeValue);
                     }
                     catch (Exception e)
                     {
                         DependencyService.Get<IPlatformFeatures>().WriteLogException(e, CustomLogPriority.Error);
+                        list.Add(null);
                     }
                 }
             }
