@@ -60,5 +60,14 @@ namespace BelroFen.Tests
 
             Assert.IsType<DashboardView>(Assert.IsType<NavigationPage>(root.Detail).CurrentPage);
         }
+
+        [Fact]
+        public async Task WithAStoredOAuthTokenWhileTheServerIsUnreachableTheMainPageShows()
+        {
+            new AppSettings { Server = "http://127.0.0.1", Port = ClosedPort().ToString(), Token = "stored-token", OAuthEnabled = true };
+
+            Assert.IsType<RootView>(await ColdStart());
+            Assert.Equal("stored-token", new AppSettings().Token);
+        }
     }
 }

@@ -115,6 +115,11 @@ namespace BelroFen
                 }).Wait();
 
             }
+            catch (AggregateException ex) when (ex.InnerException is HttpRequestException || ex.InnerException is TaskCanceledException || ex.InnerException is ApiRequestException)
+            {
+                //Servidor no disponible: se mantiene la sesión local
+                res = true;
+            }
             catch (Exception)
             {
                 res = false;
