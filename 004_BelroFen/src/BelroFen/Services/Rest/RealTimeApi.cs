@@ -63,25 +63,27 @@ namespace BelroFen.Services.Rest
                         urlNoApiPath = urlNoApiPath + "&getAnomalies=true" + "&sessionID=" + sessionIDAux + "&samples=" + samples;
                     }
 
-                    HttpClient client = new HttpClient()
+                    using (HttpClient client = new HttpClient()
                     {
                         BaseAddress = new Uri(server + ":" + port)
-                    };
-
-                    client.DefaultRequestHeaders.Add("api-version", "2.5");
-                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-
-                    var response = await client.GetAsync(urlNoApiPath);
-
-                    if (response.IsSuccessStatusCode)
+                    })
                     {
-                        string data = response.Content.ReadAsStringAsync().Result;
-                        // With api-version 2.5 the response wraps the values together with the
-                        // session id, not a bare list.
-                        DTOAnomaliesRTList realTimeValuesList = JsonConvert.DeserializeObject<DTOAnomaliesRTList>(data);
-                        realTimeResult = new RealTimeResult();
-                        realTimeResult.realTimeValues = realTimeValuesList.Pids;
-                        realTimeResult.sessionID = realTimeValuesList.SessionID;
+                        client.DefaultRequestHeaders.Add("api-version", "2.5");
+                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+
+                        using (var response = await client.GetAsync(urlNoApiPath))
+                        {
+                            if (response.IsSuccessStatusCode)
+                            {
+                                string data = response.Content.ReadAsStringAsync().Result;
+                                // With api-version 2.5 the response wraps the values together with the
+                                // session id, not a bare list.
+                                DTOAnomaliesRTList realTimeValuesList = JsonConvert.DeserializeObject<DTOAnomaliesRTList>(data);
+                                realTimeResult = new RealTimeResult();
+                                realTimeResult.realTimeValues = realTimeValuesList.Pids;
+                                realTimeResult.sessionID = realTimeValuesList.SessionID;
+                            }
+                        }
                     }
                 }
             }
@@ -116,20 +118,22 @@ namespace BelroFen.Services.Rest
 
                     string urlNoApiPath = (!string.IsNullOrEmpty(apiPath) ? apiPath + "/" : "") + "api/RealTime/?" + tags + "&filter=";
 
-                    HttpClient client = new HttpClient()
+                    using (HttpClient client = new HttpClient()
                     {
                         BaseAddress = new Uri (server + ":" + port)
-                    };
-
-                    client.DefaultRequestHeaders.Add("api-version", "2.3");
-                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-
-                    var response = await client.GetAsync(urlNoApiPath);
-
-                    if (response.IsSuccessStatusCode)
+                    })
                     {
-                        string data = response.Content.ReadAsStringAsync().Result;
-                        realTimeValues = JsonConvert.DeserializeObject<CustomObservableCollection<RealTimeValue>>(data);
+                        client.DefaultRequestHeaders.Add("api-version", "2.3");
+                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+
+                        using (var response = await client.GetAsync(urlNoApiPath))
+                        {
+                            if (response.IsSuccessStatusCode)
+                            {
+                                string data = response.Content.ReadAsStringAsync().Result;
+                                realTimeValues = JsonConvert.DeserializeObject<CustomObservableCollection<RealTimeValue>>(data);
+                            }
+                        }
                     }
                 }
             }
