@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Diagnostics.Metrics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
@@ -124,6 +126,27 @@ namespace BelroFen.Tests
             Assert.Equal(AppResources.NotifStatusRead, details.Status);
             page = await Inbox(page);
             Assert.Equal(2, Vm(page).Notifications.Single(n => n.Identificador == sent.Identificador).Status);
+        }
+
+        [Fact]
+        public async Task PlayingPollsInOneLoopAfterTheDetailsAndBack()
+        {
+            root = await SignedIn();
+            var page = await Inbox();
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
+
+            int polls = 0;
+            using var meter = new MeterListener { InstrumentPublished = (i, l) => { if (i.Name == "http.server.request.duration") l.EnableMeasurementEvents(i); } };
+            meter.SetMeasurementEventCallback<double>((i, v, tags, s) => { foreach (var t in tags) if ("/api/Notification/ListUpdated".Equals(t.Value)) Interlocked.Increment(ref polls); });
+            await Swipe(page, Sent(page), SwipeDirection.Left, 120);
+            await Until(() => Detail.CurrentPage as NotificationDetailsView);
+            meter.Start();
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await Until(() => Detail.CurrentPage as NotificationsView);
+            await Task.Delay(6500);
+
+            // One loop every 2.1 s polls at most four times in 6.5 s.
+            Assert.InRange(polls, 1, 4);
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace BelroFen.ViewModels
         public static bool rechargingModeOnWhenEntersScreen = false;
         public bool isOnTheFlyFilter;
         private bool loadMore;
+        private int _rechargeGeneration;
 
         public event EventHandler AlarmsFinishedLoading;
 
@@ -372,7 +373,8 @@ namespace BelroFen.ViewModels
                             {
                                 // Servers at 2.5 or later ignore _skip and the filter, and return
                                 // up to _numReg active alarms.
-                                pagedAlarms = await _alarmManager.GetActiveAlarms(offline, _numReg);
+                                if (_skip == 0)
+                                    pagedAlarms = await _alarmManager.GetActiveAlarms(offline, _numReg);
                             }
                             else
                             {
@@ -392,8 +394,10 @@ namespace BelroFen.ViewModels
                     catch (Exception e)
                     {
                         DependencyService.Get<IPlatformFeatures>().WriteLogException(e, CustomLogPriority.Error);
+                        loadMore = false;
+                        throw;
                     }
-                    // An empty or failed page ends paging through the else branch. A full page of
+                    // An empty page ends paging through the else branch. A full page of
                     // _numReg keeps loadMore true. For example, with _numReg 100, a page of 100
                     // allows another load, but a page of 99 does not.
                     if (pagedAlarms != null && pagedAlarms.Count > 0)
@@ -553,7 +557,7 @@ namespace BelroFen.ViewModels
         }
 
         /// <summary>
-        /// Polls for changes until rechargingModeOn turns false. The flag is checked only between
+        /// Polls for changes until rechargingModeOn turns false or a newer loop starts. The flag is checked only between
         /// rounds, so one round may still run after the pause. The delay adds 100 ms to the
         /// configured seconds, so 10 s gives a wait of 10100 ms.
         /// </summary>
@@ -561,7 +565,8 @@ namespace BelroFen.ViewModels
         {
             try
             {
-                while (rechargingModeOn)
+                int generation = ++_rechargeGeneration;
+                while (rechargingModeOn && generation == _rechargeGeneration)
                 {
                     await UpdateAlarms();
                     await Task.Delay(_appSettings.RechargingSecondsRealTime * 1000 + 100);

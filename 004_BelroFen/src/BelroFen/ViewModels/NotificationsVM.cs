@@ -40,6 +40,7 @@ namespace BelroFen.ViewModels
         /// Static, so the polling loop started by any instance stops when this is set to false.
         /// </summary>
         public static bool rechargingModeOn = false; //same behavior that with real time button
+        private static int _rechargeGeneration;
         private string _toolBarRechargingIcon;
         private string _startDateFormatted;
         private string _endDateFormatted;
@@ -492,7 +493,7 @@ namespace BelroFen.ViewModels
 
 
         /// <summary>
-        /// Polls while rechargingModeOn is true, skipping any cycle where the device is offline or
+        /// Polls while rechargingModeOn is true and no newer loop has started, skipping any cycle where the device is offline or
         /// a page load is in progress. Each wait is the configured seconds plus 100 ms, so 5
         /// seconds waits 5100 ms.
         /// </summary>
@@ -500,7 +501,8 @@ namespace BelroFen.ViewModels
         {
             try
             {
-                while (rechargingModeOn)
+                int generation = ++_rechargeGeneration;
+                while (rechargingModeOn && generation == _rechargeGeneration)
                 {
                     NetworkStatusOffline = await ConnectionManager.OffLineModeAsync();
                     if (!NetworkStatusOffline && loadingMoreNotifications == false)

@@ -62,6 +62,7 @@ namespace BelroFen.ViewModels
         public static bool comesFromAlarmsToSearchOfFilterAlarms = false;
         public bool withTimer = true;
         public bool enteringFirstTime = true;
+        private int _rechargeGeneration;
         private Recent lastElementRemoveRecents = new Recent();
 
         public ICommand LoadMoreSignalsCommand { get; private set; }
@@ -919,10 +920,11 @@ namespace BelroFen.ViewModels
             try
             {
                 // Polling loop that runs until rechargingModeOn is cleared, by the toggle or
-                // OnDisappearing. It skips refreshing while offline, while empty, or while a page
+                // OnDisappearing, or a newer loop starts. It skips refreshing while offline, while empty, or while a page
                 // is loading, so SearchResultsSignals stays index-aligned with
                 // SignalsWithoutRealTime.
-                while (SignalsVM.rechargingModeOn)
+                int generation = ++_rechargeGeneration;
+                while (SignalsVM.rechargingModeOn && generation == _rechargeGeneration)
                 {
                     OfflineMode = await ConnectionManager.OffLineModeAsync();
                     NetworkStatusOffline = OfflineMode;

@@ -100,6 +100,7 @@ namespace BelroFen.ViewModels
         /// </summary>
         public static bool rechargingModeOn = false;
         public static bool rechargingModeOnWhenEntersScreen = false;
+        private int _rechargeGeneration;
 
         string _toolBarRechargingIcon;
         public string ToolBarRechargingIcon
@@ -547,14 +548,15 @@ namespace BelroFen.ViewModels
         }
         /// <summary>
         /// Polling loop that runs until rechargingModeOn is cleared by the toggle or by
-        /// OnDisappearing. The check happens once per cycle, so up to one cycle may still complete
+        /// OnDisappearing, or a newer loop starts. The check happens once per cycle, so up to one cycle may still complete
         /// after the flag is cleared.
         /// </summary>
         private async System.Threading.Tasks.Task RechargeSignals()
         {
             try
             {
-                while (rechargingModeOn)
+                int generation = ++_rechargeGeneration;
+                while (rechargingModeOn && generation == _rechargeGeneration)
                 {
                     OfflineMode = await ConnectionManager.OffLineModeAsync();
                     NetworkStatusOffline = OfflineMode;
