@@ -332,7 +332,8 @@ namespace BelroFen.ViewModels
             }
             else
             {
-                // Document must already be set, either from a parameter or from a permalink load.
+                // Nothing is added until Document is set, either from a parameter or from a permalink load.
+                if (Document == null) { return; }
                 await SiriHelper.AddToSiriDocumentInteractionAsync(Document.Id, Title, Document.IdTipoAgrupacionEnum);
             }
         }
