@@ -245,6 +245,7 @@ namespace BelroFen.ViewModels
             this.DescriptionInsteadOfTag = this._appSettings.DescriptionInsteadOfTag;
             this.NumDaysLastNotifications = this._appSettings.NumDaysLastNotifications;
             this.SecondsRechargeRealTime = this._appSettings.RechargingSecondsRealTime;
+            this._severityLevelCriticalNotifIndex = this._appSettings.SeverityLevelCriticalNotifIndex;
 
             this.DeleteDataCommand = new Command(DeleteData);
         }
