@@ -76,8 +76,11 @@ namespace BelroFen.ViewModels
             set
             {
                 SetRangeEnd(value);
-                // Unlike RangeStart, the end text is always rewritten from the slider value.
-                SetRangeEndText(GetLabelOfValue(value));
+                // As with RangeStart, the text is left as typed while the entry is driving the change.
+                if (!isOnEntryRangeEnd)
+                {
+                    SetRangeEndText(GetLabelOfValue(value));
+                }
             }
         }
 
