@@ -543,6 +543,8 @@ namespace BelroFen.ViewModels
                                         DTOGraphData dtoGraphData = await graphManager.GetGraph(SignalsSelected[i].PID, VisibleRangeStartDate, VisibleRangeEndDate,
                                             selectedStatisticSeries[i], selectedIntervalSeries[i], selectedInterpolationSeries[i],
                                             numMuestras, isVersion23);
+                                        if (dtoGraphData == null || dtoGraphData.Datos == null || dtoGraphData.Datos.Count == 0)
+                                            continue;
                                         vrRndDate = await FormattedLineData.ObtenerFechaAsync(dtoGraphData.Datos[dtoGraphData.Datos.Count - 1].x);
 
                                         DependencyService.Get<IPlatformFeatures>().WriteLog(
@@ -594,6 +596,7 @@ namespace BelroFen.ViewModels
             catch(Exception e)
             {
                 ignoreDatesChangedEvents = false;
+                IsRunningActivity = false;
                 DependencyService.Get<IPlatformFeatures>().WriteLogException(e);
             }
         }
