@@ -39,7 +39,7 @@ namespace BelroFen.ViewModels
         }
 
         /// <summary>
-        /// Async void: exceptions here, such as an API failure, are not observed by any caller.
+        /// Async void: no caller observes it, so a failed server call is caught here.
         /// </summary>
         private async void LoadInitPage()
         {
@@ -53,10 +53,18 @@ namespace BelroFen.ViewModels
             }
             else
             {
-                DTOInitPageOptions initPageOpts = await _hierarchyAPI.GetInitPageOptions(ApiHelper.GetTokenBearer());
-                startType = initPageOpts.ElementoInicio;
-                _appSettings.MostrarMenu = initPageOpts.MostrarMenu;
-                _appSettings.initPageType=(int)startType;
+                try
+                {
+                    DTOInitPageOptions initPageOpts = await _hierarchyAPI.GetInitPageOptions(ApiHelper.GetTokenBearer());
+                    startType = initPageOpts.ElementoInicio;
+                    _appSettings.MostrarMenu = initPageOpts.MostrarMenu;
+                    _appSettings.initPageType=(int)startType;
+                }
+                catch (System.Exception)
+                {
+                    // The server could not be reached or refused the call; the stored start type is used.
+                    startType = (Homepage.StartType)_appSettings.initPageType;
+                }
             }
             // Any other start type leaves the default view model unchanged.
             switch (startType)
