@@ -84,10 +84,17 @@ namespace BelroFen.ViewModels
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var settings = new AppSettings();
-                var oauthServer = settings.OAuthServer;
-                var client = new HttpClient { BaseAddress = new Uri(oauthServer) };
-                var result = await client.GetAsync(OAuthHelper.EndSessionUrlPath + "?id_token_hint=" + settings.IdToken);
+                try
+                {
+                    var settings = new AppSettings();
+                    var oauthServer = settings.OAuthServer;
+                    var client = new HttpClient { BaseAddress = new Uri(oauthServer) };
+                    var result = await client.GetAsync(OAuthHelper.EndSessionUrlPath + "?id_token_hint=" + settings.IdToken);
+                }
+                catch (Exception ex)
+                {
+                    DependencyService.Get<IPlatformFeatures>().WriteLogException(ex);
+                }
             });
         }
     }
