@@ -13,6 +13,7 @@ using Splat;
 using Newtonsoft.Json;
 using BelroFen.Managers;
 using BelroFen.Helpers;
+using BelroFen.Platform;
 using BelroFen.Services.Settings;
 using BelroFen.Services.Rest;
 using Refit;
@@ -210,7 +211,7 @@ namespace BelroFen.ViewModels
         /// <summary>
         /// Returns base.ReceiveParam at once without awaiting the Task.Run work, so callers see the
         /// page as ready before the fields are filled. The background work sets bound properties
-        /// off the UI thread and any exception inside it is lost with the unobserved task.
+        /// off the UI thread; any exception inside it is logged and shown as an error message.
         /// </summary>
         public override Task ReceiveParam(object obj)
         {
@@ -322,7 +323,11 @@ namespace BelroFen.ViewModels
 
                 TipoEnvio = tipoEnvio;
                 CodigoError = _notification.CodigoError;
-            });
+            }).ContinueWith(t =>
+            {
+                DependencyService.Get<IPlatformFeatures>().WriteLogException(t.Exception);
+                MessageHelper.ShowErrorMessage(AppResources.GenericError, 1000);
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
             return base.ReceiveParam(obj);
         }
