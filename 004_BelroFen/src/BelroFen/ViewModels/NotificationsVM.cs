@@ -424,17 +424,20 @@ namespace BelroFen.ViewModels
             {
                 DependencyService.Get<IPlatformFeatures>().WriteLogException(e);
                 MessageHelper.ShowErrorMessage(AppResources.GenericError, 1000);
+                if (!isRefresh) _skip -= _numReg;
                 EndGetNotifications(now);
             }
             catch (WebException exc)
             {
                 DependencyService.Get<IPlatformFeatures>().WriteLogException(exc);
                 MessageHelper.ShowErrorMessage(AppResources.ConnectionError, 1000);
+                if (!isRefresh) _skip -= _numReg;
                 EndGetNotifications(now);
             }
             catch (Exception ex)
             {
                 DependencyService.Get<IPlatformFeatures>().WriteLogException(ex);
+                if (!isRefresh) _skip -= _numReg;
                 EndGetNotifications(now);
             }
         }
