@@ -256,8 +256,10 @@ namespace BelroFen.Views
             }
             if (swipingToRight)
             {
-                // Cancel is set only after the awaited version checks complete.
+                // The event has already returned once the awaited version checks complete, so the
+                // row is closed here as well and RecognizeAlarm repeats the checks before acting.
                 e.Cancel = true;
+                ResetSwipe();
             }
         }
 
@@ -349,7 +351,7 @@ namespace BelroFen.Views
                 try
                 {
                     var selectedItem = vm.Alarms[itemIndex];
-                    if (!selectedItem.Ack)
+                    if (!selectedItem.Ack && !(await VersionManager.IsVersion21() || await VersionManager.IsVersion23() || await VersionManager.IsVersion25()))
                     {
                         IAppSettings _appSettings = new AppSettings();
                         bool showRecognizeDialog = true;
