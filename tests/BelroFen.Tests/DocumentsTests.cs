@@ -199,6 +199,19 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task AViewerStopsAskingWhetherItsPageHasLoadedOnceItHas()
+        {
+            var page = await ProcessOverview();
+            var web = await Native(page, "isLoadedFunctionCallback", "true");
+            await Ran(web, "saveDocumentMobile();");
+            Func<Task<int>> asked = () => Device.InvokeOnMainThreadAsync(() => web.Scripts.Count(s => s == "isLoadedFunction();"));
+            var before = await asked();
+
+            await Task.Delay(1500);
+            Assert.Equal(before, await asked());
+        }
+
+        [Fact]
         public async Task AReportIsDownloadedAndPagedInThePdfViewer()
         {
             root = await SignedIn();

@@ -416,6 +416,7 @@ namespace BelroFen.Views
                 {
                     if (Convert.ToBoolean(_args))
                     {
+                        shouldCallIsLoaded = false;
                         if (timer != null)
                         {
                             timer.Dispose();
@@ -529,7 +530,7 @@ namespace BelroFen.Views
         /// </summary>
         private void Timer_Elapsed(object sender)
         {
-            // Setting this to false is the only way the polling loop in WebView_Navigated ends.
+            // Setting this to false, here or when the page reports it is loaded, ends the polling loop in WebView_Navigated.
             shouldCallIsLoaded = false;
             var vMDocumento = (DocumentVM)BindingContext;
             if (vMDocumento != null && vMDocumento.Document.IdTipoAgrupacionEnum != NodeType.Svg)
@@ -580,7 +581,7 @@ namespace BelroFen.Views
                         {
                             // Defines a page function that reports
                             // WebPartLoadController.isLoaded() back to IsLoadedCallback. The loop
-                            // below calls it every 500 ms until the timeout timer clears
+                            // below calls it every 500 ms until the timeout timer or a loaded report clears
                             // shouldCallIsLoaded.
                             var finalJavascript = string.Format("function {0}(){{Native('{1}', WebPartLoadController.isLoaded());}}", IS_LOADED_FUNCTION, IS_LOADED_CALLBACK);
                             webView.InjectJavaScript(finalJavascript);
