@@ -61,5 +61,21 @@ namespace BelroFen.Tests
 
             Assert.IsType<SignalsView>(await Shown("Pumping station"));
         }
+
+        [Fact]
+        public async Task LeavingTheScanPageStopsTheCamera()
+        {
+            var root = await SignedIn();
+            var scan = await Open<ScanView>(root, typeof(ScanVM));
+            var scanner = Tree(scan).OfType<ZXingScannerView>().Single();
+            await LoginTests.Until(() => scanner.IsScanning ? scanner : null);
+            bool gone = false;
+            scan.Disappearing += (s, e) => gone = true;
+
+            await Device.InvokeOnMainThreadAsync(() => ActivityThread.Current.OnBackPressed());
+            await LoginTests.Until(() => gone ? scan : null);
+
+            Assert.False(await Device.InvokeOnMainThreadAsync(() => scanner.Deliver(SellaNorServer.Server.Address(server) + "/Permalink?p=pointsgroup&e=MTY~")));
+        }
     }
 }

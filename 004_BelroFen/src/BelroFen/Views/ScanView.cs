@@ -175,6 +175,14 @@ namespace BelroFen.Views
         }
 
 
+        protected override void OnDisappearing()
+        {
+            zxing.IsAnalyzing = false;
+            zxing.IsScanning = false;
+            base.OnDisappearing();
+        }
+
+
         protected override bool OnBackButtonPressed()
         {
 
