@@ -250,8 +250,8 @@ namespace BelroFen.Droid.Activities
             var view = e.View as Syncfusion.SfChart.XForms.SfChart;
             if (nativeView != null)
             {
-                // Series[i] is removed then added at the end, so indexes past i point to other
-                // series. Forms index i and native index i may no longer match.
+                // Series[i] is removed then replaced at the same index, so Forms index i and
+                // native index i keep matching.
                 for (int i = 0; i < nativeView.Series.Count; i++)
                 {
                     if (nativeView.Series[i] is Com.Syncfusion.Charts.FastLineSeries)
@@ -267,7 +267,7 @@ namespace BelroFen.Droid.Activities
                             // Update here the native props with the formsView props
 
                             var exampleSeriesRenderer = new FastLineSeriesWithMarkerRenderer(element);
-                            nativeView.Series.Add(exampleSeriesRenderer);
+                            nativeView.Series.Insert(i, exampleSeriesRenderer);
 
                             // Copies the changed Forms properties onto the new native series so it
                             // matches the replaced one.
@@ -311,9 +311,8 @@ namespace BelroFen.Droid.Activities
 
         private void HandleAndroidException(object sender, RaiseThrowableEventArgs e)
         {
-            // The throwable is in the event args, not the sender; this cast assumes the sender is
-            // an Exception.
-            AndroidFeatures.WriteLogExceptionStatic((Exception)sender, CustomLogPriority.ERROR);
+            // The throwable is in the event args, not the sender.
+            AndroidFeatures.WriteLogExceptionStatic(e.Exception, CustomLogPriority.ERROR);
         }
 
         private void HandleExceptions(object sender, UnhandledExceptionEventArgs e)

@@ -7,6 +7,7 @@ namespace Android.Runtime
 {
     public class RaiseThrowableEventArgs : EventArgs
     {
+        public Exception Exception { get; }
     }
 
     public static class AndroidEnvironment
