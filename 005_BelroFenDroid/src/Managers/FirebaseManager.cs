@@ -11,6 +11,7 @@ namespace BelroFen.Droid.Managers
 
         public static void InitializeApp(DTOFCMClient fcmInfo)
         {
+            FirebaseManager.fcmInfo = fcmInfo;
             if (FirebaseApp.GetApps(Android.App.Application.Context).Count == 0)
             {
                 var options = new FirebaseOptions.Builder()
