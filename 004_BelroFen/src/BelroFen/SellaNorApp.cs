@@ -62,7 +62,7 @@ namespace BelroFen
             {
                 if (_appSettings.TrustInvalidCertificate == true)
                 {
-                    DependencyService.Get<IPlatformFeatures>().TrustInvalidCertificate(true);
+                    DependencyService.Get<IPlatformFeatures>().TrustInvalidCertificate(true, _appSettings.Server);
                 }
                 if (!_appSettings.OAuthEnabled)
                 {

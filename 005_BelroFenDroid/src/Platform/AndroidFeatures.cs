@@ -294,10 +294,11 @@ namespace BelroFen.Droid.Platform
             return (int)Build.VERSION.SdkInt > major ? true : false;            
         }
 
-        public void TrustInvalidCertificate(bool trust)
+        public void TrustInvalidCertificate(bool trust, string server = null)
         {
             if (trust) {
-                ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => true;
+                Uri.TryCreate(server, UriKind.Absolute, out Uri trusted);
+                ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None || trusted != null && (sender as HttpWebRequest)?.RequestUri.Host == trusted.Host;
             } else {
                 ServicePointManager.ServerCertificateValidationCallback = null;
             }

@@ -65,10 +65,10 @@ namespace BelroFen.Platform
         bool CheckSystemVersion(int major);
 
         /// <summary>
-        /// Toggles acceptance of invalid server certificates for later requests; callers should
-        /// restore false once done.
+        /// Toggles acceptance of the given server's invalid certificates for later requests;
+        /// callers should restore false once done.
         /// </summary>
-        void TrustInvalidCertificate(bool trust);
+        void TrustInvalidCertificate(bool trust, string server = null);
 
         /// <summary>
         /// Registra una accion en siri

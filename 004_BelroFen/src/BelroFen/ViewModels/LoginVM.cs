@@ -602,7 +602,7 @@ namespace BelroFen.ViewModels
                     if (await MessageHelper.ShowConfirmMessageAsync(AppResources.InvalidCertificateTitle, AppResources.InvalidCertificateMessage))
                     {
                         _appSettings.TrustInvalidCertificate = true;
-                        DependencyService.Get<IPlatformFeatures>().TrustInvalidCertificate(true);
+                        DependencyService.Get<IPlatformFeatures>().TrustInvalidCertificate(true, Server);
                         return await ValidateCredentialsAsync(false);
                     }
                     else
