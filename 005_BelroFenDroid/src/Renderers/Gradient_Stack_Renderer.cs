@@ -18,9 +18,8 @@ namespace BelroFen.Droid.Renderers
 		protected override void DispatchDraw(Canvas canvas)
 		{
 
-			// Vertical gradient from y=0 to y=10 px. With Clamp, everything below 10 px is filled
-			// with EndColor.
-			LinearGradient _gradient = new LinearGradient((float)0, (float)0, (float)0, (float)10, StartColor.ToAndroid(), EndColor.ToAndroid(), Android.Graphics.Shader.TileMode.Clamp);
+			// Vertical gradient from the top to the bottom of the view.
+			LinearGradient _gradient = new LinearGradient((float)0, (float)0, (float)0, (float)Height, StartColor.ToAndroid(), EndColor.ToAndroid(), Android.Graphics.Shader.TileMode.Clamp);
 
 			Paint p = new Paint { Dither = true };
 			p.SetShader(_gradient);

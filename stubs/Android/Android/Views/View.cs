@@ -34,6 +34,9 @@ namespace Android.Views
 
         public IViewParent Parent { get; internal set; }
 
+        /// <summary>Nothing is laid out here, so the height in pixels stays 0.</summary>
+        public int Height { get; }
+
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh)
         {
         }
