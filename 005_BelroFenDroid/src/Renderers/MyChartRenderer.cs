@@ -75,12 +75,12 @@ namespace BelroFen.Droid.Renderers
 
             // Each field is read in the device's default time zone, so the DateTime holds local
             // wall-clock time with Kind Unspecified.
-            int year = int.Parse(new SimpleDateFormat("yyyy").Format(javaDate));
-            int month = int.Parse(new SimpleDateFormat("MM").Format(javaDate));
-            int day = int.Parse(new SimpleDateFormat("dd").Format(javaDate));
-            int hour = int.Parse(new SimpleDateFormat("HH").Format(javaDate));
-            int minute = int.Parse(new SimpleDateFormat("mm").Format(javaDate));
-            int second = int.Parse(new SimpleDateFormat("ss").Format(javaDate));
+            int year = int.Parse(new SimpleDateFormat("yyyy", Java.Util.Locale.Us).Format(javaDate));
+            int month = int.Parse(new SimpleDateFormat("MM", Java.Util.Locale.Us).Format(javaDate));
+            int day = int.Parse(new SimpleDateFormat("dd", Java.Util.Locale.Us).Format(javaDate));
+            int hour = int.Parse(new SimpleDateFormat("HH", Java.Util.Locale.Us).Format(javaDate));
+            int minute = int.Parse(new SimpleDateFormat("mm", Java.Util.Locale.Us).Format(javaDate));
+            int second = int.Parse(new SimpleDateFormat("ss", Java.Util.Locale.Us).Format(javaDate));
             // The formats carry no milliseconds, so they come from the epoch value; 1 700 000 000
             // 123 ms gives 123.
             double milliseconds = javaDate.Time % 1000L;

@@ -1,4 +1,4 @@
-// Stand-in for Java.IO.File and Java.Util.Date.
+// Stand-in for Java.IO.File, Java.Util.Date and Java.Util.Locale.
 namespace Java.IO
 {
     public class File
@@ -25,5 +25,10 @@ namespace Java.Util
 
         /// <summary>Milliseconds since 1970-01-01 UTC.</summary>
         public long Time { get; }
+    }
+
+    public class Locale
+    {
+        public static readonly Locale Us = new Locale();
     }
 }

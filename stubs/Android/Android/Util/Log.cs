@@ -36,6 +36,11 @@ namespace Android.Icu.Text
             this.pattern = pattern;
         }
 
+        /// <summary>The digits are always Latin here, whatever the locale.</summary>
+        public SimpleDateFormat(string pattern, Java.Util.Locale locale) : this(pattern)
+        {
+        }
+
         public string Format(Java.Util.Date date) =>
             DateTimeOffset.FromUnixTimeMilliseconds(date.Time).LocalDateTime.ToString(pattern, CultureInfo.InvariantCulture);
     }
