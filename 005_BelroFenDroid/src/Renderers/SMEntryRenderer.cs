@@ -70,8 +70,8 @@ namespace BelroFen.Droid.Renderers
             // non-password entries that opt out of them.
             if (!formsElement.IsPassword & !formsElement.TextSuggestionsActivate)
             {
-                // Replaces the whole input type, so any keyboard class set before is dropped.
-                this.Control.InputType = InputTypes.TextFlagNoSuggestions;
+                // Adds the no-suggestions flag and keeps the keyboard class set before.
+                this.Control.InputType = this.Control.InputType | InputTypes.TextFlagNoSuggestions;
             }
 
             // Any editor action, not only the return key, raises ReturnKeyPressed, and the handler
