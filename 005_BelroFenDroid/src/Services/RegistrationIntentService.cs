@@ -45,20 +45,20 @@ namespace BelroFen.Droid.Services
             _clientApi = RestService.For<IClientApi>(ApiHelper.GetUrlApi(appSettings.Server, appSettings.Port, appSettings.ApiPath));
         }
 
-        protected async override void OnHandleIntent(Intent intent)
+        protected override void OnHandleIntent(Intent intent)
         {
             try
             {
                 var infoRequestService = RestService.For<IInfoRequestApi>(ApiHelper.GetUrlApi(appSettings.Server, appSettings.Port, appSettings.ApiPath));
                 // If this call fails, the outer catch logs it and no subscription happens.
-                DTOFCMClient fcmInfo = await infoRequestService.GetFCMInfo(ApiHelper.GetTokenBearer());
+                DTOFCMClient fcmInfo = infoRequestService.GetFCMInfo(ApiHelper.GetTokenBearer()).GetAwaiter().GetResult();
 
                 //Registramos todos los clientes
                 try
                 {
                     // If fetching clients fails, registration goes on with only the user topic.
                     // Clients keeps its previous value or null.
-                    Clients = await _clientApi.GetTokenClients(ApiHelper.GetTokenBearer());
+                    Clients = _clientApi.GetTokenClients(ApiHelper.GetTokenBearer()).GetAwaiter().GetResult();
                     appSettings.Clients = string.Join(",", Clients.ToArray());
                     AndroidFeatures.WriteLogStatic(appSettings.Clients, CustomLogPriority.Info);
                 }
