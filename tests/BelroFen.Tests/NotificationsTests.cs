@@ -198,6 +198,20 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task APushWhileTheServerIsDownIsStillPostedAndTheAppKeepsRunning()
+        {
+            root = await LoggedIn("demo");
+            await Until(() => FirebaseMessaging.Instance.Topics.Contains("c1") ? root : null);
+            await server.StopAsync();
+
+            await Push("c1", Guid.NewGuid().ToString(), "Pump stopped");
+            // Time for the failed receipt call to reach the app.
+            await Task.Delay(2000);
+
+            Assert.Same(root, Application.Current.MainPage);
+        }
+
+        [Fact]
         public async Task TappingThePostedNotificationOpensTheInboxWhichClearsTheBadge()
         {
             root = await LoggedIn("demo");

@@ -203,6 +203,10 @@ namespace BelroFen.Droid.Services
             {
                 AndroidFeatures.WriteLogExceptionStatic(webEx, CustomLogPriority.Error);
             }
+            catch (Exception ex)
+            {
+                AndroidFeatures.WriteLogExceptionStatic(ex, CustomLogPriority.Error);
+            }
         }
         #endregion
         #region Crear y cancelar notificaciones
@@ -224,6 +228,8 @@ namespace BelroFen.Droid.Services
                 if (appSettings.NumberOfPendingNotifs > 0)
                 {
                     appSettings.NumberOfPendingNotifs = 0;
+                    if (notificationManager == null)
+                        notificationManager = (NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
                     notificationManager.Cancel(0);
                 }
             }
