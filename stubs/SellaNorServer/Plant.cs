@@ -128,19 +128,19 @@ namespace SellaNorServer
     }
 
     /// <summary>One sample of a signal: UTC time, value and status bits.</summary>
-    public record Sample(DateTime T, double V, int E);
+    public record Sample(DateTime Time, double Value, int Status);
 
     /// <summary>An alarm episode: from the first sample in alarm to the first one out of it.</summary>
-    public record Episode(SignalDef S, DateTime Start, DateTime? End, double Value)
+    public record Episode(SignalDef Signal, DateTime Start, DateTime? End, double Value)
     {
-        public string Id => Plant.IdOf(S.PID + "|" + Start.Ticks).ToString();
+        public string Id => Plant.IdOf(Signal.PID + "|" + Start.Ticks).ToString();
     }
 
     public class Plant
     {
-        public readonly Data D;
+        public readonly Data Data;
         public readonly string Folder;
-        public readonly ConcurrentDictionary<string, (User U, DateTime Expires)> Tokens = new();
+        public readonly ConcurrentDictionary<string, (User User, DateTime Expires)> Tokens = new();
         public readonly ConcurrentDictionary<string, User> WebTokens = new();
         public readonly ConcurrentDictionary<string, (DateTime At, string User)> Acks = new();
         public readonly ConcurrentDictionary<(int, Guid), (int Status, DateTime At)> NotificationStatus = new();
@@ -151,21 +151,21 @@ namespace SellaNorServer
         public Plant(string folder)
         {
             Folder = folder;
-            D = JsonSerializer.Deserialize<Data>(File.ReadAllText(Path.Combine(folder, "data.json")), DataOptions);
-            foreach (var s in D.States)
+            Data = JsonSerializer.Deserialize<Data>(File.ReadAllText(Path.Combine(folder, "data.json")), DataOptions);
+            foreach (var s in Data.States)
                 s.Mascara = s.Nombre == "Normal" ? 0 : (int)Enum.Parse<Estados>(s.Nombre);
-            foreach (var g in D.Graphs)
+            foreach (var g in Data.Graphs)
                 g.NodeKind = Node(g.Id_Jerarquia.ToString()).Kind;
-            foreach (var a in D.Assets)
+            foreach (var a in Data.Assets)
             {
-                a.CountChildren = D.Assets.Count(x => x.Asset == a.ID);
+                a.CountChildren = Data.Assets.Count(x => x.Asset == a.ID);
                 a.CountSignals = a.Pids.Count;
                 a.Properties ??= new Dictionary<string, string>();
             }
             foreach (var line in File.Exists(TokensFile) ? File.ReadAllLines(TokensFile) : new string[0])
             {
                 var f = line.Split(' ');
-                var u = D.Users.FirstOrDefault(x => x.Id_Usuario.ToString() == f[2]);
+                var u = Data.Users.FirstOrDefault(x => x.Id_Usuario.ToString() == f[2]);
                 if (u != null && f[0] == "B")
                     Tokens[f[1]] = (u, new DateTime(long.Parse(f[3]), DateTimeKind.Utc));
                 else if (u != null)
@@ -197,8 +197,8 @@ namespace SellaNorServer
 
         public static Guid IdOf(string text) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(text)));
 
-        public SignalDef Signal(string pid) => D.Signals.FirstOrDefault(s => s.PID == pid);
-        public Node Node(string id) => D.Hierarchy.FirstOrDefault(n => n.Id == id);
+        public SignalDef Signal(string pid) => Data.Signals.FirstOrDefault(s => s.PID == pid);
+        public Node Node(string id) => Data.Hierarchy.FirstOrDefault(n => n.Id == id);
 
         // Dates the app sends and reads are wall-clock times of the user's time zone.
         public static TimeZoneInfo Zone(User u) => TimeZoneInfo.FindSystemTimeZoneById(u.ZonaHoraria);
@@ -222,7 +222,7 @@ namespace SellaNorServer
 
         static bool InAlarm(SignalDef s, double v) => s.Alarm != null && (v > s.Alarm.Above || v < s.Alarm.Below);
 
-        int State(string name) => D.States.First(x => x.Nombre == name).Mascara;
+        int State(string name) => Data.States.First(x => x.Nombre == name).Mascara;
 
         public IEnumerable<Sample> Samples(SignalDef s, DateTime fromUtc, DateTime toUtc)
         {
@@ -248,21 +248,21 @@ namespace SellaNorServer
         {
             var now = DateTime.UtcNow;
             var res = new List<Episode>();
-            foreach (var s in D.Signals.Where(s => s.Alarm != null && (pids == null || pids.Contains(s.PID))))
+            foreach (var s in Data.Signals.Where(s => s.Alarm != null && (pids == null || pids.Contains(s.PID))))
             {
                 Sample start = null;
-                foreach (var x in Samples(s, now.AddSeconds(-D.DurationLimitSeconds), now))
+                foreach (var x in Samples(s, now.AddSeconds(-Data.DurationLimitSeconds), now))
                 {
-                    if (x.E != 0 && start == null)
+                    if (x.Status != 0 && start == null)
                         start = x;
-                    else if (x.E == 0 && start != null)
+                    else if (x.Status == 0 && start != null)
                     {
-                        res.Add(new Episode(s, start.T, x.T, start.V));
+                        res.Add(new Episode(s, start.Time, x.Time, start.Value));
                         start = null;
                     }
                 }
                 if (start != null)
-                    res.Add(new Episode(s, start.T, null, start.V));
+                    res.Add(new Episode(s, start.Time, null, start.Value));
             }
             return res.OrderByDescending(e => e.Start).ToList();
         }
@@ -272,10 +272,10 @@ namespace SellaNorServer
             Acks.TryGetValue(e.Id, out var ack);
             return new DTOAlarm
             {
-                Id = e.Id, Pid = e.S.PID, Description = e.S.Alarm.Text, Date = ToUser(u, e.Start),
-                EndDate = e.End == null ? null : ToUser(u, e.End.Value), Severity = e.S.Alarm.Severity,
+                Id = e.Id, Pid = e.Signal.PID, Description = e.Signal.Alarm.Text, Date = ToUser(u, e.Start),
+                EndDate = e.End == null ? null : ToUser(u, e.End.Value), Severity = e.Signal.Alarm.Severity,
                 Ack = ack.User != null, AckDate = ack.User != null ? ToUser(u, ack.At) : null, AckUser = ack.User,
-                State = State(e.S.Alarm.State), Type = e.S.Alarm.Type, Value = e.Value, FormattedValue = Format(e.S, e.Value), Units = e.S.unidades
+                State = State(e.Signal.Alarm.State), Type = e.Signal.Alarm.Type, Value = e.Value, FormattedValue = Format(e.Signal, e.Value), Units = e.Signal.unidades
             };
         }
 
@@ -289,34 +289,34 @@ namespace SellaNorServer
             var from = ToUtc(u, startDate);
             var to = endDate == null ? (DateTime?)null : ToUtc(u, endDate.Value);
             return list.Where(e => e.Start >= from && (to == null || e.Start <= to)
-                && (severity == null || e.S.Alarm.Severity == severity)
+                && (severity == null || e.Signal.Alarm.Severity == severity)
                 && (actives == null || (e.End == null) == actives)
                 && (acknowledged == null || Acks.ContainsKey(e.Id) == acknowledged)
                 && ((e.End ?? now) - e.Start).TotalSeconds >= durationFrom
                 && (durationTo < 0 || ((e.End ?? now) - e.Start).TotalSeconds <= durationTo)
-                && (tags == null || tags.Length == 0 || tags.Contains(e.S.PID)));
+                && (tags == null || tags.Length == 0 || tags.Contains(e.Signal.PID)));
         }
 
         // ---- notifications: one per alarm episode of a signal whose alarm notifies ----
 
         public List<(DTONotification N, DateTime Modified)> Notifications(User u)
         {
-            return Episodes().Where(e => e.S.Alarm.NotifyStatus != null).Select(e =>
+            return Episodes().Where(e => e.Signal.Alarm.NotifyStatus != null).Select(e =>
             {
                 var id = new Guid(e.Id);
-                var st = NotificationStatus.TryGetValue((u.Id_Usuario, id), out var s) ? s : (e.S.Alarm.NotifyStatus.Value, Sent(e));
+                var st = NotificationStatus.TryGetValue((u.Id_Usuario, id), out var s) ? s : (e.Signal.Alarm.NotifyStatus.Value, Sent(e));
                 return (new DTONotification
                 {
                     Identificador = id, Ack = st.Item1 == 3, Fecha = ToUser(u, Sent(e)), CodigoError = 0,
-                    Descripcion = e.S.Alarm.Text + ": " + Format(e.S, e.Value) + " " + e.S.unidades,
-                    Severidad = ((SellaNor.WebAPI.Basic.Enums.Severity)e.S.Alarm.Severity).ToString(),
+                    Descripcion = e.Signal.Alarm.Text + ": " + Format(e.Signal, e.Value) + " " + e.Signal.unidades,
+                    Severidad = ((SellaNor.WebAPI.Basic.Enums.Severity)e.Signal.Alarm.Severity).ToString(),
                     Status = st.Item1, TipoEnvio = 5, Destinatario = u.Usuario
                 }, st.Item2 > Sent(e) ? st.Item2 : Sent(e));
             }).ToList();
         }
 
         /// <summary>A notification goes out a second after its alarm starts, plus the signal's index, so no two share a time.</summary>
-        DateTime Sent(Episode e) => e.Start.AddSeconds(1 + D.Signals.IndexOf(e.S));
+        DateTime Sent(Episode e) => e.Start.AddSeconds(1 + Data.Signals.IndexOf(e.Signal));
 
         /// <summary>Moves a notification to status, only forwards (0 sent, 1 delivered, 2 read, 3 recognized).</summary>
         public bool SetStatus(User u, string guid, int status)
@@ -351,18 +351,18 @@ namespace SellaNorServer
             if (interval == 0)
             {
                 foreach (var x in raw)
-                    points.Add(Point(x.T, Reduce(stat, new List<Sample> { x }), x.E, anomalies && x.E != 0));
+                    points.Add(Point(x.Time, Reduce(stat, new List<Sample> { x }), x.Status, anomalies && x.Status != 0));
                 return (points, 0);
             }
             Sample last = At(s, Align(from, s.Rule.StepSeconds));
             for (var b = from; b <= to && (samples <= 0 || points.Count < samples); b = b.AddMilliseconds(interval))
             {
                 var end = b.AddMilliseconds(interval);
-                var inside = raw.Where(x => x.T >= b && x.T < end).ToList();
+                var inside = raw.Where(x => x.Time >= b && x.Time < end).ToList();
                 if (inside.Count == 0)
-                    inside.Add(interpolation == 2 && last != null ? last with { T = b } : At(s, b));
+                    inside.Add(interpolation == 2 && last != null ? last with { Time = b } : At(s, b));
                 last = inside[^1];
-                int e = inside.Aggregate(0, (a, x) => a | x.E);
+                int e = inside.Aggregate(0, (a, x) => a | x.Status);
                 points.Add(Point(b, Reduce(stat, inside), e, anomalies && e != 0));
             }
             return (points, interval);
@@ -373,7 +373,7 @@ namespace SellaNorServer
 
         static (double, double) Reduce(StatisticFields stat, List<Sample> xs)
         {
-            var v = xs.Select(x => x.V).ToList();
+            var v = xs.Select(x => x.Value).ToList();
             double avg = v.Average(), var = v.Average(x => (x - avg) * (x - avg));
             var mode = v.GroupBy(x => x).OrderByDescending(g => g.Count()).First();
             switch (stat)
@@ -389,7 +389,7 @@ namespace SellaNorServer
                 case StatisticFields.ModeCount: return (mode.Count(), mode.Count());
                 case StatisticFields.SamplesTrue: return (v.Count(x => x != 0), v.Count(x => x != 0));
                 case StatisticFields.SamplesFalse: return (v.Count(x => x == 0), v.Count(x => x == 0));
-                case StatisticFields.status: return (xs[^1].E, xs[^1].E);
+                case StatisticFields.status: return (xs[^1].Status, xs[^1].Status);
                 default: return (Math.Round(avg, 4), Math.Round(avg, 4));
             }
         }
@@ -402,7 +402,7 @@ namespace SellaNorServer
             var rows = (n.Pids ?? new List<string>()).Select(Signal).Where(s => s != null).Select((s, i) =>
             {
                 var x = Now(s);
-                return $"<text x=\"10\" y=\"{50 + 24 * i}\">{s.PID} {s.Descripcion}: {Format(s, x.V)} {s.unidades}</text>";
+                return $"<text x=\"10\" y=\"{50 + 24 * i}\">{s.PID} {s.Descripcion}: {Format(s, x.Value)} {s.unidades}</text>";
             });
             var svg = $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"{60 + 24 * (n.Pids?.Count ?? 0)}\"><text x=\"10\" y=\"20\">{n.Nombre}</text>{string.Concat(rows)}</svg>";
             var head = n.Tipo == nameof(NodeType.NodoTipoDocInformes) ? $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"30\"><text x=\"10\" y=\"20\">{ToUser(u, DateTime.UtcNow):yyyy-MM-dd HH:mm}</text></svg>" : "";
@@ -415,7 +415,7 @@ namespace SellaNorServer
         /// <summary>The report as a PDF of two pages: the report's name and date, then its signals' values.</summary>
         public byte[] Report(Node n, User u)
         {
-            var lines = (n.Pids ?? new List<string>()).Select(Signal).Where(s => s != null).Select(s => $"{s.PID} {s.Descripcion}: {Format(s, Now(s).V)} {s.unidades}");
+            var lines = (n.Pids ?? new List<string>()).Select(Signal).Where(s => s != null).Select(s => $"{s.PID} {s.Descripcion}: {Format(s, Now(s).Value)} {s.unidades}");
             var pages = new[] { new[] { n.Nombre, ToUser(u, DateTime.UtcNow).ToString("yyyy-MM-dd HH:mm") }, lines.ToArray() };
             var objs = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "", "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>" };
             var kids = new List<string>();

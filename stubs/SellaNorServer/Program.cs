@@ -41,7 +41,7 @@ namespace SellaNorServer
             builder.Services.ConfigureHttpJsonOptions(o => { o.SerializerOptions.PropertyNamingPolicy = null; o.SerializerOptions.DictionaryKeyPolicy = null; });
             var app = builder.Build();
             var plant = new Plant(AppContext.BaseDirectory);
-            var d = plant.D;
+            var d = plant.Data;
 
             // Every API call but the token request carries a bearer token issued here.
             app.Use(async (c, next) =>
@@ -61,7 +61,7 @@ namespace SellaNorServer
                         c.Response.StatusCode = 401;
                         return;
                     }
-                    c.Items["user"] = t.U;
+                    c.Items["user"] = t.User;
                 }
                 await next();
             });
@@ -198,9 +198,9 @@ namespace SellaNorServer
                     var x = plant.Now(s);
                     return new
                     {
-                        ID = d.Signals.IndexOf(s) + 1, TAG = s.PID, Type = s.TipoPunto, Moment = Plant.ToUser(u, x.T), State = x.E, Value = x.V,
-                        FormattedValue = plant.Format(s, x.V), Units = s.unidades, isAnomal = anomalies && x.E != 0,
-                        NextDataFormattedValue = anomalies ? plant.Format(s, plant.At(s, x.T.AddSeconds(s.Rule.StepSeconds)).V) : ""
+                        ID = d.Signals.IndexOf(s) + 1, TAG = s.PID, Type = s.TipoPunto, Moment = Plant.ToUser(u, x.Time), State = x.Status, Value = x.Value,
+                        FormattedValue = plant.Format(s, x.Value), Units = s.unidades, isAnomal = anomalies && x.Status != 0,
+                        NextDataFormattedValue = anomalies ? plant.Format(s, plant.At(s, x.Time.AddSeconds(s.Rule.StepSeconds)).Value) : ""
                     };
                 }
                 return Version(c) == "2.3" ? Results.Json(values) : Results.Json(new { SessionID = anomalies ? Session(sessionID) : Guid.Empty, Pids = values });
@@ -220,7 +220,7 @@ namespace SellaNorServer
                 if (plant.Signal(pid) is not SignalDef s)
                     return Results.NotFound();
                 bool anomalies = getAnomalies == "true";
-                var now = plant.Now(s).T;
+                var now = plant.Now(s).Time;
                 var g = plant.Series(s, now.AddSeconds(-(long)s.Rule.StepSeconds * Math.Max(samples - 1, 0)), now, (StatisticFields)statisticType, interval, 0, null, anomalies);
                 return Results.Json(Graph(s, g, anomalies ? Session(null) : Guid.Empty));
             });
