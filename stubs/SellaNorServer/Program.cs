@@ -65,15 +65,15 @@ namespace SellaNorServer
                 }
                 await next();
             });
-            static User U(HttpContext c) => (User)c.Items["user"];
-            static DateTime P(string s) => DateTime.Parse(s, CultureInfo.InvariantCulture);
-            static DateTime? PN(string s) => string.IsNullOrEmpty(s) ? null : P(s);
-            static int? IN(string s) => int.TryParse(s, out var i) ? i : null;
-            static bool? BN(string s) => bool.TryParse(s, out var b) ? b : null;
+            static User CurrentUser(HttpContext c) => (User)c.Items["user"];
+            static DateTime ParseDate(string s) => DateTime.Parse(s, CultureInfo.InvariantCulture);
+            static DateTime? ParseDateOrNull(string s) => string.IsNullOrEmpty(s) ? null : ParseDate(s);
+            static int? ParseIntOrNull(string s) => int.TryParse(s, out var i) ? i : null;
+            static bool? ParseBoolOrNull(string s) => bool.TryParse(s, out var b) ? b : null;
             static string Version(HttpContext c) => c.Request.Headers["api-version"].ToString();
             bool Leaf(Node n) => !d.Hierarchy.Any(x => x.Padre.ToString() == n.Id);
             // Asked for as -1, the root's children carry parent 0.
-            DTOHierarchy H(Node n) => new DTOHierarchy { Id = n.Id, IdAgrupacion = n.Pids != null ? int.Parse(n.Id) : 0, IdTipoAgrupacion = n.Kind, Orden = n.Orden, Nombre = n.Nombre, Leaf = Leaf(n), Id_Padre = Math.Max(n.Padre, 0), IsTransition = false, IsShortcut = false };
+            DTOHierarchy ToDTO(Node n) => new DTOHierarchy { Id = n.Id, IdAgrupacion = n.Pids != null ? int.Parse(n.Id) : 0, IdTipoAgrupacion = n.Kind, Orden = n.Orden, Nombre = n.Nombre, Leaf = Leaf(n), Id_Padre = Math.Max(n.Padre, 0), IsTransition = false, IsShortcut = false };
             IEnumerable<Node> Below(string id) => d.Hierarchy.Where(x => x.Padre.ToString() == id).SelectMany(x => Below(x.Id).Prepend(x));
             List<Signal> Points(IEnumerable<string> pids, int group) => pids.Select(plant.Signal).Where(s => s != null).Select(s => (Signal)(s with { Id_Agrupacion = group })).ToList();
             object Graph(SignalDef s, (List<object> Points, long Interval) g, Guid session) => new { Datos = g.Points, Intervalo = g.Interval, Unidades = s.unidades, SessionID = session };
@@ -121,13 +121,13 @@ namespace SellaNorServer
             app.MapGet("/api/Authorization/Token", (HttpContext c) =>
             {
                 var web = Guid.NewGuid().ToString("N");
-                plant.IssueWeb(web, U(c));
+                plant.IssueWeb(web, CurrentUser(c));
                 return Results.Json(web);
             });
-            app.MapGet("/api/Authorization/RememberUser", (HttpContext c) => U(c).RememberUser);
+            app.MapGet("/api/Authorization/RememberUser", (HttpContext c) => CurrentUser(c).RememberUser);
             app.MapGet("/api/Authorization/ValidToken", () => Results.Ok());
             app.MapGet("/api/Authorization/ExistsConnection", () => true);
-            app.MapGet("/api/Authorization/AllowRecognize", (HttpContext c) => U(c).AllowRecognize);
+            app.MapGet("/api/Authorization/AllowRecognize", (HttpContext c) => CurrentUser(c).AllowRecognize);
 
             // ---- AD FS sign-in, a plain stand-in: the implicit grant signs in data.json's oauthUser at
             // once (no sign-in form) and sends its token back in the redirect's fragment ----
@@ -144,34 +144,34 @@ namespace SellaNorServer
             app.MapGet("/api/InfoRequest/FcmInfo", () => d.Fcm);
             app.MapGet("/api/UserData", (HttpContext c) =>
             {
-                var u = U(c);
+                var u = CurrentUser(c);
                 return new DTOUserData { Id_Usuario = u.Id_Usuario, Usuario = u.Usuario, Nombre = u.Nombre, Apellidos = u.Apellidos, Direccion = u.Direccion, Telefono = u.Telefono, Email = u.Email, Idioma = u.Idioma, ZonaHoraria = u.ZonaHoraria, TemaCSS = u.TemaCSS };
             });
             List<Client> Clients(User u) => d.Clients.Where(x => u.Clients.Contains(x.Id_Cliente)).ToList();
-            app.MapGet("/api/Clients/List/{id:int}", (HttpContext c, int id) => Clients(U(c)).Where(x => id == U(c).Id_Usuario).Cast<DTOClientData>().ToList());
-            app.MapGet("/api/Clients/GetCss", (HttpContext c) => Results.Json(Clients(U(c)).FirstOrDefault()?.Css ?? "Default"));
-            app.MapGet("/api/Clients/GetFont", (HttpContext c) => Results.Json(Clients(U(c)).FirstOrDefault()?.Font ?? "Gotham"));
-            app.MapGet("/api/Clients/TimeZone", (HttpContext c) => Results.Text(Plant.Zone(U(c)).ToSerializedString()));
-            app.MapGet("/api/Clients/TokenClients", (HttpContext c) => U(c).Clients);
+            app.MapGet("/api/Clients/List/{id:int}", (HttpContext c, int id) => Clients(CurrentUser(c)).Where(x => id == CurrentUser(c).Id_Usuario).Cast<DTOClientData>().ToList());
+            app.MapGet("/api/Clients/GetCss", (HttpContext c) => Results.Json(Clients(CurrentUser(c)).FirstOrDefault()?.Css ?? "Default"));
+            app.MapGet("/api/Clients/GetFont", (HttpContext c) => Results.Json(Clients(CurrentUser(c)).FirstOrDefault()?.Font ?? "Gotham"));
+            app.MapGet("/api/Clients/TimeZone", (HttpContext c) => Results.Text(Plant.Zone(CurrentUser(c)).ToSerializedString()));
+            app.MapGet("/api/Clients/TokenClients", (HttpContext c) => CurrentUser(c).Clients);
             app.MapGet("/api/Clients/GetUtcNow", () => Plant.Trunc(DateTime.UtcNow));
 
             // ---- hierarchy, assets, dashboards ----
-            app.MapGet("/api/Hierarchy/List/{id}", (string id) => d.Hierarchy.Where(x => x.Padre.ToString() == id).Select(H).ToList());
-            app.MapGet("/api/Hierarchy/Details/{id}", (string id) => plant.Node(id) is Node n ? Results.Json(H(n)) : Results.NotFound());
+            app.MapGet("/api/Hierarchy/List/{id}", (string id) => d.Hierarchy.Where(x => x.Padre.ToString() == id).Select(ToDTO).ToList());
+            app.MapGet("/api/Hierarchy/Details/{id}", (string id) => plant.Node(id) is Node n ? Results.Json(ToDTO(n)) : Results.NotFound());
             app.MapGet("/api/Hierarchy/ListSearch", (string id, string filter) =>
-                Below(id).Where(x => x.Nombre.Contains(filter ?? "", StringComparison.OrdinalIgnoreCase)).Select(H).ToList());
-            app.MapGet("/api/Hierarchy/InitPageOptions", (HttpContext c) => U(c).InitPage);
+                Below(id).Where(x => x.Nombre.Contains(filter ?? "", StringComparison.OrdinalIgnoreCase)).Select(ToDTO).ToList());
+            app.MapGet("/api/Hierarchy/InitPageOptions", (HttpContext c) => CurrentUser(c).InitPage);
             // api-version 2.7 answers with the transitions; 2.5 with the first transition's widgets.
             IResult Dashboard(HttpContext c, int id) => !d.Dashboards.TryGetValue(id, out var t) ? Results.Json(new List<object>())
                 : Version(c) == "2.7" ? Results.Json(t) : Results.Json(t.OrderBy(x => x.Order).First().DashboardElements);
             app.MapGet("/api/Hierarchy/InitPageElements", (HttpContext c) => Dashboard(c, -99));
             app.MapGet("/api/Dashboard/GetDashboard", (HttpContext c, int id) => Dashboard(c, id));
             IEnumerable<AssetDef> Assets(int? idHierarchy, int? idAsset) => d.Assets.Where(a => idAsset != null ? a.Asset == idAsset : a.Hierarchy == idHierarchy);
-            app.MapGet("/api/AssetsManagement/List", (string idHierarchy, string idAsset) => Assets(IN(idHierarchy), IN(idAsset)).Cast<AssetNodeDTO>().ToList());
+            app.MapGet("/api/AssetsManagement/List", (string idHierarchy, string idAsset) => Assets(ParseIntOrNull(idHierarchy), ParseIntOrNull(idAsset)).Cast<AssetNodeDTO>().ToList());
             app.MapGet("/api/AssetsManagement/SignalsPaginated", (string idHierarchy, string idAsset, int top, int skip) =>
             {
-                var pids = IN(idAsset) is int asset ? d.Assets.FirstOrDefault(a => a.ID == asset)?.Pids : plant.Node(idHierarchy)?.Pids;
-                var all = Points(pids ?? new List<string>(), IN(idAsset) ?? IN(idHierarchy) ?? 0);
+                var pids = ParseIntOrNull(idAsset) is int asset ? d.Assets.FirstOrDefault(a => a.ID == asset)?.Pids : plant.Node(idHierarchy)?.Pids;
+                var all = Points(pids ?? new List<string>(), ParseIntOrNull(idAsset) ?? ParseIntOrNull(idHierarchy) ?? 0);
                 var page = all.Skip(skip).Take(top).ToList();
                 return new { Puntos = page, TotalPuntos = all.Count, CurrentSkip = skip + page.Count };
             });
@@ -185,12 +185,12 @@ namespace SellaNorServer
             });
             app.MapGet("/api/Signals/Favorites", (HttpContext c) =>
             {
-                var all = Points(U(c).Favorites, -99);
+                var all = Points(CurrentUser(c).Favorites, -99);
                 return new { Puntos = all, TotalPuntos = all.Count };
             });
             app.MapGet("/api/RealTime", (HttpContext c, string getAnomalies, string sessionID) =>
             {
-                var u = U(c);
+                var u = CurrentUser(c);
                 bool anomalies = getAnomalies == "true";
                 var values = c.Request.Query["tags"].Select(p => plant.Signal(p) is SignalDef s ? (object)RealTime(s) : null).ToList();
                 object RealTime(SignalDef s)
@@ -210,10 +210,10 @@ namespace SellaNorServer
             // ---- graphs, marks, statistics ----
             app.MapGet("/api/Graphs/GetGraph", (HttpContext c, string pid, string start, string end, int statisticType, int samples, long? interval, int? interpolationType) =>
             {
-                var u = U(c);
+                var u = CurrentUser(c);
                 if (plant.Signal(pid) is not SignalDef s)
                     return Results.NotFound();
-                return Results.Json(Graph(s, plant.Series(s, Plant.ToUtc(u, P(start)), Plant.ToUtc(u, P(end)), (StatisticFields)statisticType, interval ?? 0, samples, interpolationType, false), Guid.Empty));
+                return Results.Json(Graph(s, plant.Series(s, Plant.ToUtc(u, ParseDate(start)), Plant.ToUtc(u, ParseDate(end)), (StatisticFields)statisticType, interval ?? 0, samples, interpolationType, false), Guid.Empty));
             });
             app.MapGet("/api/Graphs/GetGraphLastValues", (string pid, int samples, int statisticType, long interval, string getAnomalies) =>
             {
@@ -248,30 +248,30 @@ namespace SellaNorServer
                 return plant.Filter(u, plant.Episodes(n.Pids), start, null, (int?)f.Severity, f.Actives, f.Acknowledged, f.DurationFrom, f.DurationTo, null);
             }
             List<DTOAlarm> Page(User u, IEnumerable<Episode> list, int skip, int numReg) => list.Skip(skip).Take(numReg).Select(e => plant.Alarm(u, e)).ToList();
-            List<DTOAlarm> Since(User u, IEnumerable<Episode> list, string date) { var t = Plant.ToUtc(u, P(date)); return list.Where(e => plant.Modified(e) > t).Select(e => plant.Alarm(u, e)).ToList(); }
-            app.MapGet("/api/Alarms/Paginated", (HttpContext c, int id, int numReg, int skip) => Page(U(c), NodeAlarms(U(c), id), skip, numReg));
-            app.MapGet("/api/Alarms/Updates", (HttpContext c, string date, int id) => Since(U(c), NodeAlarms(U(c), id), date));
+            List<DTOAlarm> Since(User u, IEnumerable<Episode> list, string date) { var t = Plant.ToUtc(u, ParseDate(date)); return list.Where(e => plant.Modified(e) > t).Select(e => plant.Alarm(u, e)).ToList(); }
+            app.MapGet("/api/Alarms/Paginated", (HttpContext c, int id, int numReg, int skip) => Page(CurrentUser(c), NodeAlarms(CurrentUser(c), id), skip, numReg));
+            app.MapGet("/api/Alarms/Updates", (HttpContext c, string date, int id) => Since(CurrentUser(c), NodeAlarms(CurrentUser(c), id), date));
             app.MapGet("/api/Alarms/FiltersOf", (HttpContext c, int id) =>
             {
                 var n = plant.Node(id.ToString());
                 if (n?.Pids == null)
                     return Results.NotFound();
                 var f = n.Filter ?? new NodeFilter { DurationTo = -1 };
-                f.StartDate = Plant.ToUser(U(c), DateTime.UtcNow.AddHours(-f.Hours));
+                f.StartDate = Plant.ToUser(CurrentUser(c), DateTime.UtcNow.AddHours(-f.Hours));
                 f.Tags = n.Pids;
                 return Results.Json(f);
             });
-            app.MapGet("/api/Alarms/Actives", (HttpContext c, int numReg) => Page(U(c), plant.Episodes().Where(e => e.End == null), 0, numReg));
-            app.MapGet("/api/Alarms/ActivesUpdates", (HttpContext c, string date) => Since(U(c), plant.Episodes().Where(e => e.End == null), date));
-            IEnumerable<Episode> Filtered(HttpContext c, IQueryCollection q) => plant.Filter(U(c), plant.Episodes(), P(q["startDate"]), PN(q["endDate"]), IN(q["severity"]),
-                BN(q["actives"]), BN(q["acknowledged"]), IN(q["durationFrom"]) ?? 0, IN(q["durationTo"]) ?? -1, q["tags"].ToArray());
-            app.MapPost("/api/Alarms/PaginatedFilter", (HttpContext c, int numReg, int skip) => Page(U(c), Filtered(c, c.Request.Query), skip, numReg));
-            app.MapPost("/api/Alarms/PaginatedFilterUpdates", (HttpContext c, string lastCheckDate) => Since(U(c), Filtered(c, c.Request.Query), lastCheckDate));
+            app.MapGet("/api/Alarms/Actives", (HttpContext c, int numReg) => Page(CurrentUser(c), plant.Episodes().Where(e => e.End == null), 0, numReg));
+            app.MapGet("/api/Alarms/ActivesUpdates", (HttpContext c, string date) => Since(CurrentUser(c), plant.Episodes().Where(e => e.End == null), date));
+            IEnumerable<Episode> Filtered(HttpContext c, IQueryCollection q) => plant.Filter(CurrentUser(c), plant.Episodes(), ParseDate(q["startDate"]), ParseDateOrNull(q["endDate"]), ParseIntOrNull(q["severity"]),
+                ParseBoolOrNull(q["actives"]), ParseBoolOrNull(q["acknowledged"]), ParseIntOrNull(q["durationFrom"]) ?? 0, ParseIntOrNull(q["durationTo"]) ?? -1, q["tags"].ToArray());
+            app.MapPost("/api/Alarms/PaginatedFilter", (HttpContext c, int numReg, int skip) => Page(CurrentUser(c), Filtered(c, c.Request.Query), skip, numReg));
+            app.MapPost("/api/Alarms/PaginatedFilterUpdates", (HttpContext c, string lastCheckDate) => Since(CurrentUser(c), Filtered(c, c.Request.Query), lastCheckDate));
             app.MapPut("/api/Alarms/Recognize", (HttpContext c, string guid) =>
             {
                 if (!plant.Episodes().Any(e => e.Id == guid))
                     return Results.NotFound();
-                plant.Acks.TryAdd(guid, (DateTime.UtcNow, U(c).Usuario));
+                plant.Acks.TryAdd(guid, (DateTime.UtcNow, CurrentUser(c).Usuario));
                 return Results.Ok();
             });
             app.MapGet("/api/Images/Image", (string path, string fileName) =>
@@ -280,17 +280,17 @@ namespace SellaNorServer
             // ---- notifications ----
             app.MapGet("/api/Notification/List", (HttpContext c, string start, string end, int top, int skip) =>
             {
-                DateTime from = P(start), to = P(end);
-                var list = plant.Notifications(U(c)).Select(x => x.N).Where(n => n.Fecha >= from && n.Fecha <= to).OrderByDescending(n => n.Fecha).Skip(skip).Take(top).ToList();
+                DateTime from = ParseDate(start), to = ParseDate(end);
+                var list = plant.Notifications(CurrentUser(c)).Select(x => x.N).Where(n => n.Fecha >= from && n.Fecha <= to).OrderByDescending(n => n.Fecha).Skip(skip).Take(top).ToList();
                 return new DTONotificationPaginated { notifications = list, nextRegister = skip + list.Count };
             });
             app.MapGet("/api/Notification/ListUpdated", (HttpContext c, string date) =>
             {
-                var since = Plant.ToUtc(U(c), P(date));
-                return plant.Notifications(U(c)).Where(x => x.Modified > since).Select(x => x.N).OrderByDescending(n => n.Fecha).ToList();
+                var since = Plant.ToUtc(CurrentUser(c), ParseDate(date));
+                return plant.Notifications(CurrentUser(c)).Where(x => x.Modified > since).Select(x => x.N).OrderByDescending(n => n.Fecha).ToList();
             });
             IResult Status(HttpContext c, string guids, int status) =>
-                (guids ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Count(g => plant.SetStatus(U(c), g.Trim(), status)) > 0 ? Results.Ok() : Results.NotFound();
+                (guids ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Count(g => plant.SetStatus(CurrentUser(c), g.Trim(), status)) > 0 ? Results.Ok() : Results.NotFound();
             app.MapPut("/api/Notification/DeliveryDate", (HttpContext c, string GUIDs) => Status(c, GUIDs, 1));
             app.MapPut("/api/Notification/VerifyRead", (HttpContext c, string ListGUIDs) => Status(c, ListGUIDs, 2));
             app.MapPut("/api/Notification/Acknowledge", (HttpContext c, string GUID) => Status(c, GUID, 3));
@@ -298,7 +298,7 @@ namespace SellaNorServer
             // ---- remote log ----
             app.MapPost("/api/Log/SetLog", (HttpContext c, string message) =>
             {
-                app.Logger.LogInformation("app log ({User}): {Message}", U(c)?.Usuario, message);
+                app.Logger.LogInformation("app log ({User}): {Message}", CurrentUser(c)?.Usuario, message);
                 return Results.Ok();
             });
 
