@@ -94,8 +94,7 @@ namespace BelroFen.Controls
 
             for (var index = 0; index < totalCount; index++)
             {
-                var item = (ElementoDashboard)this.ItemsSource[index];
-                var elementoDashboard = (ElementoDashboard)item;
+                var elementoDashboard = (ElementoDashboard)this.ItemsSource[index];
 
                 var localRowCount = elementoDashboard.Fila + elementoDashboard.Alto - 1; //-1 to index the rows   
 
