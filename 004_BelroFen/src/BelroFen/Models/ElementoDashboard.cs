@@ -348,7 +348,7 @@ namespace BelroFen.Models
                 Int32 padding = 0;
                 Int32 margin = 0;
 
-                return Convert.ToInt32(Math.Round(((Double)screenHeight / ((Double)DashboardView.MAX_ROWS / this.Alto)) - padding - margin));
+                return Convert.ToInt32(Math.Round(((Double)screenHeight / (DashboardView.MAX_ROWS / this.Alto)) - padding - margin));
             }
         }
         [Ignore]

@@ -650,7 +650,7 @@ namespace BelroFen.ViewModels
 				var timerCallback = new TimerCallback(NextTransitionAsync);
 				// Peta por hilo cuando porque el sigiuente timer termina antes, lo quitamos.
 				if (timer != null) timer.Dispose();
-				timer = new Timer(timerCallback, null, (int)(200 + ((Dashboards[aux].TransitionTime) * 1000)), 0);
+				timer = new Timer(timerCallback, null, 200 + ((Dashboards[aux].TransitionTime) * 1000), 0);
 			}
 			else
 			{

@@ -396,7 +396,7 @@ namespace BelroFen.Views
 
                             n.SwipeViewBackgroundColor = Color.Gray.Lighter();
                         }
-                        else if ((int)n.Status == 2)
+                        else if (n.Status == 2)
                         {
                             // Recognize
                             n.imageAction = "ic_recognize_action";
