@@ -48,7 +48,7 @@ namespace BelroFen.Services.Rest
                     BaseAddress = new Uri(server + ":" + port)
                 };
 
-                client.DefaultRequestHeaders.Add("api-version", "2.5");
+                client.DefaultRequestHeaders.Add("api-version", ApiHelper.ApiVersion25);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 // The filter goes in the query string and the POST carries no body.
@@ -100,7 +100,7 @@ namespace BelroFen.Services.Rest
                     BaseAddress = new Uri(server + ":" + port)
                 };
 
-                client.DefaultRequestHeaders.Add("api-version", "2.5");
+                client.DefaultRequestHeaders.Add("api-version", ApiHelper.ApiVersion25);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var response = await client.PostAsync(urlNoApiPath, null);

@@ -38,7 +38,7 @@ namespace BelroFen.Services.Rest
 
                 // The server picks its behaviour by this version header; the asset endpoints send
                 // 2.7.
-                client.DefaultRequestHeaders.Add("api-version", "2.7");
+                client.DefaultRequestHeaders.Add("api-version", ApiHelper.ApiVersion27);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var response = await client.GetAsync(urlNoApiPath);
@@ -76,7 +76,7 @@ namespace BelroFen.Services.Rest
                     BaseAddress = new Uri(server + ":" + port)
                 };
 
-                client.DefaultRequestHeaders.Add("api-version", "2.7");
+                client.DefaultRequestHeaders.Add("api-version", ApiHelper.ApiVersion27);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var response = await client.GetAsync(urlNoApiPath);

@@ -51,7 +51,7 @@ namespace BelroFen.Services.Rest
                 };
 
                 // The images endpoint is called with api-version 2.5, not the 2.7 used for assets.
-                client.DefaultRequestHeaders.Add("api-version", "2.5");
+                client.DefaultRequestHeaders.Add("api-version", ApiHelper.ApiVersion25);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var response = await client.GetAsync(urlNoApiPath);

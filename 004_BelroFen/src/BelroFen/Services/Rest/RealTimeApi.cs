@@ -4,6 +4,7 @@ using BelroFen.Models;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Xamarin.Forms;
+using BelroFen.Helpers;
 using BelroFen.Platform;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
@@ -68,7 +69,7 @@ namespace BelroFen.Services.Rest
                         BaseAddress = new Uri(server + ":" + port)
                     })
                     {
-                        client.DefaultRequestHeaders.Add("api-version", "2.5");
+                        client.DefaultRequestHeaders.Add("api-version", ApiHelper.ApiVersion25);
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                         using (var response = await client.GetAsync(urlNoApiPath))
