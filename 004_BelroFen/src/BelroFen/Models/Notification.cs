@@ -82,9 +82,9 @@ namespace BelroFen.Models
                 StatusDescripcionAction = statusActionText;
                 // Statuses 2 and 3 count as read: they drop bold text and use the light font
                 // style, while 0, 1 and unknown values stay bold.
-                DescripcionFontAttributes = (Status >= 2 ? FontAttributes.None : FontAttributes.Bold);
+                DescripcionFontAttributes = (Status >= (int)NotificationType.LEIDO ? FontAttributes.None : FontAttributes.Bold);
                 // Status is read back here, so it must already hold the new value set above.
-                FontFamily = BelroFen.Helpers.DeviceHelper.ValueForDevice((Status >= 2 ? iAppSettings.StyleIdLight : iAppSettings.StyleIdBold), null);
+                FontFamily = BelroFen.Helpers.DeviceHelper.ValueForDevice((Status >= (int)NotificationType.LEIDO ? iAppSettings.StyleIdLight : iAppSettings.StyleIdBold), null);
             }
         }
         public int TipoEnvio { get; set; }

@@ -315,7 +315,7 @@ namespace BelroFen.Views
 					Notification n = vm.Notifications[itemIndex];
 					// Status 2 or recognizeDirectly recognizes; below 2 marks read; above 2 does
 					// nothing, which matches the swipe labels.
-					if (recognizeDirectly || n.Status == 2)
+					if (recognizeDirectly || n.Status == (int)NotificationType.LEIDO)
                     {
                         IAppSettings _settings = new AppSettings();
                         bool continueRecognize = true;
@@ -329,7 +329,7 @@ namespace BelroFen.Views
                         if (continueRecognize)
                             await vm._notificationManager.RecognizeNotification(n, this.RefreshNotif);
                     }
-                    else if (n.Status < 2)
+                    else if (n.Status < (int)NotificationType.LEIDO)
                     {
                         await vm._notificationManager.VerifyReadNotification(n, this.RefreshNotif);
                     }
@@ -386,7 +386,7 @@ namespace BelroFen.Views
                     if (e.SwipeOffSet < 240)
                     {
                         #region Read or Recognize depending of de actual status of notification
-                        if (n.Status < 2)
+                        if (n.Status < (int)NotificationType.LEIDO)
                         {
                             // Read
                             n.imageAction = "ic_readAction";
@@ -396,7 +396,7 @@ namespace BelroFen.Views
 
                             n.SwipeViewBackgroundColor = Color.Gray.Lighter();
                         }
-                        else if (n.Status == 2)
+                        else if (n.Status == (int)NotificationType.LEIDO)
                         {
                             // Recognize
                             n.imageAction = "ic_recognize_action";
@@ -420,7 +420,7 @@ namespace BelroFen.Views
                     else if (e.SwipeOffSet >= 240)
                     {
                         #region Recognize depending
-                        if (n.Status < 3)
+                        if (n.Status < (int)NotificationType.RECONOCIDO)
                         {
                             // Recognize
                             n.imageAction = "ic_recognize_action";
