@@ -800,9 +800,9 @@ namespace BelroFen.Views
                     new RowDefinition { Height = new GridLength(heightEntry, GridUnitType.Absolute)}
                },
                 ColumnDefinitions = {
-                    new ColumnDefinition {Width = new GridLength(0.22, GridUnitType.Star)},
-                    new ColumnDefinition {Width = new GridLength(0.78, GridUnitType.Star)},
-                    new ColumnDefinition {Width = new GridLength(35, GridUnitType.Absolute)}, //SORT ALIGNMENT WITH OTHER FILTERS
+                    new ColumnDefinition {Width = new GridLength(FilterDatesView.leftSizeGrid, GridUnitType.Star)},
+                    new ColumnDefinition {Width = new GridLength(FilterDatesView.rightSizeGrid, GridUnitType.Star)},
+                    new ColumnDefinition {Width = new GridLength(FilterDatesView.sizeOfImage, GridUnitType.Absolute)}, //SORT ALIGNMENT WITH OTHER FILTERS
                 }
             };
             gpDurationIn.Children.Add(lblFrom, 0, 0);
@@ -898,9 +898,9 @@ namespace BelroFen.Views
                     new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }
                 },
                 ColumnDefinitions = {
-                    new ColumnDefinition {Width = new GridLength(0.22, GridUnitType.Star)},
-                    new ColumnDefinition {Width = new GridLength(0.78, GridUnitType.Star)},
-                    new ColumnDefinition {Width = new GridLength(35, GridUnitType.Absolute)}, //SORT ALIGNMENT WITH OTHER FILTERS
+                    new ColumnDefinition {Width = new GridLength(FilterDatesView.leftSizeGrid, GridUnitType.Star)},
+                    new ColumnDefinition {Width = new GridLength(FilterDatesView.rightSizeGrid, GridUnitType.Star)},
+                    new ColumnDefinition {Width = new GridLength(FilterDatesView.sizeOfImage, GridUnitType.Absolute)}, //SORT ALIGNMENT WITH OTHER FILTERS
                 }
             };
             gpancho.Children.Add(label, 0, 0);
