@@ -246,7 +246,7 @@ namespace BelroFen.ViewModels
                     // Status 3 is checked on _notification after the manager call, so this relies
                     // on the manager updating the same instance it was given. While the status
                     // stays 3 the button remains disabled.
-                    if (this._notification.Status == 3)
+                    if (this._notification.Status == (int)NotificationType.RECONOCIDO)
                     {
                         IsEnabledRecognizeButton = false;
                     }
@@ -356,7 +356,7 @@ namespace BelroFen.ViewModels
 
                 // After a successful acknowledgement the status is expected to become 3, which
                 // disables further presses.
-                if (this._notification.Status == 3)
+                if (this._notification.Status == (int)NotificationType.RECONOCIDO)
                 {
                     IsEnabledRecognizeButton = false;
                 }

@@ -603,7 +603,7 @@ namespace BelroFen.ViewModels
                 if (!string.IsNullOrEmpty(newTextValueText))
                 {
                     _allSearchResultsHierarchy =
-                        await _hierarchyManager.GetHierarchy("-1", newTextValueText);
+                        await _hierarchyManager.GetHierarchy(HierarchyVM._nodoRoot, newTextValueText);
                     // Drops stale responses: if the text changed while awaiting, or the activity
                     // flag was cleared, the results are discarded and the visibility flags are
                     // left for the newer search.
