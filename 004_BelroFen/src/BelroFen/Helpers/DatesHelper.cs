@@ -41,12 +41,11 @@ namespace BelroFen.Helpers
 
         public static async Task UpdateDateTimeNowServer(bool offlineMode)
         {
-            // The names are inverted: these flags are true when the version checks return false.
             // The offset is only computed when both checks fail.
-            var isVersion23 = !(await VersionManager.IsVersion23());
-            var isVersion21 = isVersion23 && !(await VersionManager.IsVersion21());
+            var isNotVersion23 = !(await VersionManager.IsVersion23());
+            var isNotVersion21 = isNotVersion23 && !(await VersionManager.IsVersion21());
 
-            if (isVersion23 && isVersion21)
+            if (isNotVersion23 && isNotVersion21)
             {
                 var appSettings = new AppSettings ();
 

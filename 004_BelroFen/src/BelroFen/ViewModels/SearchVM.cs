@@ -802,12 +802,12 @@ namespace BelroFen.ViewModels
             // If the server reports version 2.5, 2.3 or 2.1, alarm filtering is refused with an
             // update-required message. Only when none of these match is the selection used to
             // build the alarm filter.
-            bool versionUpdated = await VersionManager.IsVersion25();
-            if (!versionUpdated)
-                versionUpdated = await VersionManager.IsVersion23();
-            if (!versionUpdated)
-                versionUpdated = await VersionManager.IsVersion21();
-            if (versionUpdated)
+            bool needsUpdate = await VersionManager.IsVersion25();
+            if (!needsUpdate)
+                needsUpdate = await VersionManager.IsVersion23();
+            if (!needsUpdate)
+                needsUpdate = await VersionManager.IsVersion21();
+            if (needsUpdate)
             {
                 MessageHelper.ShowInformationMessage(AppResources.ServerUpdateRequired, 2000);
             }
