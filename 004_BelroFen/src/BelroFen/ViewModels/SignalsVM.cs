@@ -720,22 +720,18 @@ namespace BelroFen.ViewModels
         /// </summary>
         private async void AlarmButton()
         {
-            bool supportsAlarms = await VersionManager.IsVersion25();
-            if (!supportsAlarms)
+            bool needsUpdate = await VersionManager.IsVersion25();
+            if (!needsUpdate)
             {
-                supportsAlarms = await VersionManager.IsVersion23();
+                needsUpdate = await VersionManager.IsVersion23();
             }
-
-            bool needsUpdate = supportsAlarms;
 
             if (!needsUpdate)
             {
                 needsUpdate = await VersionManager.IsVersion21();
             }
 
-            var needsUpdateFinal = needsUpdate;
-
-            if (needsUpdateFinal)
+            if (needsUpdate)
             {
                 MessageHelper.ShowInformationMessage(AppResources.ServerUpdateRequired, 2000);
             }
