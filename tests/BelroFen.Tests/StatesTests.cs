@@ -1,4 +1,4 @@
-#pragma warning disable CS0618 // 001 marks Estados obsolete; ComprobarEstado still takes it
+#pragma warning disable CS0618 // SellaNor.States marks Estados obsolete; ComprobarEstado still takes it
 using System.Collections.Generic;
 using SellaNor.States;
 using SellaNor.States.Models;
