@@ -236,9 +236,6 @@ namespace BelroFen.Controls
 			// logged, not rethrown, and SavingDocument then stays true, so the polling loop calls again.
 			webView.RegisterCallbackAsync ("saveDocumentMobileCallback", async (string _args) => {
 				try {
-					if (string.IsNullOrEmpty (_args) && BindingContext != null) {
-						((ElementoDashboard)BindingContext).SavingDocument = false;
-					}
 					if (!string.IsNullOrEmpty (_args)) {
 						string _svg = _args;
 						var viewModel = (ElementoDashboard)BindingContext;
@@ -254,6 +251,8 @@ namespace BelroFen.Controls
 								viewModel.SavingDocument = false;
 							}
 						}
+					} else if (BindingContext != null) {
+						((ElementoDashboard)BindingContext).SavingDocument = false;
 					}
 				} catch (Exception ex) {
 					DependencyService.Get<IPlatformFeatures> ().WriteLogException (ex, CustomLogPriority.Information);
