@@ -11,13 +11,13 @@ namespace BelroFen.Droid.Renderers
     {
         protected override void OnElementChanged(ElementChangedEventArgs<Syncfusion.SfAutoComplete.XForms.SfAutoComplete> e)
         {
-            // The border is applied only when Control already exists before the base call runs.
+            // The base call creates Control, so the border is applied after it.
+            base.OnElementChanged(e);
             if (Control != null)
             {
                 Control.Background = this.Resources.GetDrawable(Resource.Drawable.border_entry);
 
             }
-            base.OnElementChanged(e);
         }
     }
 }
