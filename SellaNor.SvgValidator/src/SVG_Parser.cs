@@ -298,8 +298,9 @@ namespace SellaNor.SvgValidator {
                         int posSubstClass = contenido.IndexOf("class=\"" + nombreClase + "\"");
                         // A match at index 0 is ignored, because an attribute cannot begin the
                         // document.
-                        if (posSubstClass > 0) {
+                        while (posSubstClass > 0) {
                             contenido = contenido.Insert(posSubstClass, " " + nuevo_tag + " ");
+                            posSubstClass = contenido.IndexOf("class=\"" + nombreClase + "\"", posSubstClass + nuevo_tag.Length + 3);
                         }
                         posPunto = etiquetaStyle.IndexOf(".", finElemento + 1);
                     }

@@ -75,6 +75,14 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public void EliminarStyleCopiesAClassRuleToEveryElementWithThatClass()
+        {
+            const string style = "<style type=\"text/css\">.cls-1 {fill:red}</style>";
+            Assert.Equal(style + "<rect  fill=\"red\"  class=\"cls-1\"/><circle  fill=\"red\"  class=\"cls-1\"/>",
+                SVG_Parser.EliminarStyle(style + "<rect class=\"cls-1\"/><circle class=\"cls-1\"/>"));
+        }
+
+        [Fact]
         public void ListarPidsCollectsEachPidOnce()
         {
             Assert.Equal(new[] { "P-1", "P-2", "P-3", "P-4" },
