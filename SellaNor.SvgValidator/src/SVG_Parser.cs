@@ -261,7 +261,7 @@ namespace SellaNor.SvgValidator {
             String contenido = svg;
             try {
                 //Cogemos todo el contenido del tag, sin olvidarnos del CSS u otros elementos DOM
-                int posComienzo = contenido.IndexOf("<style ");
+                int posComienzo = contenido.IndexOf("<style");
                 int posFin = contenido.IndexOf("</style>");
                 if (posComienzo >= 0 && posFin >= 0) {
                     //Tenemos el style tag entre posComienzo y posFin, de forma que queremos sustituirlo

@@ -75,6 +75,13 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public void EliminarStyleReadsAStyleTagWithNoAttributes()
+        {
+            const string style = "<style>.cls-1 {fill:red}</style>";
+            Assert.Equal(style + "<rect  fill=\"red\"  class=\"cls-1\"/>", SVG_Parser.EliminarStyle(style + "<rect class=\"cls-1\"/>"));
+        }
+
+        [Fact]
         public void EliminarStyleCopiesAClassRuleToEveryElementWithThatClass()
         {
             const string style = "<style type=\"text/css\">.cls-1 {fill:red}</style>";
