@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.Metrics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using BelroFen.Models;
 using BelroFen.Resources;
 using BelroFen.ViewModels;
 using BelroFen.Views;
 using Acr.UserDialogs;
+using Android.App;
 using BelroFen.Services.Settings;
 using SMFramework.Styles;
 using Syncfusion.ListView.XForms;
@@ -226,6 +229,34 @@ namespace BelroFen.Tests
             Assert.Equal("LT-104", vm.SignalName);
             Assert.True(vm.IsVisibleComments);
             Assert.Equal("Ultrasonic", vm.Comentarios);
+        }
+
+        [Fact]
+        public async Task LeavingTheSignalsDetailsWhileItsGraphReloadsStopsItsPolling()
+        {
+            new AppSettings().RechargingSecondsRealTime = 1;
+            var list = Tree(await Favorites()).OfType<SfListView>().First();
+            await Device.InvokeOnMainThreadAsync(() => list.Swipe(1, SwipeDirection.Left, 120));
+            var page = await Until(() => detail.CurrentPage as SignalDetailsView);
+            var vm = (SignalDetailsVM)page.BindingContext;
+            await Until(() => vm.IsEnabledSwitch && vm.LineData?.Count > 0 ? vm : null);
+
+            // The anomalies switch reloads the graph, which polls only after one interval: back
+            // before that.
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                Tree(page).OfType<Switch>().Single().IsToggled = true;
+                ActivityThread.Current.OnBackPressed();
+            });
+            await Until(() => detail.CurrentPage as SignalsView);
+            await Task.Delay(2500);
+            int polls = 0;
+            using var meter = new MeterListener { InstrumentPublished = (i, l) => { if (i.Name == "http.server.request.duration") l.EnableMeasurementEvents(i); } };
+            meter.SetMeasurementEventCallback<double>((i, v, tags, s) => { foreach (var t in tags) if ("/api/RealTime".Equals(t.Value)) Interlocked.Increment(ref polls); });
+            meter.Start();
+            await Task.Delay(3500);
+
+            Assert.Equal(0, polls);
         }
 
         [Fact]

@@ -67,6 +67,11 @@ namespace BelroFen.ViewModels
         /// second load while the first is still running.
         /// </summary>
         bool shouldMakeAppearing = false;
+        /// <summary>
+        /// Set in OnDisappearing and cleared in OnAppearing. While it is set, this instance's
+        /// polling loop does not start, and a running one ends after its current pass.
+        /// </summary>
+        bool disappeared;
         int numMuestras;
         bool isVersion23;
         bool OfflineMode;
@@ -478,8 +483,8 @@ namespace BelroFen.ViewModels
                     // ms, so a loop that has just been stopped can end before the new loop starts.
                     await Task.Delay(_appSettings.RechargingSecondsRealTime * 1000 + 100);
                 }
-                // Not awaited on purpose. The polling loop runs until recharging becomes false, so
-                // awaiting it here would block this method.
+                // Not awaited on purpose. The polling loop runs until recharging becomes false or
+                // the screen disappears, so awaiting it here would block this method.
                 Task.Run(async () => {
                     await UpdateRealTimeGraph();
                 });
@@ -487,6 +492,7 @@ namespace BelroFen.ViewModels
         }
         public override Task OnAppearing()
         {
+            disappeared = false;
             if (shouldMakeAppearing)
             {
                 RechargeGraph();
@@ -508,22 +514,23 @@ namespace BelroFen.ViewModels
         public override Task OnDisappearing()
         {
             recharging = false;
+            disappeared = true;
             singleton = null;
             return base.OnDisappearing();
         }
         /// <summary>
         /// Polls for the latest value every interval. The chart stays a fixed-size window: for each
-        /// new point, the oldest point is removed and the new one is added. Any exception ends the
-        /// loop.
+        /// new point, the oldest point is removed and the new one is added. Any exception, or the
+        /// screen disappearing, ends the loop.
         /// </summary>
         private async Task UpdateRealTimeGraph()
         {
             try
             {
-                if (LineData.Count > 0)
+                if (LineData.Count > 0 && !disappeared)
                 {
                     recharging = true;
-                    while (recharging)
+                    while (recharging && !disappeared)
                     {
                         var res = await GetRealTime();
                         FormattedLineData fLineData = new FormattedLineData();
