@@ -396,7 +396,8 @@ namespace BelroFen.ViewModels
                         var res = await GetRealTime();
                         // Only the first result is used, because GetRealTime always asks for this
                         // single signal. An empty result throws, and the catch block just logs it.
-                        AssignRealTime(res.signalsWithRealTime[0].realTimeValue.Moment, res.signalsWithRealTime[0].realTimeValue.RealValue, res.signalsWithRealTime[0].realTimeValue.NextDataFormattedValue, res.signalsWithRealTime[0].realTimeValue.State);
+                        // The grid's collection is bound, so it is changed on the main thread.
+                        await Device.InvokeOnMainThreadAsync(() => AssignRealTime(res.signalsWithRealTime[0].realTimeValue.Moment, res.signalsWithRealTime[0].realTimeValue.RealValue, res.signalsWithRealTime[0].realTimeValue.NextDataFormattedValue, res.signalsWithRealTime[0].realTimeValue.State));
                     }
                 }
                 catch (Exception e)
