@@ -417,6 +417,8 @@ namespace BelroFen.ViewModels
                 catch (Exception ex)
                 {
                     Xamarin.Forms.DependencyService.Get<IPlatformFeatures>().WriteLogException(ex, CustomLogPriority.Error);
+                    loadMore = false;
+                    throw;
                 }
 
                 if (pagedSignals != null && pagedSignals.Puntos.Count > 0)
