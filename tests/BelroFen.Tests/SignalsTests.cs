@@ -4,6 +4,7 @@ using System.Diagnostics.Metrics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BelroFen.Managers;
 using BelroFen.Models;
 using BelroFen.Resources;
 using BelroFen.ViewModels;
@@ -68,6 +69,17 @@ namespace BelroFen.Tests
             var chart = await Until(() => (detail.CurrentPage as GraphsView)?.BindingContext as GraphsVM);
             return await Until(() => chart.Line0Data?.Count > 0 ? chart : null);
         }
+
+        // Opens the chart's configuration and waits for its options from the server.
+        async Task<FilterDatesView> Configuration()
+        {
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)detail.CurrentPage.ToolbarItems[0]).Activate());
+            return await Until(() => detail.CurrentPage is FilterDatesView f && Tree(f).OfType<Picker>().Any(p => p.SelectedIndex >= 0) ? f : null);
+        }
+
+        // Taps the add (or remove) icon of a series in the configuration.
+        static Task Tap(FilterDatesView filter, int series) =>
+            Device.InvokeOnMainThreadAsync(() => Tree(filter).OfType<MR.Gestures.Image>().Single(i => i.StyleId == series.ToString()).RaiseTapped());
 
         [Fact]
         public async Task ASignalGroupNodeListsItsSignalsWithTheServersValuesAndUnits()
@@ -301,6 +313,25 @@ namespace BelroFen.Tests
             await Until(() => chart.Line0Info?.Contains("Linear") == true ? chart : null);
 
             Assert.Equal(new[] { null, "Linear", "None" }, (await Configure()).Select(p => p.SelectedItem));
+        }
+
+        [Fact]
+        public async Task WithoutInterpolationTheChartsSeriesAreDuplicatedAndRemoved()
+        {
+            var chart = await Chart(await Favorites(), 0);
+            // A 2.1 server, whose charts have no interpolation.
+            VersionManager.ActualVersion = VersionManager.Version21;
+            try
+            {
+                var filter = await Configuration();
+                await Tap(filter, 0);
+                await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)filter.ToolbarItems[0]).Activate());
+                await Until(() => chart.Line1Info?.StartsWith("FT-101 (") == true && !chart.IsRunningActivity ? chart : null);
+            }
+            finally
+            {
+                VersionManager.ActualVersion = null;
+            }
         }
 
         [Fact]

@@ -1625,36 +1625,42 @@ namespace BelroFen.Views
                 }
             }
 
-            nameInterpolationSeries[index] = new Dictionary<string, DTOInterpolate>();
-            // A null value stands for the "None" entry. It is re-added under the localised name to
-            // keep index 0 as "None".
-            foreach (DTOInterpolate inter in nameInterpolationSeries[indexOriginal].Values)
+            if (_shouldShowInterpolation)
             {
-                if (inter == null)
+                nameInterpolationSeries[index] = new Dictionary<string, DTOInterpolate>();
+                // A null value stands for the "None" entry. It is re-added under the localised name to
+                // keep index 0 as "None".
+                foreach (DTOInterpolate inter in nameInterpolationSeries[indexOriginal].Values)
                 {
-                    nameInterpolationSeries[index].Add(AppResources.None, null);
+                    if (inter == null)
+                    {
+                        nameInterpolationSeries[index].Add(AppResources.None, null);
+                    }
+                    else
+                    {
+                        nameInterpolationSeries[index].Add(inter.name, inter);
+                    }
                 }
-                else
+                foreach (string name in nameInterpolationSeries[index].Keys)
                 {
-                    nameInterpolationSeries[index].Add(inter.name, inter);
-                }
-            }
-            foreach (string name in nameInterpolationSeries[index].Keys)
-            {
-                try
-                {
-                    pickerInterpolationSeries[index].Items.Add(name);
-                }
-                catch (Exception)
-                {
-                    MessageHelper.ShowErrorMessage(AppResources.CommunicationError, 2000);
-                    CancelButton();
+                    try
+                    {
+                        pickerInterpolationSeries[index].Items.Add(name);
+                    }
+                    catch (Exception)
+                    {
+                        MessageHelper.ShowErrorMessage(AppResources.CommunicationError, 2000);
+                        CancelButton();
+                    }
                 }
             }
 
             // These lines select index 0, which is "None" for interpolation and the first
             // statistic. The duplicate does not copy the original's statistic or interpolation.
-            pickerInterpolationSeries[index].SelectedIndex = 0;
+            if (_shouldShowInterpolation)
+            {
+                pickerInterpolationSeries[index].SelectedIndex = 0;
+            }
             pickerStatisticsSeries[index].SelectedIndex = 0;
 
 
