@@ -323,8 +323,12 @@ namespace BelroFen.Tests
             VersionManager.ActualVersion = VersionManager.Version21;
             try
             {
+                // Two copies, then the first one removed.
                 var filter = await Configuration();
                 await Tap(filter, 0);
+                await Tap(filter, 0);
+                await Tap(filter, 1);
+                Assert.All(Tree(filter).OfType<Picker>().Where(p => p.Items.Contains(AppResources.StatisticAverage)), p => Assert.NotEqual(-1, p.SelectedIndex));
                 await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)filter.ToolbarItems[0]).Activate());
                 await Until(() => chart.Line1Info?.StartsWith("FT-101 (") == true && !chart.IsRunningActivity ? chart : null);
             }

@@ -1534,9 +1534,11 @@ namespace BelroFen.Views
                 {
                     pickerStatisticsSeries[i].SelectedIndex = statisticSeries[i];
                     pickerIntervalSeries[i].Text = intervalSeries[i];
-                    // interpolationSeries is null when interpolation is hidden. This line then
-                    // throws, and the empty catch stops the restore at the first series.
-                    pickerInterpolationSeries[i].SelectedIndex = interpolationSeries[i];
+                    // interpolationSeries is null when interpolation is hidden.
+                    if (_shouldShowInterpolation)
+                    {
+                        pickerInterpolationSeries[i].SelectedIndex = interpolationSeries[i];
+                    }
                 }
                 for (int i = index; i + 1 < SignalsVM.MAXIMUM_SIGNALS; i++)
                 {
@@ -1544,7 +1546,10 @@ namespace BelroFen.Views
                     {
                         pickerStatisticsSeries[i].SelectedIndex = statisticSeries[i + 1];
                         pickerIntervalSeries[i].Text = intervalSeries[i + 1];
-                        pickerInterpolationSeries[i].SelectedIndex = interpolationSeries[i + 1];
+                        if (_shouldShowInterpolation)
+                        {
+                            pickerInterpolationSeries[i].SelectedIndex = interpolationSeries[i + 1];
+                        }
                     }
                 }
                 // The common pickers are recomputed only when all series share a type, because
