@@ -331,6 +331,14 @@ namespace BelroFen.Tests
                 Assert.All(Tree(filter).OfType<Picker>().Where(p => p.Items.Contains(AppResources.StatisticAverage)), p => Assert.NotEqual(-1, p.SelectedIndex));
                 await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)filter.ToolbarItems[0]).Activate());
                 await Until(() => chart.Line1Info?.StartsWith("FT-101 (") == true && !chart.IsRunningActivity ? chart : null);
+
+                // Once accepted, two more copies and the last one removed.
+                filter = await Configuration();
+                await Tap(filter, 0);
+                await Tap(filter, 0);
+                await Tap(filter, 3);
+                await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)filter.ToolbarItems[0]).Activate());
+                await Until(() => detail.CurrentPage as GraphsView);
             }
             finally
             {

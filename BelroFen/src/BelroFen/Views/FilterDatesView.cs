@@ -431,7 +431,8 @@ namespace BelroFen.Views
 
         /// <summary>
         /// Fills the first indexStop series pickers with their options and restores their stored
-        /// selections. It expects the dictionaries and pickers for those indices to already exist.
+        /// selections, where there are any. It expects the dictionaries and pickers for those
+        /// indices to already exist.
         /// </summary>
         void ComputeSeriesPickers(int indexStop)
         {
@@ -451,14 +452,14 @@ namespace BelroFen.Views
                 }
                 pickerIntervalSeries[i].SuggestionBoxPlacement = SuggestionBoxPlacement.Bottom;
                 pickerIntervalSeries[i].AutoCompleteSource = nameInterval.Keys.ToList();
-                // _selectedIntervalTextSeries is indexed per series, so it must have at least
-                // indexStop entries.
-                pickerIntervalSeries[i].Text = _selectedIntervalTextSeries[i];
+                // The stored selections may cover only the series the screen opened with. A series
+                // added since (a removal passes its index as indexStop) gets the default here.
+                pickerIntervalSeries[i].Text = _selectedIntervalTextSeries.ElementAtOrDefault(i);
                 // CreateSignalLayout already subscribed this handler, so after this line it fires
                 // twice per focus change.
                 pickerIntervalSeries[i].FocusChanged += PickerIntervalSeries_FocusChanged;
 
-                pickerStatisticsSeries[i].SelectedIndex = GetStatisticIndex(_selectedStatisticSeries[i], pickerStatisticsSeries[i]);
+                pickerStatisticsSeries[i].SelectedIndex = GetStatisticIndex(_selectedStatisticSeries.ElementAtOrDefault(i), pickerStatisticsSeries[i]);
                 if (allSignalsAreSameType)
                 {
                     pickerStatisticsSeries[i].SelectedIndexChanged += PickerStatisticsSeries_SelectedIndexChanged;
@@ -478,7 +479,7 @@ namespace BelroFen.Views
                             CancelButton();
                         }
                     }
-                    pickerInterpolationSeries[i].SelectedIndex = _selectedInterpolationSeries[i] ?? 0;
+                    pickerInterpolationSeries[i].SelectedIndex = _selectedInterpolationSeries.ElementAtOrDefault(i) ?? 0;
                     if (allSignalsAreSameType)
                     {
                         pickerInterpolationSeries[i].SelectedIndexChanged += PickerInterpolationSeries_SelectedIndexChanged;
