@@ -347,6 +347,20 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task SeriesOfDifferentTypesAreNotOfferedTheStatisticsChartsLeaveOut()
+        {
+            var page = await Favorites();
+            // LT-104 as a digital point, as PS-103 is on the server.
+            ((SignalsVM)page.BindingContext).Signals[1].signal.TipoPunto = 1;
+            await Chart(page, 0, 1);
+
+            var offered = Tree(await Configuration()).OfType<Picker>().SelectMany(p => p.Items).ToList();
+            Assert.Contains(AppResources.StatisticCount, offered);
+            Assert.DoesNotContain(AppResources.StatisticSamplesTrue, offered);
+            Assert.DoesNotContain(AppResources.StatisticSamplesFalse, offered);
+        }
+
+        [Fact]
         public async Task EmptyingTheSearchShowsTheRecentSearchesWithTheRowThatClearsThem()
         {
             var search = await Open<SearchView>(typeof(SearchVM));

@@ -239,9 +239,10 @@ namespace BelroFen.Views
                         pidType = _signalsSelected[i].TipoPunto;
                         if (!allSignalsAreSameType)
                         {
-                            // When series types differ, each series gets its own list and the
-                            // common statistic picker stays disabled.
+                            // When series types differ, each series gets its own list, without the
+                            // statistics left out above, and the common statistic picker stays disabled.
                             listStatistics = await _historicAPI.GetHistoricStatisticsParameters(pidType, ApiHelper.GetTokenBearer());
+                            listStatistics.RemoveAll(st => st == StatisticFields.OutLiers || st == StatisticFields.Variance || st == StatisticFields.StandardDeviation || st == StatisticFields.ModeCount || st == StatisticFields.SamplesTrue || st == StatisticFields.SamplesFalse);
                         }
 
                         nameStatisticsSeries[i] = new Dictionary<string, StatisticFields>();
