@@ -347,6 +347,23 @@ namespace BelroFen.Tests
         }
 
         [Fact]
+        public async Task RemovingADuplicatedSeriesLeavesEachInterpolationOfferedOnce()
+        {
+            await Chart(await Favorites(), 0);
+            var filter = await Configuration();
+            int OfferingEachOnce() => Tree(filter).OfType<Picker>().Count(p => p.Items.SequenceEqual(new[] { AppResources.None, "Linear", "Step" }));
+
+            // Three copies of FT-101, then the first copy and then the last one removed.
+            await Tap(filter, 0);
+            await Tap(filter, 0);
+            await Tap(filter, 0);
+            await Tap(filter, 1);
+            Assert.Equal(4, OfferingEachOnce());
+            await Tap(filter, 2);
+            Assert.Equal(3, OfferingEachOnce());
+        }
+
+        [Fact]
         public async Task SeriesOfDifferentTypesAreNotOfferedTheStatisticsChartsLeaveOut()
         {
             var page = await Favorites();

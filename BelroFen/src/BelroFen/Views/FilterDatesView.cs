@@ -1507,7 +1507,7 @@ namespace BelroFen.Views
                         nameInterpolationSeries[i] = new Dictionary<string, DTOInterpolate>();
                         foreach (string name in nameInterpolationSeries[i + 1].Keys)
                         {
-                            pickerInterpolationSeries[i].Items.Add(name);
+                            nameInterpolationSeries[i].Add(name, nameInterpolationSeries[i + 1][name]);
                         }
                         foreach (string name in nameInterpolationSeries[i + 1].Keys)
                         {
