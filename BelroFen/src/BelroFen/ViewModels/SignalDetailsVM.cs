@@ -311,20 +311,23 @@ namespace BelroFen.ViewModels
             graphManager = new GraphManager();
             realTimeManager = new RealTimeManager();
             signalManager = new SignalManager();
-            // This work is queued on the main thread, so it may run after ReceiveParam. In that
-            // case it resets IsEnabledSwitch and HasPredictedValue, and replaces LineData.
+            // This work is queued on the main thread, so it may run after ReceiveParam has loaded
+            // the graph; it then leaves the loaded graph and values as they are.
             Device.BeginInvokeOnMainThread(async () =>
             {
                 bool offline = await ConnectionManager.OffLineModeAsync();
                 var now = await DatesHelper.GetDateTimeNowAsync(offline);
-                EndDate = now;
-                StartDate = now.AddSeconds(-1);
-                // Empty value and next value produce blank real-time texts, with a timestamp,
-                // until real data arrives.
-                AssignRealTime(EndDate.Value, "", "");
-                LineData = new CustomObservableCollection<FormattedLineData>();
-                IsEnabledSwitch = false;
-                HasPredictedValue = false;
+                if (LineData == null)
+                {
+                    EndDate = now;
+                    StartDate = now.AddSeconds(-1);
+                    // Empty value and next value produce blank real-time texts, with a timestamp,
+                    // until real data arrives.
+                    AssignRealTime(EndDate.Value, "", "");
+                    LineData = new CustomObservableCollection<FormattedLineData>();
+                    IsEnabledSwitch = false;
+                    HasPredictedValue = false;
+                }
             });
             // Read synchronously here, unlike in AlarmDetailsVM, so the value is already set when
             // ReceiveParam starts loading the graph.
