@@ -1660,14 +1660,11 @@ namespace BelroFen.Views
                         CancelButton();
                     }
                 }
-            }
-
-            // These lines select index 0, which is "None" for interpolation and the first
-            // statistic. The duplicate does not copy the original's statistic or interpolation.
-            if (_shouldShowInterpolation)
-            {
+                // Index 0 is "None". The duplicate does not copy the original's interpolation.
                 pickerInterpolationSeries[index].SelectedIndex = 0;
             }
+
+            // Index 0 is the first statistic. The duplicate does not copy the original's statistic.
             pickerStatisticsSeries[index].SelectedIndex = 0;
 
 
